@@ -1,0 +1,20 @@
+using UnityEngine;
+
+/// <summary>
+/// Halo shown over the hero during the heavenly light.
+/// </summary>
+public class HaloController : MonoBehaviour {
+
+	public void Vanish () {
+		GetComponent<Animator>().Play("end");
+	}
+
+    /// <summary>
+    /// Called from the end animation, presumably as an animation event, so the halo is removed only
+    /// after it finishes.
+    /// </summary>
+    private void OnEndVanish()
+    {
+        Destroy(gameObject);
+    }
+}

@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml;
+using System.Text.RegularExpressions;
+
+public class XmlReader
+{
+	public XmlReader(string aXmlString)
+	{
+		this.xmlString = aXmlString;
+	}
+
+	public string FindAttribute(string name)
+	{
+		foreach (string[] strings in this.attributes)
+		{
+			if (strings[0] == name)
+			{
+				return strings[1];
+			}
+		}
+		return null;
+	}
+
+	public bool Read()
+	{
+		// Scanning resumes from the last '>', so each call advances to the next tag.
+		this.index = this.xmlString.IndexOf("<", this.index);
+		if (this.index == -1)
+		{
+			return false;
+		}
+		this.index++;
+		int num = this.xmlString.IndexOf(">", this.index);
+		if (num == -1)
+		{
+			return false;
+		}
+		// Text between '<' and '>'; the name is the part before the first space.
+		this.tagFull = this.xmlString.Substring(this.index, num - this.index);
+		this.tagName = this.tagFull.Split(new char[]
+		{
+			' '
+		})[0];
+		if (this.tagFull.Contains(" "))
+		{
+			// Attributes are cleared only for tags that contain a space, so a tag without
+			// attributes keeps the previous tag's list.
+			this.attributes.Clear();
+			// The greedy (.+) spans to the last quote, so several attributes become one match;
+			// splitting on '=' then keeps only the first two pieces.
+			MatchCollection matchCollection = Regex.Matches(this.tagFull, "(\\S+)=\"(.+)\"");
+			foreach (object obj in matchCollection)
+			{
+				Match match = (Match)obj;
+				string[] array = match.ToString().Split(new char[]
+				{
+					'='
+				});
+				this.attributes.Add(new string[]
+				{
+					array[0],
+					array[1].Replace("\"", string.Empty)
+				});
+			}
+		}
+		this.index = num;
+		if (this.tagName.StartsWith("/"))
+		{
+			this.isOpeningTag = false;
+			this.tagName = this.tagName.Remove(0, 1);
+		}
+		else
+		{
+			this.isOpeningTag = true;
+		}
+		if (this.isOpeningTag)
+		{
+			int startIndex = this.xmlString.IndexOf("<", this.index);
+			// The content runs up to the next '<'. If no '<' follows, IndexOf returns -1 and
+			// Substring throws.
+			this.content = this.xmlString.Substring(this.index + 1, startIndex - this.index - 1);
+			this.content = this.content.Trim();
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// Returns false when the matching closing tag is reached, so a loop can stop at the end of a
+	/// section.
+	/// </summary>
+	public bool Read(string endingTag)
+	{
+		bool result = this.Read();
+		if (this.tagName == endingTag && !this.isOpeningTag)
+		{
+			result = false;
+		}
+		return result;
+	}
+
+	private int index;
+
+	private string xmlString = string.Empty;
+
+	public string tagFull = string.Empty;
+
+	public string tagName = string.Empty;
+
+	public bool isOpeningTag;
+
+	public string content = string.Empty;
+
+	public List<string[]> attributes = new List<string[]>();
+}
