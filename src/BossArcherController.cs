@@ -546,7 +546,7 @@ public class BossArcherController : MonoBehaviour {
         if (LevelManager.CurrentRoomCompletedRanks.Contains("B")) { return; }
         Transform new_false_free_space = (Transform)Instantiate(Reward, new Vector3(transform.position.x + Random.Range(-0.05f, 0.05f), transform.position.y + Random.Range(-0.05f, 0.05f)), Quaternion.identity);
         new_false_free_space.GetComponent<BulletController>().IsBossReward = true;
-        new_false_free_space.GetComponent<BulletController>().BulletType = (reward_code == 0 ? BulletTypes.Coin : BulletTypes.Ruby);
+        new_false_free_space.GetComponent<BulletController>().BulletType = (reward_code == 0 ? BulletTypes.Coin : BulletTypes.Gem);
     }
 
     private void RestoreHealth() {

@@ -399,8 +399,8 @@ public class BossSirenController : MonoBehaviour {
         ) as Transform;
 
         a.GetComponent<BulletController>().IsBossReward = true;
-        // An entry of 1 gives an extra heart and 0 gives a large bullet.
-        a.GetComponent<BulletController>().BulletType = reward_collection[rewards_dropped] == 1 ? BulletTypes.ExtraHeart : BulletTypes.LargeBullet;
+        // An entry of 1 gives a gem and 0 gives a coin.
+        a.GetComponent<BulletController>().BulletType = reward_collection[rewards_dropped] == 1 ? BulletTypes.Gem : BulletTypes.Coin;
         rewards_dropped++;
     }
 

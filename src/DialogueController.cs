@@ -271,7 +271,7 @@ public class DialogueController : MonoBehaviour
             SpawnBoss();
         }
 
-        if(LevelManager.CurrentRoomType == RoomTypes.Normal && LevelManager.CurrentRoomID == "1_4" && Skip_OP && !PlayerPrefs.HasKey("TheCurse") && LordGrave != null)
+        if(LevelManager.CurrentRoomType == RoomTypes.Regular && LevelManager.CurrentRoomID == "1_4" && Skip_OP && !PlayerPrefs.HasKey("TheCurse") && LordGrave != null)
         {
             LordGrave.Spawn();
             yield return new WaitForSeconds(1.5f);
@@ -349,7 +349,7 @@ public class DialogueController : MonoBehaviour
         ShopTextRunning = false;
         EndLevel = true;
 
-        if (LevelManager.CurrentRoomID == "1_1" && LevelManager.CurrentRoomType == RoomTypes.Normal && LevelManager.CurrentRoomSelectedRank == "B")
+        if (LevelManager.CurrentRoomID == "1_1" && LevelManager.CurrentRoomType == RoomTypes.Regular && LevelManager.CurrentRoomSelectedRank == "B")
         {
             TutorialSignClose();
         }
@@ -1112,7 +1112,7 @@ public class DialogueController : MonoBehaviour
                 TrapController.Init = true;
             }
 
-            if (LevelManager.CurrentRoomID == "1_1" && LevelManager.CurrentRoomType == RoomTypes.Normal && LevelManager.CurrentRoomSelectedRank == "B")
+            if (LevelManager.CurrentRoomID == "1_1" && LevelManager.CurrentRoomType == RoomTypes.Regular && LevelManager.CurrentRoomSelectedRank == "B")
             {
                 TutorialSignOpen();
             }

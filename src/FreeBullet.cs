@@ -67,7 +67,7 @@ public class FreeBullet : MonoBehaviour
         // Set first so FreeBulletCollision ignores further hits while the break plays out.
         broken = true;
 
-        if (FreeBulletType == FreeBulletTypes.Normal)
+        if (FreeBulletType == FreeBulletTypes.Seed)
         {
             // Normal bullets are retagged and knocked up and away from their travel direction so
             // they tumble off under gravity before fading.

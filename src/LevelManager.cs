@@ -324,10 +324,10 @@ public class LevelManager : MonoBehaviour
 	public static int GetWorld()
 	{
 		// Variant Z
-		if(SceneFolding.RunningScene() == "Title" || SceneFolding.RunningScene() == "Ending_Intro" || SceneFolding.RunningScene() == "Start_Intro" || SceneNameContains("Credits"))
+		if(SceneName() == "Title" || SceneName() == "Ending_Intro" || SceneName() == "Start_Intro" || SceneNameContains("Credits"))
 			return 0;
 
-		string[] Name = SceneFolding.RunningScene().Split("_"[0]);
+		string[] Name = SceneName().Split("_"[0]);
 		return int.Parse(Name[1]);
     }
 

@@ -564,7 +564,7 @@ public class LordGraveController : MonoBehaviour {
     }
 
     bool isCurseGivingRoom() {
-        return LevelManager.CurrentRoomType == RoomTypes.Empty && LevelManager.CurrentRoomID == "1_4";
+        return LevelManager.CurrentRoomType == RoomTypes.Regular && LevelManager.CurrentRoomID == "1_4";
     }
 
     public void Banish() {

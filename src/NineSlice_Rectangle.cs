@@ -56,7 +56,7 @@ public class NineSlice_Rectangle : MonoBehaviour {
             // throws here when the multiplier is above 1.
             SystemMenuController smc = transform.parent.transform.parent.GetComponent<SystemMenuController>();
             if(CamerasInit.UnitsPerPixel == CamerasInit.UnitsPerPixel_Medium) {
-               if(smc.SystemMenuType == SystemMenuTypes.Main) {
+               if(smc.SystemMenuType == SystemMenuTypes.System) {
                   hack_adjustment = 1.08f;
                }
                if(smc.SystemMenuType == SystemMenuTypes.Options) {
@@ -66,7 +66,7 @@ public class NineSlice_Rectangle : MonoBehaviour {
                   hack_adjustment = 1.12f;
                }
             } else if(CamerasInit.UnitsPerPixel == CamerasInit.UnitsPerPixel_Large) {
-               if(smc.SystemMenuType == SystemMenuTypes.Main) {
+               if(smc.SystemMenuType == SystemMenuTypes.System) {
                   hack_adjustment = 1f;
                }
                if(smc.SystemMenuType == SystemMenuTypes.Options) {

@@ -27,7 +27,7 @@ public class Option_Checkbox : MonoBehaviour {
       
       // Only the SkipDiagsHold type saves its state; other types just toggle the sprite.
       switch(Type) {
-         case OptionTypes.SkipDiagsHold :
+         case OptionTypes.SkipDiags :
             PlayerPrefs.SetInt("Option_SkipDiags", Checked ? 1 : 0);
             break;
       }

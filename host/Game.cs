@@ -1,0 +1,77 @@
+// The host's game session: registers the scenes and prefabs, starts in Splash, and carries out the
+// typed commands (wait, frames, axis, press, key, type, mouse, click, screen, prefs, quit).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+	public static class Game
+	{
+		/// <summary>Fresh engine, scenes and prefabs registered, the first scene loaded.</summary>
+		public static void Start(string firstScene = "Splash")
+		{
+			Engine.Reset();
+			Scenes.Register();
+			Engine.LoadSceneNow(firstScene);
+		}
+
+		static float Num(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+
+		/// <summary>Carries out one command; returns what it prints, or null to quit.</summary>
+		public static string Command(string line)
+		{
+			string[] w = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			if (w.Length == 0 || w[0].StartsWith("#")) return "";
+			switch (w[0])
+			{
+				case "wait": Engine.Run(Num(w[1])); return "";
+				case "frames": Engine.Frames(int.Parse(w[1])); return "";
+				case "axis": Input.SetAxis(w[1], w.Length > 2 ? Num(w[2]) : 1f); return "";
+				case "press": Input.Press(w[1], w.Length > 2 ? Num(w[2]) : 1f); Engine.Frame(); return "";
+				case "key": Input.Key((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true)); Engine.Frames(2); return "";
+				case "type": Input.Type(line.Trim().Substring(4).TrimStart()); Engine.Frame(); return "";
+				case "mouse": Input.MoveMouse(Num(w[1]), Num(w[2])); Engine.Frame(); return "";
+				case "click": Input.Click(Num(w[1]), Num(w[2])); Engine.Frames(2); return "";
+				case "screen": return Screen();
+				case "prefs": return string.Join("\n", PlayerPrefs.All().Select(p => p.Key + " = " + Convert.ToString(p.Value, CultureInfo.InvariantCulture)));
+				case "quit": return null;
+				default: return "unknown command: " + w[0];
+			}
+		}
+
+		/// <summary>The scene name and every active object that shows something.</summary>
+		public static string Screen()
+		{
+			StringBuilder sb = new StringBuilder("scene " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+			foreach (Component c in UnityEngine.Object.FindObjectsOfType<Component>())
+			{
+				string shown = Shown(c);
+				if (shown == null) continue;
+				Vector3 p = c.transform.position;
+				sb.Append("\n").Append(c.gameObject.name).Append(string.Format(CultureInfo.InvariantCulture, " ({0:0.##}, {1:0.##})", p.x, p.y)).Append(shown);
+			}
+			foreach (string s in Engine.GuiText) sb.Append("\ngui: ").Append(s);
+			return sb.ToString();
+		}
+
+		static string ColorText(Color c) { return c == Color.white ? "" : string.Format(CultureInfo.InvariantCulture, " color=({0:0.##}, {1:0.##}, {2:0.##}, {3:0.##})", c.r, c.g, c.b, c.a); }
+
+		static string Shown(Component c)
+		{
+			SpriteRenderer sr = c as SpriteRenderer;
+			if (sr != null) return sr.enabled && sr.sprite != null && sr.color.a > 0f ? " sprite=" + sr.sprite.name + ColorText(sr.color) : null;
+			GUIText gt = c as GUIText;
+			if (gt != null) return gt.enabled && !string.IsNullOrEmpty(gt.text) ? " text=\"" + gt.text.Replace("\n", "\\n") + "\"" + ColorText(gt.color) : null;
+			Text t = c as Text;
+			if (t != null) return t.enabled && !string.IsNullOrEmpty(t.text) ? " text=\"" + t.text.Replace("\n", "\\n") + "\"" + ColorText(t.color) : null;
+			TextMesh tm = c as TextMesh;
+			if (tm != null) return !string.IsNullOrEmpty(tm.text) ? " text=\"" + tm.text.Replace("\n", "\\n") + "\"" + ColorText(tm.color) : null;
+			return null;
+		}
+	}
+}
