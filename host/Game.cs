@@ -15,7 +15,10 @@ namespace Host
 		/// <summary>Fresh engine, scenes and prefabs registered, the first scene loaded.</summary>
 		public static void Start(string firstScene = "Splash")
 		{
+			Statics.Restore();
 			Engine.Reset();
+			PlayerPrefs.Reload();
+			Steamworks.SteamUserStats.ResetAllStats(true);
 			Scenes.Register();
 			Engine.LoadSceneNow(firstScene);
 		}
@@ -52,6 +55,8 @@ namespace Host
 			{
 				string shown = Shown(c);
 				if (shown == null) continue;
+				Vector3 scale = c.transform.lossyScale;
+				if (scale.x == 0f || scale.y == 0f) continue;
 				Vector3 p = c.transform.position;
 				sb.Append("\n").Append(c.gameObject.name).Append(string.Format(CultureInfo.InvariantCulture, " ({0:0.##}, {1:0.##})", p.x, p.y)).Append(shown);
 			}

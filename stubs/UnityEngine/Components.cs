@@ -60,7 +60,12 @@ namespace UnityEngine
 
 		public RuntimeAnimatorController State(string state, float length, string next = null, bool loop = false, params AnimationEventInfo[] events)
 		{
-			states[state] = new AnimationState { length = length, next = next, loop = loop, events = events.ToList() };
+			return State(state, length, next, loop, null, events);
+		}
+
+		public RuntimeAnimatorController State(string state, float length, string next, bool loop, Action<Animator> enter, params AnimationEventInfo[] events)
+		{
+			states[state] = new AnimationState { length = length, next = next, loop = loop, enter = enter, events = events.ToList() };
 			if (defaultState == null) defaultState = state;
 			return this;
 		}
@@ -72,6 +77,8 @@ namespace UnityEngine
 		public float length = 1f;
 		public bool loop;
 		public string next;
+		/// <summary>What the clip's curves set when it starts (scale, colour, ...).</summary>
+		public Action<Animator> enter;
 		public List<AnimationEventInfo> events = new List<AnimationEventInfo>();
 	}
 
@@ -122,8 +129,10 @@ namespace UnityEngine
 		public void Play(string stateName, int layer, float normalizedTime)
 		{
 			state = stateName;
-			stateTime = Math.Max(0f, normalizedTime) * Clip(stateName).length;
+			AnimationState clip = Clip(stateName);
+			stateTime = Math.Max(0f, normalizedTime) * clip.length;
 			fresh = true;
+			if (clip.enter != null) clip.enter(this);
 		}
 
 		public void SetBool(string name, bool value) { parameters[name] = value; }

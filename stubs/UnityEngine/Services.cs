@@ -314,21 +314,22 @@ namespace UnityEngine
 
 	public sealed class Screen
 	{
-		public static int width { get; private set; } = 1280;
-		public static int height { get; private set; } = 720;
+		public static int width { get; private set; } = 960;
+		public static int height { get; private set; } = 600;
 		public static bool fullScreen { get; set; }
 		public static Resolution[] resolutions
 		{
 			get
 			{
-				return new[] { new Resolution { width = 640, height = 360 }, new Resolution { width = 1280, height = 720 }, new Resolution { width = 1920, height = 1080 } };
+				return new[] { new Resolution { width = 960, height = 600 }, new Resolution { width = 1280, height = 720 }, new Resolution { width = 1920, height = 1080 } };
 			}
 		}
 		public static Resolution currentResolution { get { return new Resolution { width = width, height = height }; } }
 		public static void SetResolution(int width, int height, bool fullscreen)
 		{
-			Screen.width = width;
-			Screen.height = height;
+			Resolution max = resolutions[resolutions.Length - 1];
+			Screen.width = Math.Min(width, max.width);
+			Screen.height = Math.Min(height, max.height);
 			fullScreen = fullscreen;
 		}
 	}
