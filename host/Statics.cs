@@ -24,9 +24,9 @@ namespace Host
 			if (initial == null)
 			{
 				initial = new List<KeyValuePair<FieldInfo, object>>();
-				foreach (Type t in typeof(LevelManager).Assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition))
+				foreach (Type t in typeof(LevelManager).Assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition && !t.Name.Contains("<")))
 					foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-						if (!f.IsLiteral && !f.IsInitOnly && !f.Name.Contains("<")) initial.Add(new KeyValuePair<FieldInfo, object>(f, Copy(f.GetValue(null))));
+						if (!f.IsLiteral && !f.IsInitOnly) initial.Add(new KeyValuePair<FieldInfo, object>(f, Copy(f.GetValue(null))));
 				return;
 			}
 			foreach (KeyValuePair<FieldInfo, object> p in initial) p.Key.SetValue(null, Copy(p.Value));

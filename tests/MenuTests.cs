@@ -1,0 +1,49 @@
+using UnityEngine;
+using Xunit;
+
+public class MenuTests
+{
+	[Fact]
+	public void J1_SplashLoadsTheMusicAndGoesToTitleWithItsSong()
+	{
+		using (Session s = new Session())
+		{
+			Assert.Equal("Splash", s.Scene);
+			s.Do("wait 6");
+			Assert.Equal("Title", s.Scene);
+			Assert.True(BGM.StreamingAssetsLoaded);
+			AudioSource music = GameObject.FindWithTag("bgm").GetComponent<AudioSource>();
+			Assert.True(music.isPlaying);
+			Assert.Equal("Title", music.clip.name);
+		}
+	}
+
+	[Fact]
+	public void J2_VerticalMovesTheTitleSelectionAndConfirmActs()
+	{
+		using (Session s = new Session())
+		{
+			s.Do("wait 6");
+			Assert.Contains("New Game (0, -0.38) sprite=New Game selected", s.Screen());
+			Assert.DoesNotContain("Continue", s.Screen());
+			s.Do("press Vertical 1", "wait 0.3");
+			Assert.Contains("sprite=Exit selected", s.Screen());
+			s.Do("press Jump/Confirm", "frames 2");
+			Assert.True(Engine.QuitRequested);
+		}
+	}
+
+	[Fact]
+	public void J6_CreditsShowTheSecondPageThenReturnToTitle()
+	{
+		using (Session s = new Session())
+		{
+			s.Do("wait 6", "press Vertical -1", "wait 0.3", "press Vertical -1", "wait 0.3", "press Jump/Confirm", "wait 1");
+			Assert.Equal("Credits", s.Scene);
+			s.Do("key Space", "wait 1");
+			Assert.Contains("SOUNDS", s.Screen());
+			s.Do("key Space", "wait 1");
+			Assert.Equal("Title", s.Scene);
+		}
+	}
+}
