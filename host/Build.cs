@@ -63,7 +63,10 @@ namespace Host
 			return table;
 		}
 
-		/// <summary>The cameras, the scene's fade and wipe, and the objects that persist (LevelManager, BGM, StaticCoroutine).</summary>
+		/// <summary>
+		/// The cameras, the scene's fade and wipe, StaticCoroutine, and the objects that persist from the
+		/// first scene that holds them (LevelManager and BGM: the splash holds neither).
+		/// </summary>
 		public static GameObject Common(bool levelManager = true, bool enterPlace = true)
 		{
 			GameObject main = Obj("Main Camera", tag: "MainCamera");
@@ -84,15 +87,18 @@ namespace Host
 			});
 			GameObject routines = Obj("StaticCoroutine");
 			Add<StaticCoroutine>(routines);
-			if (levelManager) Add<LevelManager>(Obj("LevelManager"));
-			GameObject bgm = Obj("BGM", tag: "bgm");
-			Add<AudioSource>(bgm);
-			Add<BGM>(bgm, b =>
+			if (levelManager)
 			{
-				b.Volume = 1f;
-				b.Title_Volume = b.Overworld_Volume = b.Boss_Volume = b.Intro_Volume = b.Cellars_Volume = b.Castle_Volume = 0.8f;
-				b.Garden_Volume = b.Forge_Volume = b.Forge_Lava_Volume = b.Palace_Volume = b.Curse_Volume = 0.8f;
-			});
+				Add<LevelManager>(Obj("LevelManager"));
+				GameObject bgm = Obj("BGM", tag: "bgm");
+				Add<AudioSource>(bgm);
+				Add<BGM>(bgm, b =>
+				{
+					b.Volume = 1f;
+					b.Title_Volume = b.Overworld_Volume = b.Boss_Volume = b.Intro_Volume = b.Cellars_Volume = b.Castle_Volume = 0.8f;
+					b.Garden_Volume = b.Forge_Volume = b.Forge_Lava_Volume = b.Palace_Volume = b.Curse_Volume = 0.8f;
+				});
+			}
 			GameObject steam = Obj("SteamAchievements");
 			Add<SteamAchievements>(steam);
 			GameObject cursor = Obj("Cursor");

@@ -46,4 +46,32 @@ public class MenuTests
 			Assert.Equal("Title", s.Scene);
 		}
 	}
+
+	[Fact]
+	public void J3_OptionsWriteVolumesAndWindowSizeAndRefreshTheScreen()
+	{
+		using (Session s = new Session())
+		{
+			s.Do("wait 6", "press Vertical -1", "wait 0.3", "press Jump/Confirm", "wait 1");
+			for (int i = 0; i < 3; i++) s.Do("press Vertical -1", "wait 0.3");
+			s.Do("press Horizontal -1", "wait 0.1", "press Horizontal -1", "wait 0.3");
+			Assert.Equal(0.9f, PlayerPrefs.GetFloat("MusicVolume"), 3);
+			Assert.Equal(0.9f * 0.8f, GameObject.FindWithTag("bgm").GetComponent<AudioSource>().volume, 3);
+			for (int i = 0; i < 2; i++) s.Do("press Vertical 1", "wait 0.3");
+			s.Do("press Horizontal 1", "wait 0.3", "press Vertical -1", "wait 0.3", "press Jump/Confirm", "wait 2");
+			Assert.Equal(1, PlayerPrefs.GetInt("Option_WindowSize"));
+			Assert.Equal(1280, UnityEngine.Screen.width);
+			Assert.Equal(CamerasInit.UnitsPerPixel_Medium, CamerasInit.UnitsPerPixel);
+		}
+	}
+
+	[Fact]
+	public void J32_TitleShowsTheVersionAndTheSteamUser()
+	{
+		using (Session s = new Session())
+		{
+			s.Do("wait 6");
+			Assert.Matches("Version \\(.*\\) text=\"1\\.0\\.2\\.\\d{4}\\\\nSteam User: " + System.Environment.UserName + "\"", s.Screen());
+		}
+	}
 }
