@@ -39,7 +39,7 @@ namespace Host
 				case "key": Input.Key((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true)); Engine.Frames(2); return "";
 				case "type": Input.Type(line.Trim().Substring(4).TrimStart()); Engine.Frame(); return "";
 				case "mouse": Input.MoveMouse(Num(w[1]), Num(w[2])); Engine.Frame(); return "";
-				case "click": Input.Click(Num(w[1]), Num(w[2])); Engine.Frames(2); return "";
+				case "click": Input.MoveMouse(Num(w[1]), Num(w[2])); Engine.Frames(2); Input.Click(Num(w[1]), Num(w[2])); Engine.Frames(2); return "";
 				case "screen": return Screen();
 				case "prefs": return string.Join("\n", PlayerPrefs.All().Select(p => p.Key + " = " + Convert.ToString(p.Value, CultureInfo.InvariantCulture)));
 				case "quit": return null;
@@ -58,10 +58,20 @@ namespace Host
 				Vector3 scale = c.transform.lossyScale;
 				if (scale.x == 0f || scale.y == 0f) continue;
 				Vector3 p = c.transform.position;
-				sb.Append("\n").Append(c.gameObject.name).Append(string.Format(CultureInfo.InvariantCulture, " ({0:0.##}, {1:0.##})", p.x, p.y)).Append(shown);
+				sb.Append("\n").Append(c.gameObject.name).Append(string.Format(CultureInfo.InvariantCulture, " ({0:0.##}, {1:0.##})", p.x, p.y)).Append(shown).Append(Clickable(c.gameObject));
 			}
 			foreach (string s in Engine.GuiText) sb.Append("\ngui: ").Append(s);
 			return sb.ToString();
+		}
+
+		/// <summary>Where to click an object that takes the mouse: its screen pixel through the camera that renders it.</summary>
+		static string Clickable(GameObject go)
+		{
+			if (go.GetComponent<Collider2D>() == null) return "";
+			Camera cam = Camera.allCameras.OrderByDescending(c => c.depth).FirstOrDefault(c => (c.cullingMask & (1 << go.layer)) != 0);
+			if (cam == null) return "";
+			Vector3 px = cam.WorldToScreenPoint(go.transform.position);
+			return string.Format(CultureInfo.InvariantCulture, " click={0:0} {1:0}", px.x, px.y);
 		}
 
 		static string ColorText(Color c) { return c == Color.white ? "" : string.Format(CultureInfo.InvariantCulture, " color=({0:0.##}, {1:0.##}, {2:0.##}, {3:0.##})", c.r, c.g, c.b, c.a); }

@@ -74,4 +74,26 @@ public class MenuTests
 			Assert.Matches("Version \\(.*\\) text=\"1\\.0\\.2\\.\\d{4}\\\\nSteam User: " + System.Environment.UserName + "\"", s.Screen());
 		}
 	}
+
+	[Fact]
+	public void AClickOnATitleItemRunsItsAction()
+	{
+		using (Session s = new Session())
+		{
+			s.Do("wait 6", "click 479 95", "wait 1");
+			Assert.Equal("Credits", s.Scene);
+		}
+	}
+
+	[Fact]
+	public void TheFirstLevelManagerSurvivesSceneLoadsAndLoadsTheDescriptionsOnce()
+	{
+		using (Session s = new Session())
+		{
+			s.Do("wait 6", "click 479 95", "wait 1");
+			Assert.Single(Object.FindObjectsOfType<LevelManager>());
+			Assert.Equal(15, LevelManager.ItemInfoData.Count);
+			Assert.Equal(16, LevelManager.HatInfoData.Count);
+		}
+	}
 }
