@@ -67,7 +67,7 @@ namespace Host
 		/// <summary>Where to click an object that takes the mouse: its screen pixel through the camera that renders it.</summary>
 		static string Clickable(GameObject go)
 		{
-			if (go.GetComponent<Collider2D>() == null) return "";
+			if (go.GetComponent<Collider2D>() == null && go.GetComponent<BoxCollider>() == null) return "";
 			Camera cam = Camera.allCameras.OrderByDescending(c => c.depth).FirstOrDefault(c => (c.cullingMask & (1 << go.layer)) != 0);
 			if (cam == null) return "";
 			Vector3 px = cam.WorldToScreenPoint(go.transform.position);

@@ -173,7 +173,7 @@ namespace Host
 		{
 			GameObject t = Obj("Trap", tag: "trap");
 			Show(t, "trap_arrow");
-			Add<Collider>(t);
+			Add<BoxCollider>(t, c => c.size = new Vector3(0.16f, 0.16f, 0.16f));
 			Animator(t).State("idle", 0.1f, null, true).State("load_curse", 0.3f, null, true).State("unload_curse", 0.3f, "idle");
 			GameObject platform = Obj("Platform", t, tag: "platform", layer: Blocks);
 			Box(platform, 0.16f, 0.16f);

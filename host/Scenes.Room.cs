@@ -50,6 +50,7 @@ namespace Host
 				g.PauseButton_05 = KeyCode.Minus; g.PauseButton_025 = KeyCode.Period; g.PauseButton_01 = KeyCode.Comma;
 			});
 			Add<GUITraps>(setup, g => g.enabled = false);
+			DevTools.Room(setup);
 
 			EquipSlot item = Hud.Equip(true, -1.3f, 0.85f);
 			Hud.Equip(false, -1.1f, 0.85f);

@@ -68,6 +68,7 @@ namespace Host
 			Hud.BackpackButton(0.95f, 0.85f);
 			Hud.Loot(-0.9f, 0.85f);
 			Tips();
+			DevTools.Console();
 		}
 
 		static Sprite[] TileArts(Tilesets set, string part, int count) { return Arts(set.ToString().ToLower() + "_" + part, count); }

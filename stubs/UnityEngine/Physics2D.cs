@@ -37,6 +37,19 @@ namespace UnityEngine
 		public bool enabled { get; set; } = true;
 	}
 
+	/// <summary>A 3D box; only mouse messages use it (seen along the camera's view).</summary>
+	public class BoxCollider : Collider
+	{
+		public Vector3 center { get; set; }
+		public Vector3 size { get; set; } = Vector3.one;
+
+		internal bool Contains(Vector2 p)
+		{
+			Vector3 c = transform.TransformPoint(center), s = transform.lossyScale;
+			return Math.Abs(p.x - c.x) <= Math.Abs(size.x * s.x) / 2f && Math.Abs(p.y - c.y) <= Math.Abs(size.y * s.y) / 2f;
+		}
+	}
+
 	public class Collider2D : Behaviour
 	{
 		public bool isTrigger;
@@ -140,9 +153,9 @@ namespace UnityEngine
 		const float Touch = 0.002f;
 		static readonly HashSet<Tuple<Collider2D, Collider2D>> ignored = new HashSet<Tuple<Collider2D, Collider2D>>();
 		static HashSet<Tuple<Collider2D, Collider2D>> contacts = new HashSet<Tuple<Collider2D, Collider2D>>();
-		static GameObject mouseDownOn;
+		static readonly GameObject[] mouseDownOn = new GameObject[2];
 
-		internal static void Reset() { ignored.Clear(); contacts.Clear(); mouseDownOn = null; }
+		internal static void Reset() { ignored.Clear(); contacts.Clear(); mouseDownOn[0] = mouseDownOn[1] = null; }
 
 		static List<Collider2D> All() { return Object.FindObjectsOfType<Collider2D>().Where(c => c.enabled).ToList(); }
 
@@ -340,17 +353,34 @@ namespace UnityEngine
 			return null;
 		}
 
+		static GameObject BoxUnderMouse(Vector3 screen)
+		{
+			foreach (Camera cam in Camera.allCameras.OrderByDescending(c => c.depth))
+			{
+				Vector2 world = cam.ScreenToWorldPoint(screen);
+				BoxCollider hit = Object.FindObjectsOfType<BoxCollider>().FirstOrDefault(b => b.enabled && b.gameObject.layer != 2 && (cam.cullingMask & (1 << b.gameObject.layer)) != 0 && b.Contains(world));
+				if (hit != null) return hit.gameObject;
+			}
+			return null;
+		}
+
+		/// <summary>As Unity: the 3D hit and the 2D hit under the mouse each get the messages.</summary>
 		internal static void MouseMessages()
 		{
 			Collider2D over = UnderMouse(Input.mousePosition);
-			GameObject go = over == null ? null : over.gameObject;
+			MouseMessages(0, BoxUnderMouse(Input.mousePosition));
+			MouseMessages(1, over == null ? null : over.gameObject);
+		}
+
+		static void MouseMessages(int i, GameObject go)
+		{
 			if (go != null) Engine.Send(go, "OnMouseOver", null);
-			if (Input.GetMouseButtonDown(0) && go != null) { mouseDownOn = go; Engine.Send(go, "OnMouseDown", null); }
-			else if (Input.GetMouseButton(0) && mouseDownOn != null && !mouseDownOn.destroyed) Engine.Send(mouseDownOn, "OnMouseDrag", null);
-			if (Input.MouseReleasedThisFrame(0) && mouseDownOn != null)
+			if (Input.GetMouseButtonDown(0) && go != null) { mouseDownOn[i] = go; Engine.Send(go, "OnMouseDown", null); }
+			else if (Input.GetMouseButton(0) && mouseDownOn[i] != null && !mouseDownOn[i].destroyed) Engine.Send(mouseDownOn[i], "OnMouseDrag", null);
+			if (Input.MouseReleasedThisFrame(0) && mouseDownOn[i] != null)
 			{
-				if (!mouseDownOn.destroyed) Engine.Send(mouseDownOn, "OnMouseUp", null);
-				mouseDownOn = null;
+				if (!mouseDownOn[i].destroyed) Engine.Send(mouseDownOn[i], "OnMouseUp", null);
+				mouseDownOn[i] = null;
 			}
 		}
 	}

@@ -165,24 +165,26 @@ namespace UnityEngine
 		public static void FocusControl(string name) { focused = name ?? ""; }
 		public static string GetNameOfFocusedControl() { return focused; }
 
-		static string Edit(string text, int maxLength)
+		static string Edit(Rect position, string text, int maxLength)
 		{
 			string name = nextName;
 			nextName = null;
-			if (name != null && Clicked(new Rect(0, 0, Screen.width, Screen.height))) focused = name;
+			if (name != null && Clicked(position)) focused = name;
 			if (Event.current.type == EventType.Layout && Input.typed.Length > 0 && (name == null || name == focused))
 			{
 				text = (text ?? "") + Input.typed;
 				Input.typed = "";
 				if (text.Length > maxLength) text = text.Substring(0, maxLength);
+				TextEditor te = (TextEditor)GUIUtility.GetStateObject(typeof(TextEditor), GUIUtility.keyboardControl);
+				te.cursorIndex = te.selectIndex = text.Length;
 			}
 			if (repaint) Engine.GuiText.Add(text);
 			return text;
 		}
 
-		public static string TextField(Rect position, string text, int maxLength, GUIStyle style) { return Edit(text, maxLength); }
-		public static string TextField(Rect position, string text, int maxLength) { return Edit(text, maxLength); }
-		public static string TextArea(Rect position, string text, int maxLength) { return Edit(text, maxLength); }
+		public static string TextField(Rect position, string text, int maxLength, GUIStyle style) { return Edit(position, text, maxLength); }
+		public static string TextField(Rect position, string text, int maxLength) { return Edit(position, text, maxLength); }
+		public static string TextArea(Rect position, string text, int maxLength) { return Edit(position, text, maxLength); }
 		public static bool Toggle(Rect position, bool value, string text)
 		{
 			if (repaint) Engine.GuiText.Add((value ? "[x] " : "[ ] ") + text);
