@@ -1,6 +1,6 @@
 // Developer furniture the world and room scenes hold: the developer console (opens only when the
 // program's first argument is -dev), the pattern editor's buttons that GUISetup places beside the
-// traps, and the debug readouts MainSetup shows in developer mode.
+// traps, the debug readouts MainSetup shows in developer mode, the map's edge menus, the hat's sparks.
 using UnityEngine;
 using static Host.Build;
 
@@ -38,6 +38,38 @@ namespace Host
 			Add<FontScaleFix>(fps);
 			Add<Debugger>(debug);
 			Add<FontScaleFix>(debug);
+		}
+
+		/// <summary>
+		/// The map's top menu frames (MenuTop: tags menu_loot at the left and menu_inventory at the right,
+		/// which the hide-UI key looks up) and the controls legend (MenuBottom), placed by units per pixel.
+		/// </summary>
+		public static void Layout()
+		{
+			Top("Loot Menu Top", "menu_loot", true);
+			Top("Inventory Menu Top", "menu_inventory", false);
+			GameObject legend = Obj("Map Controls", layer: UILayer);
+			Show(legend, "map_controls").sprite.rect = new Rect(0, 0, 80, 20);
+			Add<MenuBottom>(legend);
+		}
+
+		static void Top(string name, string tag, bool left)
+		{
+			GameObject top = Obj(name, tag: tag, layer: UILayer);
+			GameObject c = Obj("Container", top);
+			Show(c, name.Replace(' ', '_').ToLower()).sprite.rect = new Rect(0, 0, 60, 30);
+			Animator(c).State("start", 0.3f, "hold").State("hold", 0.1f, null, true);
+			Add<MenuTop>(top, m => m.isLeft = left);
+		}
+
+		/// <summary>The hat's sparks (an asset when built inside a prefab): a short clip that removes itself.</summary>
+		public static Transform Sparks()
+		{
+			GameObject s = Obj("Sparks");
+			Show(s, "sparks");
+			Animator(s).State("sparks", 0.4f, null, true, Ev(0.4f, "OnAnimEnd"));
+			Add<RewardMagicSpark>(s);
+			return s.transform;
 		}
 
 		/// <summary>A hidden clickable button (a 3D box, so it takes the mouse without touching 2D physics).</summary>

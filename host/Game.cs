@@ -1,5 +1,5 @@
 // The host's game session: registers the scenes and prefabs, starts in Splash, and carries out the
-// typed commands (wait, frames, axis, press, key, type, mouse, click, screen, prefs, quit).
+// typed commands (wait, frames, axis, press, key, type, mouse, click, drag, screen, prefs, quit).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -40,6 +40,7 @@ namespace Host
 				case "type": Input.Type(line.Trim().Substring(4).TrimStart()); Engine.Frame(); return "";
 				case "mouse": Input.MoveMouse(Num(w[1]), Num(w[2])); Engine.Frame(); return "";
 				case "click": Input.MoveMouse(Num(w[1]), Num(w[2])); Engine.Frames(2); Input.Click(Num(w[1]), Num(w[2])); Engine.Frames(2); return "";
+				case "drag": Input.Hold(Num(w[1]), Num(w[2])); Engine.Frames(2); Input.MoveMouse(Num(w[3]), Num(w[4])); Engine.Frames(2); Input.Release(); Engine.Frames(2); return "";
 				case "screen": return Screen();
 				case "prefs": return string.Join("\n", PlayerPrefs.All().Select(p => p.Key + " = " + Convert.ToString(p.Value, CultureInfo.InvariantCulture)));
 				case "quit": return null;

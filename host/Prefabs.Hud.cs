@@ -42,7 +42,7 @@ namespace Host
 			Add<InventorySlot>(slot, s =>
 			{
 				s.EquipIcon = icon; s.Position_00 = p0; s.Position_01 = p1;
-				s.FontSprites = Font("slot_font"); s.ItemSprites = Arts("item", 15); s.HatSprites = Arts("hat", 17);
+				s.FontSprites = Font("slot_font"); s.ItemSprites = Arts("item", 16); s.HatSprites = Arts("hat", 17);
 				s.BonusSprites = Arts("bonus", 2); s.HatPositionFixes = new Vector2[17];
 			});
 			return slot;
@@ -60,7 +60,7 @@ namespace Host
 			GameObject pad = Obj("Button", go, 0f, -0.1f);
 			Show(pad, "button_key");
 			GameObject p0 = Obj("Position_00", go, 0.05f, -0.05f), p1 = Obj("Position_01", go, 0.02f, -0.05f);
-			Show(p0, "digit"); Show(p1, "digit");
+			Show(p0, item ? "digit" : null); Show(p1, item ? "digit" : null);
 			return Add<EquipSlot>(go, s =>
 			{
 				s.ItemType = item; s.Activable = item; s.SlotPrefab = Slot(); s.Thumbnail = t; s.JoypadButton = pad;
@@ -78,6 +78,7 @@ namespace Host
 			GameObject pack = Obj("Pack", inv);
 			Show(pack, "backpack");
 			Add<InventoryPack>(pack);
+			Box(pack, 0.8f, 0.06f, true).offset = new Vector2(0f, 0.38f);
 			GameObject area = Obj("SlotsArea", pack);
 			Show(area, "slots_area");
 			Box(area, 0.75f, 0.45f, true);
@@ -89,24 +90,25 @@ namespace Host
 				GameObject tab = Obj(n, pack, -0.3f + 0.2f * i, 0.3f);
 				Show(tab, n + "_off");
 				Box(tab, 0.18f, 0.06f, true);
-				return Add<InventoryTab>(tab, t => { t.SpriteOn = Art(n + "_on"); t.SpriteOff = Art(n + "_off"); });
+				return Add<InventoryTab>(tab, t => { t.SpriteOn = Art(n + "_on"); t.SpriteOff = tab.GetComponent<SpriteRenderer>().sprite; });
 			}).ToArray();
 			GameObject dialog = Obj("Dialog", pack);
-			Show(dialog, "dialog");
+			Show(Obj("Container", dialog), "dialog");
 			OpenClose(dialog);
-			GameObject[] buttons = new[] { "EquipButton", "RemButton", "DropButton" }.Select((n, i) =>
+			GameObject[] buttons = new[] { "EquipButton", "RemButton", "InfoButton", "MoveButton", "DropButton" }.Select((n, i) =>
 			{
-				GameObject b = Obj(n, dialog, 0f, 0.045f - 0.045f * i);
+				int v = i < 2 ? 0 : i - 1;
+				GameObject b = Obj(n, dialog, 0f, 0.045f - 0.11f * v);
 				Show(b, n);
-				Box(b, 0.2f, 0.04f, true);
-				Add<InventoryDialogButton>(b, d => d.SelectionValue = i);
+				Box(b, 0.2f, 0.1f, true);
+				Add<InventoryDialogButton>(b, d => d.SelectionValue = v);
 				return b;
 			}).ToArray();
 			GameObject arrow = Obj("Arrow", dialog, -0.1f, 0.045f);
 			Show(arrow, "dialog_arrow");
 			InventoryDialog dlg = Add<InventoryDialog>(dialog, d =>
 			{
-				d.EquipButton = buttons[0]; d.RemButton = buttons[1]; d.DropButton = buttons[2]; d.Arrow = arrow;
+				d.EquipButton = buttons[0]; d.RemButton = buttons[1]; d.DropButton = buttons[4]; d.Arrow = arrow;
 				d.DefaultSprite = Art("dialog"); d.ShortSprite = Art("dialog_short"); d.curse_potion_sound = Sound("curse_potion");
 			});
 			GameObject info = Obj("InfoPanel", pack);
@@ -134,6 +136,7 @@ namespace Host
 		{
 			GameObject b = Obj("BackPack Button", x: x, y: y, tag: "backpack_icon", layer: UILayer);
 			Show(b, "backpack_icon");
+			Box(b, 0.16f, 0.16f, true);
 			Animator(b).State("idle", 0.1f, null, true).State("pulse", 0.3f, "idle");
 			GameObject help = Obj("ControlHelp", b, 0f, -0.1f);
 			Show(help, "control_help_0");
@@ -160,7 +163,8 @@ namespace Host
 			Show(fill, "curse_fill"); Show(start, "curse_fill_start"); Show(end, "curse_fill_end");
 			GameObject message = Obj("CursedMessage", bar);
 			Show(message, "cursed_message");
-			Add<CurseController>(bar, c => { c.Fill = fill; c.FillStart = start; c.FillEnd = end; c.CursedMessage = message; c.curse_sound = Sound("curse"); });
+			CurseParts.Message(message);
+			Add<CurseController>(bar, c => { c.Fill = fill; c.FillStart = start; c.FillEnd = end; c.CursedMessage = message; c.curse_sound = Sound("curse"); c.CurseEffect = CurseParts.Effect(); });
 			return Add<LootMenu>(loot, l => { l.Keys = counters[0]; l.Coins = counters[1]; l.Gems = counters[2]; l.CurseBar = bar; l.FillLootButton = KeyCode.F7; });
 		}
 

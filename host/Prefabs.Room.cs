@@ -17,7 +17,7 @@ namespace Host
 		static readonly string[] Emitters = { "Blood Spray", "Blood Splash", "Gibs", "Coal Embers", "Glint Sparks", "Gem Glittering", "Leaves",
 			"Maple Leaves", "Burning Mini Smoke", "Burning Flames", "Burning Smoke", "Juice Splash", "FruitGibs Normal", "FruitGibs Seeds90",
 			"FruitGibs Seeds45", "FruitGibs Heavy", "Damaging Flames", "Lava Particles", "Slime Splash", "Water Splash", "Herbicide Gas",
-			"Power Drink", "Swift Drink", "Splat Remove" };
+			"Power Drink", "Swift Drink", "Splat Remove", "Mega Dust", "Side Dust", "Rock Debris", "Fireball Flames" };
 
 		public static void Register()
 		{
@@ -28,7 +28,7 @@ namespace Host
 			Engine.Prefabs["Prefabs/Area"] = Area;
 			Engine.Prefabs["Prefabs/Trap"] = Trap;
 			Engine.Prefabs["Prefabs/Bullet"] = Bullet;
-			Engine.Prefabs["Prefabs/Shop"] = () => { GameObject s = Obj("Shop", tag: "shop"); Show(s, "shop_counter"); return s; };
+			ItemPrefabs.Register();
 			Engine.Prefabs["Prefabs/SmokePuff"] = SmokePuff;
 			Engine.Prefabs["Prefabs/ActionCounter"] = ActionCounter;
 			Engine.Prefabs["Prefabs/CoalPile"] = CoalPile;
@@ -94,10 +94,12 @@ namespace Host
 			Add<BraveLordEffects>(hero, e =>
 			{
 				e.spark_sound = Sound("spark"); e.magic_shield_sound = Sound("magic_shield"); e.magic_shield_hit = Sound("magic_shield_hit");
+				e.Sparks_Effect = DevTools.Sparks();
 				e.SlimeSplashEmitter = Asset("Prefabs/Emitters/Slime Splash"); e.WaterSplashEmitter = Asset("Prefabs/Emitters/Water Splash");
 				e.BurningFlamesEmitter = Asset("Prefabs/Emitters/Burning Flames"); e.BurningSmokeEmitter = Asset("Prefabs/Emitters/Burning Smoke");
 				e.HerbicideGasEmitter = Asset("Prefabs/Emitters/Herbicide Gas"); e.PowerDrinkEmitter = Asset("Prefabs/Emitters/Power Drink"); e.SwiftDrinkEmitter = Asset("Prefabs/Emitters/Swift Drink");
 			});
+			ItemPrefabs.Hero(hero);
 			return hero;
 		}
 
@@ -207,24 +209,24 @@ namespace Host
 
 		/// <summary>
 		/// The visible part of a shot (tag bullet, or reward for key, coin and gem) with its hit box child.
-		/// Arrows break and bounce away; pick-ups fall, rest on a block and are taken on touch.
+		/// Arrows break and bounce away; pick-ups and heavy fruit fall and rest on a block (pick-ups are taken on touch).
 		/// </summary>
 		static GameObject Internal(BulletTypes type)
 		{
-			bool reward = type == BulletTypes.LevelKey || type == BulletTypes.Coin || type == BulletTypes.Gem;
+			bool reward = type == BulletTypes.LevelKey || type == BulletTypes.Coin || type == BulletTypes.Gem, rests = reward || type == BulletTypes.FruitHeavy;
 			float speed = type == BulletTypes.ArrowSlow ? 60f : type == BulletTypes.ArrowFast ? 150f : reward ? 50f : 100f;
 			GameObject b = Obj(type.ToString(), tag: reward ? "reward" : "bullet");
 			Show(b, type.ToString().ToLower());
 			Animator(b).State("load", 0.3f, null, true).State("moving", 0.2f, null, true).State("go", 0.2f, null, true)
 				.State("break", 0.3f, "broken", false, Ev(0f, "OnStartBreak"), Ev(0.3f, "OnEndBreak")).State("broken", 0.1f, null, true);
-			if (reward) Add<BoxCollider2D>(b, c => { c.size = new Vector2(0.08f, 0.08f); c.enabled = false; });
+			if (rests) Add<BoxCollider2D>(b, c => { c.size = new Vector2(0.08f, 0.08f); c.enabled = false; });
 			GameObject hit = Obj("HitBox", b);
-			Box(hit, reward ? 0.1f : 0.08f, reward ? 0.1f : 0.03f, true);
+			Box(hit, rests ? 0.1f : 0.08f, rests ? 0.1f : 0.03f, true);
 			Add<BulletCollision>(hit);
 			Add<BulletInternal>(b, i =>
 			{
-				i.BulletType = type; i.Speed = speed; i.ShootDelay = reward ? 0f : 0.3f; i.Breaks = !reward; i.BounceBreaks = !reward;
-				i.Rests = reward; i.GravityAffected = reward; i.load_sound = Sound("load"); i.shot_sound = Sound("shot"); i.hit_sound = Sound("hit");
+				i.BulletType = type; i.Speed = speed; i.ShootDelay = reward ? 0f : 0.3f; i.Breaks = !rests; i.BounceBreaks = !rests;
+				i.Rests = rests; i.GravityAffected = rests; i.load_sound = Sound("load"); i.shot_sound = Sound("shot"); i.hit_sound = Sound("hit");
 				i.custom_sound = Sound(reward ? "pickup" : "custom");
 			});
 			return b;

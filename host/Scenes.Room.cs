@@ -14,6 +14,8 @@ namespace Host
 		{
 			Scene("Generic_Room", GenericRoom);
 			RoomPrefabs.Register();
+			BossPrefabs.Register();
+			SirenPrefabs.Register(); LordGravePrefabs.Register();
 		}
 
 		static void GenericRoom()

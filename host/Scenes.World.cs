@@ -14,10 +14,11 @@ namespace Host
 			Scene("Start_Intro", StartIntro);
 			Scene("World_001", Overworld.World001);
 			Scene("World_002", Overworld.World002);
+			CurseParts.Register();
 		}
 	}
 
-	static class Overworld
+	static partial class Overworld
 	{
 		public static void World001()
 		{
@@ -45,6 +46,13 @@ namespace Host
 			Room("2_1", RoomTypes.Regular, Tilesets.Garden, -0.75f, 0f);
 			Room("2_2", RoomTypes.Regular, Tilesets.Garden, -0.25f, 0f);
 			Door("D_2_1", -0.5f, 0f, Tilesets.Garden);
+			Room("2_3", RoomTypes.Boss, Tilesets.Forge, 0.25f, 0f);
+			Room("2_4", RoomTypes.Boss, Tilesets.Castle, -0.25f, 0.5f);
+			Door("D_2_2", 0f, 0f, Tilesets.Garden);
+			Door("D_2_4", -0.25f, 0.25f, Tilesets.Garden);
+			Room("2_5", RoomTypes.Boss, Tilesets.Garden, -0.25f, -0.5f).AutoOpenDoors = new[] { Door("D_2_6", 0f, -0.5f, Tilesets.Palace, true) };
+			Room("2_6", RoomTypes.Boss, Tilesets.Palace, 0.25f, -0.5f);
+			Door("D_2_5", -0.25f, -0.25f, Tilesets.Garden);
 			Stair("S_2_1", -0.98f, 0f, Tilesets.Garden, true, "1_7", false);
 			Chibi(-0.75f, 0f);
 		}
@@ -57,6 +65,7 @@ namespace Host
 			Show(Obj("Map Background"), "map_background");
 			GameObject sign = Obj("LevelNumberSign", null, 0f, 0.85f, "level_number_sign");
 			Show(sign, null);
+			Add<SubPixelScaled>(sign);
 			Add<LevelNumberSign>(sign, s =>
 			{
 				s.RomanSprites = Enumerable.Range(1, 50).Select(i => Art("roman_" + i)).ToArray();
@@ -69,6 +78,7 @@ namespace Host
 			Hud.Loot(-0.9f, 0.85f);
 			Tips();
 			DevTools.Console();
+			DevTools.Layout();
 		}
 
 		static Sprite[] TileArts(Tilesets set, string part, int count) { return Arts(set.ToString().ToLower() + "_" + part, count); }
@@ -83,6 +93,7 @@ namespace Host
 			Show(room, null);
 			Box(room, 0.4f, 0.4f, true);
 			Animator(room).State("idle", 1f, null, true);
+			GameObject cursed = CurseParts.Room(room);
 			Show(Obj("Shop", room, 0f, 0.1f), "shop_sign");
 			GameObject rank = Obj("Rank", room, 0f, -0.12f);
 			GameObject[] badges = Badges(rank);
@@ -120,7 +131,7 @@ namespace Host
 				r.Lights = lights;
 				r.CustomLightColors = new Color[0];
 				r.BossRoom_Overlay = overlay;
-				r.CurseRoom_Eyes = new GameObject[0];
+				r.CurseRoom = cursed; r.CurseRoom_Eyes = CurseParts.Eyes(cursed);
 				r.test_room_sound = Sound("test_room");
 				r.curse_room_sound = Sound("curse_room");
 			});

@@ -286,7 +286,7 @@ public class BulletCollision : MonoBehaviour
 										// and 60 upward.
 										B_Rigid.AddForce(new Vector2((BraveLord.transform.position.x <= Bullet.CurrentBullet.transform.position.x) ? 25f : -25f, 60));
 										LevelManager.PlaySoundAt(Bullet.CurrentBullet.custom_sound, Bullet.transform.position,Random.Range(1.2f,1.5f), 1, 1);
-										BraveLord.Shake(10f, 0.4f);
+										BraveLord.Shake(10f, 0.4f, true);
 									}
 								}
 						}

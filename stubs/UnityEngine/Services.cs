@@ -17,14 +17,14 @@ namespace UnityEngine
 		static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 		static readonly HashSet<string> pressedAxes = new HashSet<string>();
 		static readonly HashSet<KeyCode> down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>(), releaseNext = new HashSet<KeyCode>();
-		static readonly bool[] mouseHeld = new bool[3], mouseDown = new bool[3], mouseUp = new bool[3], mouseReleaseNext = new bool[3];
+		static readonly bool[] mouseHeld = new bool[3], mouseDown = new bool[3], mouseUp = new bool[3], mouseReleaseNext = new bool[3], mouseKept = new bool[3];
 		internal static string typed = "";
 		public static Vector3 mousePosition { get; private set; }
 
 		internal static void Reset()
 		{
 			axes.Clear(); pressedAxes.Clear(); down.Clear(); up.Clear(); releaseNext.Clear(); typed = "";
-			for (int i = 0; i < 3; i++) mouseHeld[i] = mouseDown[i] = mouseUp[i] = mouseReleaseNext[i] = false;
+			for (int i = 0; i < 3; i++) mouseHeld[i] = mouseDown[i] = mouseUp[i] = mouseReleaseNext[i] = mouseKept[i] = false;
 			mousePosition = Vector3.zero;
 		}
 
@@ -63,6 +63,11 @@ namespace UnityEngine
 			mouseHeld[button] = mouseDown[button] = true;
 		}
 
+		/// <summary>Mouse button pressed this frame and held (a drag) until Release.</summary>
+		public static void Hold(float x, float y, int button = 0) { Click(x, y, button); mouseKept[button] = true; }
+
+		public static void Release(int button = 0) { mouseKept[button] = mouseHeld[button] = false; mouseUp[button] = true; }
+
 		internal static IEnumerable<Event> GuiEvents()
 		{
 			Vector2 gm = new Vector2(mousePosition.x, Screen.height - mousePosition.y);
@@ -85,7 +90,7 @@ namespace UnityEngine
 			for (int i = 0; i < 3; i++)
 			{
 				mouseUp[i] = mouseReleaseNext[i];
-				mouseReleaseNext[i] = mouseDown[i];
+				mouseReleaseNext[i] = mouseDown[i] && !mouseKept[i];
 				if (mouseReleaseNext[i]) mouseHeld[i] = false;
 				mouseDown[i] = false;
 			}
@@ -262,6 +267,8 @@ namespace UnityEngine
 		/// <summary>Folder of the text assets: Resources beside the build.</summary>
 		public static string Root = Path.Combine(AppContext.BaseDirectory, "Resources");
 		static readonly Dictionary<string, Object> placeholders = new Dictionary<string, Object>();
+		/// <summary>Assets that are neither text nor prefab (materials), by path, as the host declares them.</summary>
+		public static readonly Dictionary<string, Object> Assets = new Dictionary<string, Object>();
 
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
 
@@ -280,6 +287,8 @@ namespace UnityEngine
 					string file = Path.Combine(Root, path + ext);
 					if (File.Exists(file)) return new TextAsset(File.ReadAllText(file)) { name = Path.GetFileName(path) };
 				}
+			Object a;
+			if (Assets.TryGetValue(path, out a) && systemTypeInstance.IsInstanceOfType(a)) return a;
 			if (systemTypeInstance == typeof(Object) || systemTypeInstance == typeof(TextAsset)) return null;
 			Object o;
 			string key = systemTypeInstance.Name + ":" + path;

@@ -1,0 +1,106 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class BossTests
+{
+	/// <summary>A saved game continued from Title onto the boss room at (x, y), entered through its boss menu, the opening skipped.</summary>
+	static Session Enter(int world, float x, float y)
+	{
+		Session s = new Session("Title", _ =>
+		{
+			UnityEngine.Random.InitState(3);
+			PlayerPrefs.SetFloat("ChibiPositionX", x);
+			PlayerPrefs.SetFloat("ChibiPositionY", y);
+			PlayerPrefs.SetInt("CurrentWorld", world);
+			PlayerPrefs.SetInt("TipsRead", 1);
+			PlayerPrefs.Save();
+		});
+		s.Do("wait 1", "press Jump/Confirm", "wait 2", "press Jump/Confirm", "frames 2", "press Jump/Confirm", "wait 2");
+		Assert.Equal("Generic_Room", s.Scene);
+		Assert.Equal(RoomTypes.Boss, LevelManager.CurrentRoomType);
+		s.Do("press Cancel", "wait 0.5");
+		return s;
+	}
+
+	static GameObject Hero { get { return GameObject.FindWithTag("Player"); } }
+
+	/// <summary>
+	/// Plays for up to the given time (or until done), reading on through dialogues; each step the
+	/// player picks where to stand (null: stay) and walks there. Returns everything the screen showed.
+	/// </summary>
+	static string Fight(Session s, float seconds, Func<float, float?> where, Func<bool> done = null)
+	{
+		System.Text.StringBuilder seen = new System.Text.StringBuilder();
+		for (int f = 0; f < seconds / 0.04f && (done == null || !done()); f++)
+		{
+			string screen = s.Screen();
+			seen.Append(screen);
+			if (screen.Contains("DialogueArrow")) s.Do("press Jump/Confirm");
+			GameObject hero = Hero;
+			float? x = hero == null ? null : where(hero.transform.position.x);
+			float dx = x == null ? 0f : x.Value - hero.transform.position.x;
+			s.Do("axis Horizontal " + (Mathf.Abs(dx) < 0.02f ? 0f : Mathf.Sign(dx)), "frames 2");
+		}
+		s.Do("axis Horizontal 0");
+		return seen.ToString();
+	}
+
+	/// <summary>Picks up the rewards, reads the ending and is back on the map with the rank and the loot saved.</summary>
+	static void Leave(Session s, string world, string rank)
+	{
+		RoomTests.Collect(s, 12f);
+		Fight(s, 6f, x => null, () => s.Scene != "Generic_Room");
+		Assert.Equal(world, s.Scene);
+		Assert.Contains(rank, PlayerPrefs.GetString(world + "_Unlocked_Ranks"));
+		Assert.Equal(10, PlayerPrefs.GetInt("Coins"));
+		Assert.Equal(8, PlayerPrefs.GetInt("Gems"));
+	}
+
+	[Fact]
+	public void J23_TheArcherComesWithLordGraveDropsItsWeaponsHealsWhenTheHeroDiesAndBreaksUnderTheArrows()
+	{
+		using (Session s = Enter(1, 0.75f, -0.5f))
+		{
+			string seen = Fight(s, 10f, x => null, () => PlayerPrefs.GetInt("TotalDeaths") > 0);
+			Assert.Contains("Lord Grave(Clone)", seen);
+			Assert.Contains("Archer Body (", seen);
+			Assert.Contains("BossArcher_Weapon_Sword(Clone)", seen);
+			Assert.Contains("sprite=archer_body color=(0.65, 0.45", seen);
+			seen = Fight(s, 1.5f, x => null);
+			Assert.Contains("sprite=archer_body color=(0.65, 0.65, 0.65, 1)", seen);
+			float? away = null;
+			seen = Fight(s, 30f, x =>
+			{
+				BossArcherController archer = UnityEngine.Object.FindObjectOfType<BossArcherController>();
+				if (away == null && archer.LoadedWeapons.Any(w => w.activeSelf) && Mathf.Abs(archer.transform.position.x - x) < 0.08f) away = x + (x < 0f ? 0.35f : -0.35f);
+				else if (away != null && Mathf.Abs(away.Value - x) < 0.02f) away = null;
+				return away;
+			}, () => MainSetup.BossBeaten);
+			Assert.True(MainSetup.BossBeaten);
+			seen = Fight(s, 8f, x => null);
+			Assert.Contains("sprite=archer_broken_3", seen);
+			Leave(s, "World_001", "1_7_B_BOSS");
+		}
+	}
+
+	[Fact]
+	public void J24_TheFireChildIsPushedIntoTheFurnaceTrappedByThePlateAndBurnsOutAt100()
+	{
+		using (Session s = Enter(2, 0.25f, 0f))
+		{
+			Furnace furnace = UnityEngine.Object.FindObjectOfType<Furnace>();
+			string seen = Fight(s, 90f, x =>
+			{
+				BossFireChildController child = UnityEngine.Object.FindObjectOfType<BossFireChildController>();
+				bool inside = child != null && child.FireChildRenderer.enabled && !child.DoMove && Vector2.Distance(child.transform.position, furnace.transform.position) < 0.02f;
+				return inside ? 0.64f : 0.72f;
+			}, () => MainSetup.BossBeaten);
+			Assert.True(MainSetup.BossBeaten);
+			Assert.Equal(100, furnace.Temperature);
+			Fight(s, 9f, x => null);
+			Leave(s, "World_002", "2_3_B_BOSS");
+		}
+	}
+}

@@ -1,0 +1,136 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class BossTests2
+{
+	/// <summary>A saved game continued from Title onto a World_002 room at (x, y), entered through its boss menu.</summary>
+	static Session Enter(float x, float y, string ranks = "", int world = 2)
+	{
+		Session s = new Session("Title", _ =>
+		{
+			PlayerPrefs.SetFloat("ChibiPositionX", x);
+			PlayerPrefs.SetFloat("ChibiPositionY", y);
+			PlayerPrefs.SetInt("CurrentWorld", world);
+			PlayerPrefs.SetInt("TipsRead", 1);
+			PlayerPrefs.SetString("World_00" + world + "_Unlocked_Ranks", ranks);
+			PlayerPrefs.Save();
+		});
+		s.Do("wait 1", "press Jump/Confirm", "wait 2", "press Jump/Confirm", "frames 2", "press Jump/Confirm", "wait 1");
+		Assert.Equal("Generic_Room", s.Scene);
+		return s;
+	}
+
+	static GameObject Hero { get { return GameObject.FindWithTag("Player"); } }
+
+	static void Walk(Session s, float dx) { s.Do("axis Horizontal " + (Mathf.Abs(dx) < 0.02f ? 0f : Mathf.Sign(dx)), "frames 2"); }
+
+	static System.IO.StreamWriter log = new System.IO.StreamWriter("/tmp/boss2/test.log") { AutoFlush = true };
+
+	/// <summary>
+	/// Plays the Siren as a player would: keeps to the back of the pier while a piranha bites or leaps,
+	/// otherwise walks into the heavy fruit resting on the pier so it tumbles off into the Siren.
+	/// </summary>
+	static void FightSiren(Session s, float seconds, System.Func<bool> done)
+	{
+		for (int f = 0; f < seconds / 0.04f && !done(); f++)
+		{
+			GameObject hero = Hero;
+			if (hero == null) { Walk(s, 0f); continue; }
+			bool fish = GameObject.FindGameObjectsWithTag("piranha").Any(p => p.GetComponent<Piranha_Controller>().PiranhaBody.GetComponent<SpriteRenderer>().sprite.name.Contains("bite"))
+				|| GameObject.FindGameObjectsWithTag("broken_bullet").Any(p => p.name.StartsWith("Piranha"));
+			BulletController fruit = GameObject.FindGameObjectsWithTag("bullet").Where(b => b.name.StartsWith("FruitHeavy")).Select(b => b.transform.parent.GetComponent<BulletController>())
+				.FirstOrDefault(b => b.Stopped_RestingBullet && b.GetComponent<Rigidbody2D>().isKinematic);
+			float x = hero.transform.position.x;
+			if (f % 5 == 0) log.WriteLine($"{Time.time:0.00} hero {x:0.00},{hero.transform.position.y:0.00} fish {fish} fruit {(fruit == null ? "-" : fruit.transform.position.ToString())} fruits {string.Join(";", GameObject.FindGameObjectsWithTag("bullet").Select(b => b.name + b.transform.position))} pir {string.Join(";", GameObject.FindGameObjectsWithTag("piranha").Select(p => p.transform.position.ToString() + p.GetComponent<Piranha_Controller>().GoFish))} eggs {GameObject.FindGameObjectsWithTag("fish_egg").Length} hp {typeof(BossSirenController).GetField("Health", System.Reflection.BindingFlags.NonPublic|System.Reflection.BindingFlags.Instance).GetValue(Object.FindObjectOfType<BossSirenController>())}");
+			Walk(s, (fish ? -0.6f : fruit != null ? fruit.transform.position.x : -0.1f) - x);
+		}
+		s.Do("axis Horizontal 0");
+	}
+
+	static SpriteRenderer SirenBody { get { return Object.FindObjectOfType<BossSirenController>().Siren.GetComponent<SpriteRenderer>(); } }
+
+	[Fact]
+	public void J26_TheSirenLaysEggsTakesHeavyFruitHealsOnADeathAndIsBeaten()
+	{
+		using (Session s = Enter(-0.25f, -0.5f))
+		{
+			Assert.Contains("Siren (0.56, ", s.Screen());
+			s.Do("wait 1.5", "press Cancel");
+			FightSiren(s, 15f, () => SirenBody.color.g < 0.95f);
+			Assert.True(SirenBody.color.g < 0.95f);
+			for (int f = 0; f < 100 && Hero != null; f++) Walk(s, 1f);
+			s.Do("axis Horizontal 0", "wait 0.5");
+			Assert.Equal(1, PlayerPrefs.GetInt("TotalDeaths"));
+			Assert.True(SirenBody.color.g > 0.99f);
+			bool hatched = false, leapt = false;
+			FightSiren(s, 60f, () =>
+			{
+				hatched |= GameObject.FindGameObjectsWithTag("piranha").Length > 0;
+				leapt |= GameObject.FindGameObjectsWithTag("broken_bullet").Any(p => p.name.StartsWith("Piranha"));
+				return MainSetup.BossBeaten;
+			});
+			Assert.True(hatched && leapt);
+			Assert.True(MainSetup.BossBeaten);
+			Assert.Equal("2_5_B_BOSS", PlayerPrefs.GetString("World_002_Unlocked_Ranks"));
+			s.Do("wait 6");
+			Assert.Equal(18, GameObject.FindGameObjectsWithTag("reward").Length);
+			RoomTests.Collect(s, 8f);
+			RoomTests.Play(s, 3f);
+			Assert.Equal("World_002", s.Scene);
+			Assert.Equal(18, PlayerPrefs.GetInt("Coins") + PlayerPrefs.GetInt("Gems"));
+		}
+	}
+
+	[Fact]
+	public void J27_LordGraveGivesTheCurseInRoom1_4()
+	{
+		using (Session s = Enter(0.75f, 0f, world: 1))
+		{
+			string seen = RoomTests.Play(s, 2.5f);
+			Assert.Contains("A ghost? Who are you", seen);
+			Assert.Contains("Lord Grave (0.4, 0.2) sprite=lord_grave", seen);
+			seen = RoomTests.Play(s, 2f);
+			Assert.Equal(1, PlayerPrefs.GetInt("TheCurse"));
+			s.Do("wait 1");
+			Assert.DoesNotContain("Lord Grave (", s.Screen());
+		}
+	}
+
+	/// <summary>
+	/// Plays Lord Grave's vault as a player would: runs to and fro over both levers, stepping away from
+	/// the bows about to shoot and jumping the ghost blocks that charge along the floor.
+	/// </summary>
+	static void FightLordGrave(Session s, float seconds, System.Func<bool> done)
+	{
+		float dir = 1f;
+		for (int f = 0; f < seconds / 0.04f && !done(); f++)
+		{
+			GameObject hero = Hero;
+			if (hero == null) { Walk(s, 0f); continue; }
+			float x = hero.transform.position.x;
+			if (x > 0.36f) dir = -1f; else if (x < -0.36f) dir = 1f;
+			GameObject bow = GameObject.FindObjectsOfType<Transform>().Select(t => t.gameObject)
+				.FirstOrDefault(g => (g.name.StartsWith("SpookyBow") || g.name.StartsWith("Summon_Effect(") || g.name.StartsWith("SpookyArrow")) && Mathf.Abs(g.transform.position.x - x - dir * 0.04f) < 0.1f);
+			if (bow != null) dir = Mathf.Sign(x - bow.transform.position.x);
+			bool charge = GameObject.FindObjectsOfType<SpookyMascarinoController>().Any(m => m.transform.position.y < -0.3f && Mathf.Abs(m.transform.position.x) > 0.67f);
+			if (f % 5 == 0) log.WriteLine($"{Time.time:0.00} hero {x:0.00},{hero.transform.position.y:0.00} dir {dir} bow {bow?.name} charge {charge} knob {Object.FindObjectOfType<Palace_Vault>().KnobAngle:0}");
+			s.Do("axis Horizontal " + dir);
+			if (charge) s.Do("press Jump/Confirm"); else s.Do("frames 2");
+		}
+		s.Do("axis Horizontal 0");
+	}
+
+	[Fact]
+	public void J27_LordGraveCastsHisSpellsWhileTheVaultOpensAndTheCrownEndsTheFight()
+	{
+		using (Session s = Enter(0.25f, -0.5f))
+		{
+			string seen = RoomTests.Play(s, 4f);
+			Assert.Contains("Lord Grave (0.56, 0.24) sprite=lord_grave", seen);
+			Assert.Contains("royal_skull_open", seen);
+			FightLordGrave(s, 70f, () => MainSetup.BossBeaten);
+			Assert.True(MainSetup.BossBeaten);
+		}
+	}
+}
