@@ -95,8 +95,11 @@ namespace Host
 				Add<BGM>(bgm, b =>
 				{
 					b.Volume = 1f;
-					b.Title_Volume = b.Overworld_Volume = b.Boss_Volume = b.Intro_Volume = b.Cellars_Volume = b.Castle_Volume = 0.8f;
-					b.Garden_Volume = b.Forge_Volume = b.Forge_Lava_Volume = b.Palace_Volume = b.Curse_Volume = 0.8f;
+					b.Title_Volume = 0.8f;
+					b.Overworld_Volume = 0.6f;
+					b.Boss_Volume = 0.9f;
+					b.Intro_Volume = b.Cellars_Volume = b.Castle_Volume = b.Garden_Volume = 0.7f;
+					b.Forge_Volume = b.Forge_Lava_Volume = b.Palace_Volume = b.Curse_Volume = 0.7f;
 				});
 			}
 			GameObject steam = Obj("SteamAchievements");

@@ -223,8 +223,7 @@ public class BGM : MonoBehaviour {
 
 			case Songs.Overworld:
 				audio_source.clip = Overworld_BGM;
-				// Overworld uses Title_Volume rather than Overworld_Volume.
-				CustomVolume = Title_Volume;
+				CustomVolume = Overworld_Volume;
                 break;
 
             case Songs.Boss:

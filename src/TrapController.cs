@@ -107,10 +107,8 @@ public class TrapController : MonoBehaviour {
             int t_minutes = time_s / 60;
             int t_seconds = time_s % 60;
             int milliseconds = ((int)((timer * 1000) % 1000));
-            // Shows minutes, seconds and the first two digits of the milliseconds, so 75.4321 s
-            // becomes "01:15:43". The ToString("D2") pads 0..9 so the Substring(0, 2) never runs
-            // past the end.
-            BenchmarkTimer.GetComponent<GUIText>().text = string.Format("{0:00}:{1:00}:{2:D2}", t_minutes, t_seconds, milliseconds.ToString("D2").Substring(0, 2));
+            // Shows minutes, seconds and hundredths, so 75.4321 s becomes "01:15:43".
+            BenchmarkTimer.GetComponent<GUIText>().text = string.Format("{0:00}:{1:00}:{2:D2}", t_minutes, t_seconds, (milliseconds / 10).ToString("D2"));
         }
     }
 

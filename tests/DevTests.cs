@@ -199,4 +199,19 @@ public class DevTests
 			Assert.Equal(16, fps.fontSize);
 		}
 	}
+
+	[Fact]
+	public void TheBenchmarkTimerShowsHundredthsOfASecond()
+	{
+		using (Session s = Room())
+		{
+			s.Do("key F1", "key F6", "wait 1.5");
+			TrapController traps = UnityEngine.Object.FindObjectOfType<TrapController>();
+			System.Reflection.FieldInfo timer = typeof(TrapController).GetField("timer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			for (int i = 0; i < 200 && ((float)timer.GetValue(traps) % 1f < 0.01f || (float)timer.GetValue(traps) % 1f >= 0.1f); i++) s.Do("frames 1");
+			float t = (float)timer.GetValue(traps);
+			Assert.InRange(t % 1f, 0.01f, 0.1f);
+			Assert.EndsWith(":" + ((int)(t % 1f * 100f)).ToString("D2"), GameObject.Find("BenchmarkTimer").GetComponent<GUIText>().text);
+		}
+	}
 }

@@ -96,4 +96,17 @@ public class MenuTests
 			Assert.Equal(16, LevelManager.HatInfoData.Count);
 		}
 	}
+
+	[Fact]
+	public void TheOverworldSongPlaysAtItsOwnVolume()
+	{
+		using (Session s = new Session(before: _ => { PlayerPrefs.SetFloat("ChibiPositionX", -0.75f); PlayerPrefs.SetInt("CurrentWorld", 1); }))
+		{
+			s.Do("wait 6", "press Jump/Confirm", "wait 4");
+			AudioSource music = GameObject.FindWithTag("bgm").GetComponent<AudioSource>();
+			Assert.Equal("World_001", s.Scene);
+			Assert.Equal("Overworld", music.clip.name);
+			Assert.Equal(0.6f, music.volume, 3);
+		}
+	}
 }
