@@ -119,7 +119,7 @@ namespace Host
 
 		/// <summary>
 		/// The furnace: hatch, body, temperature needle and monitor, the glow inside, flickering lights,
-		/// and the pressure plate (its child) on the floor 0.62 to its right.
+		/// and the pressure plate (its child) 0.62 to its right and 0.52 below.
 		/// </summary>
 		static GameObject Furnace()
 		{
@@ -141,7 +141,7 @@ namespace Host
 			GameObject light = Obj("Light", f);
 			Show(light, "furnace_light", new Color(1f, 0.6f, 0.3f, 0.5f));
 			SimpleFlicker[] lights = new[] { -0.3f, 0.3f }.Select(x => Add<SimpleFlicker>(Part(f, "Forge Light", x, 0f, new Color(1f, 0.5f, 0.2f, 0.8f)).gameObject)).ToArray();
-			GameObject plate = Obj("FurnacePressurePlate", f, 0.62f, -0.38f);
+			GameObject plate = Obj("FurnacePressurePlate", f, 0.62f, -0.52f);
 			Show(plate, "pressure_plate");
 			Box(plate, 0.06f, 0.04f, true);
 			Add<FurnacePressurePlate>(plate, p => { p.pressed_sound = Sound("plate_down"); p.unpressed_sound = Sound("plate_up"); });

@@ -54,7 +54,7 @@ namespace Host
 			e.water_sound = Sound("water"); e.burning_sound = Sound("burning"); e.spray_sound = Sound("spray"); e.powerdrink_swallow_sound = Sound("swallow");
 			e.powerdrink_start_sound = Sound("drink_start"); e.powerdrink_end_sound = Sound("drink_end"); e.powerjump_sound = Sound("power_jump");
 			e.teleport_sound = Sound("teleport"); e.maple_leaves_sound = Sound("leaves"); e.universal_remote_sound = Sound("remote");
-			foreach (HatInternal h in hero.GetComponentsInChildren<HatInternal>().Where(h => h.name != "No Hat"))
+			foreach (HatInternal h in hero.GetComponentsInChildren<HatInternal>().Where(h => h.name == "XX"))
 			{
 				Box(h.gameObject, 0.08f, 0.05f, true);
 				h.Removes = true;

@@ -1,6 +1,6 @@
-// Lord Grave (J27): the ghost lord for his cameo in room 1_4 and his fight in the vault room, his
-// spells (bows and their arrows, ghost blocks, fish bones, skulls), the summon, cast and ghost effects,
-// the royal skulls, and the vault with its levers and the crown that ends the fight.
+// Lord Grave (J27): the ghost lord for his cameo in room 1_4 and his fight in the vault room (the vault
+// and crown are the ending's prefabs), his spells (bows and their arrows, ghost blocks, fish bones,
+// skulls), the summon, cast and ghost effects, and the royal skulls.
 using UnityEngine;
 using static Host.Build;
 
@@ -12,8 +12,6 @@ namespace Host
 		{
 			Engine.Prefabs["Prefabs/Lord Grave"] = LordGrave;
 			Engine.Prefabs["Prefabs/Royal_Skull"] = RoyalSkull;
-			Engine.Prefabs["Prefabs/Palace_Vault"] = Vault;
-			Engine.Prefabs["Prefabs/Crown"] = Crown;
 			foreach (string e in new[] { "Spooky Leftovers", "SpookyMascarinoGibs", "Spooky Flames" }) { string n = e; Engine.Prefabs["Prefabs/Emitters/" + n] = () => SirenPrefabs.Emitter(n); }
 		}
 
@@ -129,38 +127,6 @@ namespace Host
 			Box(s, 0.1f, 0.1f);
 			Add<Royal_Skull>(s, k => { k.SkullOpen = Art("royal_skull_open"); k.rattle_01_sound = Sound("rattle_1"); k.rattle_02_sound = Sound("rattle_2"); k.break_sound = Sound("skull_break"); });
 			return s;
-		}
-
-		/// <summary>The vault with its knob and lid, and a lever either side (touch both to turn the knob).</summary>
-		static GameObject Vault()
-		{
-			GameObject v = Obj("Palace_Vault");
-			Show(v, "vault");
-			Add<AudioSource>(v);
-			GameObject knob = Obj("Knob", v, 0f, 0.02f), lid = Obj("Lid", v, 0f, 0.06f);
-			Show(knob, "vault_knob"); Show(lid, "vault_lid");
-			Palace_Vault vault = Add<Palace_Vault>(v, p => { p.Knob = knob; p.Lid = lid; p.rewind_sound = Sound("rewind"); p.lock_sound = Sound("lock"); });
-			vault.LeverLX = Lever(v, vault, -0.3f);
-			vault.LeverRX = Lever(v, vault, 0.3f);
-			return v;
-		}
-
-		static PalaceLever Lever(GameObject vault, Palace_Vault v, float x)
-		{
-			GameObject l = Obj(x < 0f ? "LeverLX" : "LeverRX", vault, x, -0.06f);
-			Show(l, "lever_off");
-			Box(l, 0.04f, 0.06f, true);
-			return Add<PalaceLever>(l, p => { p.Vault = v; p.SpriteOn = Art("lever_on"); p.SpriteOff = Art("lever_off"); p.ColorOn = new Color(1f, 0.9f, 0.5f, 1f); p.on_sound = Sound("lever_on"); p.off_sound = Sound("lever_off"); });
-		}
-
-		/// <summary>The crown in the vault: taken once the vault is open, it saves the rank and leaves.</summary>
-		static GameObject Crown()
-		{
-			GameObject c = Obj("Crown");
-			Show(c, "crown");
-			Box(c, 0.06f, 0.06f, true);
-			Add<CrownCollision>(c, k => k.pick_sound = Sound("crown"));
-			return c;
 		}
 	}
 }

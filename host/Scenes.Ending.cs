@@ -60,7 +60,7 @@ namespace Host
 			GameObject card = Obj("WeeksLater", tag: "weeks_later", layer: UILayer);
 			Image bg = Add<Image>(card, i => i.color = Color.black);
 			Text text = Add<Text>(Obj("WeeksLaterText", card), t => t.text = "Some weeks later...");
-			Add<WeeksLater>(card, w => { w.BGComponent = bg; w.TextComponent = text; w.fadeTexture = Tex("black"); });
+			Add<WeeksLater>(card, w => { w.BGComponent = bg; w.TextComponent = text; });
 		}
 
 		/// <summary>The closing credits, a UI text that EndCredits scrolls up and then leaves to Title.</summary>
@@ -81,7 +81,7 @@ namespace Host
 		{
 			Map();
 			RoomController vault = Room("3_1", RoomTypes.Boss, Tilesets.Palace, -0.75f, 0f);
-			Stair("S_3_1", -0.98f, 0f, Tilesets.Palace, true, "2_2", false);
+			Stair("S_3_1", -0.98f, 0f, Tilesets.Palace, true, "2_6", false);
 			vault.AutoOpenDoors = new[] { Stair("S_3_E", -0.52f, 0f, Tilesets.Palace, false, "ending", true) };
 			Chibi(-0.75f, 0f);
 		}

@@ -51,7 +51,7 @@ namespace Host
 			Door("D_2_2", 0f, 0f, Tilesets.Garden);
 			Door("D_2_4", -0.25f, 0.25f, Tilesets.Garden);
 			Room("2_5", RoomTypes.Boss, Tilesets.Garden, -0.25f, -0.5f).AutoOpenDoors = new[] { Door("D_2_6", 0f, -0.5f, Tilesets.Palace, true) };
-			Room("2_6", RoomTypes.Boss, Tilesets.Palace, 0.25f, -0.5f);
+			Room("2_6", RoomTypes.Boss, Tilesets.Palace, 0.25f, -0.5f).AutoOpenDoors = new[] { Stair("S_2_6", 0.48f, -0.5f, Tilesets.Palace, false, "3_1", true) };
 			Door("D_2_5", -0.25f, -0.25f, Tilesets.Garden);
 			Stair("S_2_1", -0.98f, 0f, Tilesets.Garden, true, "1_7", false);
 			Chibi(-0.75f, 0f);

@@ -24,6 +24,9 @@ public class BossTests
 		return s;
 	}
 
+	static void Log(string screen) { System.IO.File.AppendAllText("/tmp/boss1/test.log", System.Diagnostics.Process.GetCurrentProcess().Id + " " + Time.time.ToString("0.00") + " " + string.Join(" | ", screen.Split('\n').Where(l => l.Contains("FireChild(") || l.Contains("BraveLord(") || l.Contains("Needle") || l.Contains("Archer Body") || l.Contains("Mascarone(") || l.Contains("Fireball(")).Select(l => l.Replace("sprite=", "").Replace("(Clone)", ""))) + " deaths " + PlayerPrefs.GetInt("TotalDeaths") + "\n"); }
+
+	static System.Diagnostics.Stopwatch sw1 = new System.Diagnostics.Stopwatch(), sw2 = new System.Diagnostics.Stopwatch();
 	static GameObject Hero { get { return GameObject.FindWithTag("Player"); } }
 
 	/// <summary>
@@ -35,14 +38,16 @@ public class BossTests
 		System.Text.StringBuilder seen = new System.Text.StringBuilder();
 		for (int f = 0; f < seconds / 0.04f && (done == null || !done()); f++)
 		{
-			string screen = s.Screen();
+			sw1.Start(); string screen = s.Screen(); sw1.Stop();
 			seen.Append(screen);
+			if (f % 25 == 0) Log(screen);
 			if (screen.Contains("DialogueArrow")) s.Do("press Jump/Confirm");
 			GameObject hero = Hero;
 			float? x = hero == null ? null : where(hero.transform.position.x);
 			float dx = x == null ? 0f : x.Value - hero.transform.position.x;
-			s.Do("axis Horizontal " + (Mathf.Abs(dx) < 0.02f ? 0f : Mathf.Sign(dx)), "frames 2");
+			sw2.Start(); s.Do("axis Horizontal " + (Mathf.Abs(dx) < 0.02f ? 0f : Mathf.Sign(dx)), "frames 2"); sw2.Stop();
 		}
+		System.IO.File.AppendAllText("/tmp/boss1/test.log", "screen " + sw1.ElapsedMilliseconds + " frames " + sw2.ElapsedMilliseconds + "\n");
 		s.Do("axis Horizontal 0");
 		return seen.ToString();
 	}
@@ -91,16 +96,43 @@ public class BossTests
 		using (Session s = Enter(2, 0.25f, 0f))
 		{
 			Furnace furnace = UnityEngine.Object.FindObjectOfType<Furnace>();
-			string seen = Fight(s, 90f, x =>
+			Func<float, float?> stoke = x =>
 			{
 				BossFireChildController child = UnityEngine.Object.FindObjectOfType<BossFireChildController>();
-				bool inside = child != null && child.FireChildRenderer.enabled && !child.DoMove && Vector2.Distance(child.transform.position, furnace.transform.position) < 0.02f;
+				bool inside = child != null && child.FireChildRenderer.enabled && Vector2.Distance(child.transform.position, furnace.transform.position) < 0.02f;
 				return inside ? 0.64f : 0.72f;
-			}, () => MainSetup.BossBeaten);
+			};
+			Fight(s, 30f, stoke, () => furnace.Temperature == 25);
+			Assert.Equal(4, UnityEngine.Object.FindObjectOfType<BossFireChildController>().Health);
+			string seen = Fight(s, 30f, x => GameObject.FindGameObjectsWithTag("bullet").Where(b => b.name.StartsWith("Fireball")).Select(b => (float?)b.transform.position.x).FirstOrDefault() ?? 0.3f,
+				() => PlayerPrefs.GetInt("TotalDeaths") > 0);
+			Assert.Contains("Fireball(Clone)", seen);
+			Assert.Equal(0, furnace.Temperature);
+			Assert.Equal(5, UnityEngine.Object.FindObjectOfType<BossFireChildController>().Health);
+			Fight(s, 90f, stoke, () => MainSetup.BossBeaten);
 			Assert.True(MainSetup.BossBeaten);
 			Assert.Equal(100, furnace.Temperature);
 			Fight(s, 9f, x => null);
 			Leave(s, "World_002", "2_3_B_BOSS");
+		}
+	}
+
+	[Fact]
+	public void J25_MascaroneSlamsTowardsTheHerosZoneCracksOnEachSlamHealsOnADeathAndBreaks()
+	{
+		using (Session s = Enter(2, -0.25f, 0.5f))
+		{
+			string seen = Fight(s, 15f, x => -0.35f, () => s.Screen().Contains("sprite=mascarone_cracked_0"));
+			Assert.Contains("Mascarone(Clone) (-0.49, 0.07) sprite=mascarone_face_", seen);
+			seen = Fight(s, 15f, x => 0f, () => PlayerPrefs.GetInt("TotalDeaths") > 0);
+			seen = Fight(s, 4f, x => null);
+			Assert.Contains("Mascarone(Clone) (0, -0.35)", seen);
+			Assert.Contains("Section 0 (0.08, -0.01) sprite=mascarone_section_0", seen);
+			Fight(s, 60f, x => -0.35f, () => MainSetup.BossBeaten);
+			Assert.True(MainSetup.BossBeaten);
+			seen = Fight(s, 12f, x => null);
+			Assert.Contains("sprite=mascarone_destroyed", seen);
+			Leave(s, "World_002", "2_4_B_BOSS");
 		}
 	}
 }

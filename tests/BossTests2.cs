@@ -23,6 +23,20 @@ public class BossTests2
 
 	static GameObject Hero { get { return GameObject.FindWithTag("Player"); } }
 
+	/// <summary>Reads on: waits for each page's arrow (at most some seconds) and confirms; returns the screens seen.</summary>
+	static string Read(Session s, int pages, float seconds = 4f)
+	{
+		string seen = "";
+		for (int p = 0; p < pages; p++)
+			for (int f = 0; f < seconds / 0.1f; f++)
+			{
+				string screen = s.Do("frames 5", "screen");
+				seen += screen;
+				if (screen.Contains("DialogueArrow")) { s.Do("wait 0.8", "press Jump/Confirm"); break; }
+			}
+		return seen;
+	}
+
 	static void Walk(Session s, float dx) { s.Do("axis Horizontal " + (Mathf.Abs(dx) < 0.02f ? 0f : Mathf.Sign(dx)), "frames 2"); }
 
 	static System.IO.StreamWriter log = new System.IO.StreamWriter("/tmp/boss2/test.log") { AutoFlush = true };
@@ -73,7 +87,8 @@ public class BossTests2
 			Assert.True(hatched && leapt);
 			Assert.True(MainSetup.BossBeaten);
 			Assert.Equal("2_5_B_BOSS", PlayerPrefs.GetString("World_002_Unlocked_Ranks"));
-			s.Do("wait 6");
+			for (int f = 0; f < 40; f++) Walk(s, -1f);
+			s.Do("axis Horizontal 0", "wait 4");
 			Assert.Equal(18, GameObject.FindGameObjectsWithTag("reward").Length);
 			RoomTests.Collect(s, 8f);
 			RoomTests.Play(s, 3f);
@@ -87,13 +102,13 @@ public class BossTests2
 	{
 		using (Session s = Enter(0.75f, 0f, world: 1))
 		{
-			string seen = RoomTests.Play(s, 2.5f);
-			Assert.Contains("A ghost? Who are you", seen);
-			Assert.Contains("Lord Grave (0.4, 0.2) sprite=lord_grave", seen);
-			seen = RoomTests.Play(s, 2f);
+			string seen = Read(s, 4);
+			Assert.Contains("text=\"A ghost? Who are you supposed to be?\"", seen);
+			Assert.Contains("Lord Grave(Clone) (0.4, 0.2) sprite=lord_grave", seen);
+			Assert.Contains("CurseBar (1.3, 0.59) sprite=curse_bar", seen);
 			Assert.Equal(1, PlayerPrefs.GetInt("TheCurse"));
-			s.Do("wait 1");
-			Assert.DoesNotContain("Lord Grave (", s.Screen());
+			Assert.Equal(190, PlayerPrefs.GetInt("Curse"));
+			Assert.DoesNotContain("Lord Grave(Clone) (", s.Screen());
 		}
 	}
 
@@ -104,17 +119,19 @@ public class BossTests2
 	static void FightLordGrave(Session s, float seconds, System.Func<bool> done)
 	{
 		float dir = 1f;
+		string last = null;
 		for (int f = 0; f < seconds / 0.04f && !done(); f++)
 		{
 			GameObject hero = Hero;
-			if (hero == null) { Walk(s, 0f); continue; }
+			if (hero == null || !hero.GetComponent<BraveLordController>().Hitbox.activeSelf) { if (last != null) log.WriteLine("dead " + last); last = null; Walk(s, 0f); continue; }
+			last = string.Join(";", Object.FindObjectsOfType<Transform>().Where(t => t.name.StartsWith("Spooky") && Vector3.Distance(t.position, hero.transform.position) < 0.3f).Select(t => t.name + t.position)) + " hero " + hero.transform.position;
 			float x = hero.transform.position.x;
-			if (x > 0.36f) dir = -1f; else if (x < -0.36f) dir = 1f;
+			if (x > 0.46f) dir = -1f; else if (x < -0.46f) dir = 1f;
 			GameObject bow = GameObject.FindObjectsOfType<Transform>().Select(t => t.gameObject)
 				.FirstOrDefault(g => (g.name.StartsWith("SpookyBow") || g.name.StartsWith("Summon_Effect(") || g.name.StartsWith("SpookyArrow")) && Mathf.Abs(g.transform.position.x - x - dir * 0.04f) < 0.1f);
-			if (bow != null) dir = Mathf.Sign(x - bow.transform.position.x);
+			if (bow != null) { dir = Mathf.Sign(x - bow.transform.position.x); log.WriteLine($"flip {bow.name} {bow.transform.position} {bow.activeInHierarchy}"); }
 			bool charge = GameObject.FindObjectsOfType<SpookyMascarinoController>().Any(m => m.transform.position.y < -0.3f && Mathf.Abs(m.transform.position.x) > 0.67f);
-			if (f % 5 == 0) log.WriteLine($"{Time.time:0.00} hero {x:0.00},{hero.transform.position.y:0.00} dir {dir} bow {bow?.name} charge {charge} knob {Object.FindObjectOfType<Palace_Vault>().KnobAngle:0}");
+			if (f % 5 == 0) log.WriteLine($"{Time.time:0.00} hero {x:0.00},{hero.transform.position.y:0.00} dir {dir} bow {bow?.name} charge {charge} knob {Object.FindObjectOfType<Palace_Vault>().KnobAngle:0} near {string.Join(";", Object.FindObjectsOfType<Collider2D>().Where(c => c.enabled && Mathf.Abs(c.transform.position.x - x) < 0.12f && c.transform.position.y < 0f && !c.name.StartsWith("Block") && c.transform.root != hero.transform).Select(c => c.name + c.transform.position + c.isTrigger))}");
 			s.Do("axis Horizontal " + dir);
 			if (charge) s.Do("press Jump/Confirm"); else s.Do("frames 2");
 		}
@@ -126,8 +143,8 @@ public class BossTests2
 	{
 		using (Session s = Enter(0.25f, -0.5f))
 		{
-			string seen = RoomTests.Play(s, 4f);
-			Assert.Contains("Lord Grave (0.56, 0.24) sprite=lord_grave", seen);
+			string seen = Read(s, 2);
+			Assert.Contains("Lord Grave(Clone) (0.56, 0.24) sprite=lord_grave", seen);
 			Assert.Contains("royal_skull_open", seen);
 			FightLordGrave(s, 70f, () => MainSetup.BossBeaten);
 			Assert.True(MainSetup.BossBeaten);

@@ -37,7 +37,7 @@ public class CurseTests
 		{
 			s.Do("press Jump/Confirm", "frames 2", "press Jump/Confirm", "wait 2.5", "press Cancel", "wait 0.5");
 			Assert.DoesNotContain("CurseBar", s.Screen());
-			LootMenu.Bring_TheCurse = true;
+			LootMenu.Bring_TheCurse = true; // as a dialogue reaching {the_curse} does
 			s.Do("wait 0.5");
 			Assert.Equal(1, PlayerPrefs.GetInt("TheCurse"));
 			Assert.Equal(190, PlayerPrefs.GetInt("Curse"));
@@ -110,6 +110,17 @@ public class CurseTests
 			Assert.Equal("", PlayerPrefs.GetString("Items"));
 			Assert.Equal("Curse_Room", LevelManager.CurrentRoomScheme);
 			Assert.Contains("CurseEye (-0.25, 0.03)", s.Screen());
+		}
+	}
+
+	[Fact]
+	public void OnceTheCurseIsKnownAnOpeningThatBringsItPlaysTheAlternativeOne()
+	{
+		using (Session s = Map(0.75f, ("TheCurse", 1), ("Curse", 100)))
+		{
+			s.Do("press Jump/Confirm", "frames 2", "press Jump/Confirm", "wait 4");
+			Assert.Contains("DialogueText (0, 0) text=\"This is the hall where I was cursed.\"", s.Screen());
+			Assert.Equal(100, PlayerPrefs.GetInt("Curse"));
 		}
 	}
 }

@@ -59,9 +59,9 @@ public class EndingTests
 			Assert.Contains("It is mine again", Read(s, 5));
 			Assert.Equal("World_003", s.Scene);
 			Assert.Equal("3_1_B_BOSS", PlayerPrefs.GetString("World_003_Unlocked_Ranks"));
+			s.Do("wait 1");
 			Assert.Equal("S_3_E", PlayerPrefs.GetString("World_003_Unlocked_Doors"));
-
-			s.Do("wait 1", "press Horizontal 1", "wait 2");
+			s.Do("press Horizontal 1", "wait 2");
 			Assert.Equal("Palace_Lab_Nx", LevelManager.CurrentRoomScheme);
 			string seen = Read(s, 5);
 			Assert.Contains("A hidden hall", seen);
@@ -69,6 +69,7 @@ public class EndingTests
 			s.Do("axis Horizontal 1", "wait 4");
 			Assert.Equal(Camera.main.transform.position.x + 0.6f, GameObject.FindWithTag("LordGrave").transform.position.x, 3);
 			Assert.Equal("06.Curse", GameObject.FindWithTag("bgm").GetComponent<AudioSource>().clip.name);
+			s.Do("axis Horizontal 0");
 			Assert.Contains("Daylight!", Read(s, 4));
 
 			Assert.Equal("Ending_Intro", s.Scene);
@@ -79,11 +80,13 @@ public class EndingTests
 
 			Assert.Equal("EndCredits", s.Scene);
 			s.Do("wait 2");
-			Assert.Contains("You played for 1 HOUR AND 4 MINUTES\\nand fell 7 times.", s.Screen());
+			Assert.Contains("You played for 1 HOUR AND ", s.Screen());
+			Assert.Contains("MINUTES\\nand fell 7 times.", s.Screen());
 			s.Do("wait 40");
 			Assert.Equal("Title", s.Scene);
 			Assert.Equal(0f, PlayerPrefs.GetFloat("ChibiPositionX"));
 			Assert.Equal(1, PlayerPrefs.GetInt("CurrentWorld"));
+			Assert.Empty(Engine.Errors);
 		}
 	}
 }

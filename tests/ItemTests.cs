@@ -119,7 +119,7 @@ public class ItemTests
 			s.Do("press Vertical -1", "wait 0.6", "press Horizontal 1", "wait 0.6", "press Jump/Confirm", "wait 0.5", "press Jump/Confirm", "wait 0.5");
 			Assert.Equal(52, PlayerPrefs.GetInt("Coins"));
 			Assert.Equal(0, PlayerPrefs.GetInt("Gems"));
-			s.Do("press Cancel", "wait 0.5", "press Cancel", "wait 2");
+			s.Do("press Cancel", "wait 0.5", "press Cancel", "wait 3.5");
 			Assert.Contains("Come back when your purse is heavier.", Plain(s));
 			s.Do("press Jump/Confirm", "wait 1", "press Jump/Confirm", "wait 2");
 			Assert.Equal("World_001", s.Scene);

@@ -92,7 +92,7 @@ public class MenuTests
 		{
 			s.Do("wait 6", "click 479 95", "wait 1");
 			Assert.Single(Object.FindObjectsOfType<LevelManager>());
-			Assert.Equal(15, LevelManager.ItemInfoData.Count);
+			Assert.Equal(16, LevelManager.ItemInfoData.Count);
 			Assert.Equal(16, LevelManager.HatInfoData.Count);
 		}
 	}
