@@ -35,7 +35,7 @@ namespace Host
 			return f.transform;
 		}
 
-		/// <summary>The hero's effect parts, sounds, and each hat's collider and power parts.</summary>
+		/// <summary>The hero's effect parts and each hat's collider and power parts.</summary>
 		public static void Hero(GameObject hero)
 		{
 			GameObject halo = Obj("Halo");
@@ -50,11 +50,7 @@ namespace Host
 			Show(organ, "small_organ");
 			BraveLordEffects e = hero.GetComponent<BraveLordEffects>();
 			e.MagicShield_Effect = Fade("Magic Shield", 0.3f); e.ProjectEast_Effect = organ.transform; e.HeavensLight = light.transform;
-			e.project_east_sound = Sound("project_east"); e.project_east_end_sound = Sound("project_east_end"); e.slime_sound = Sound("slime");
-			e.water_sound = Sound("water"); e.burning_sound = Sound("burning"); e.spray_sound = Sound("spray"); e.powerdrink_swallow_sound = Sound("swallow");
-			e.powerdrink_start_sound = Sound("drink_start"); e.powerdrink_end_sound = Sound("drink_end"); e.powerjump_sound = Sound("power_jump");
-			e.teleport_sound = Sound("teleport"); e.maple_leaves_sound = Sound("leaves"); e.universal_remote_sound = Sound("remote");
-			foreach (HatInternal h in hero.GetComponentsInChildren<HatInternal>().Where(h => h.name == "XX"))
+			foreach (HatInternal h in hero.GetComponentsInChildren<HatInternal>().Where(h => h.name != "No Hat"))
 			{
 				Box(h.gameObject, 0.08f, 0.05f, true);
 				h.Removes = true;
@@ -72,7 +68,7 @@ namespace Host
 			Add<AntiMagic_Field>(f, a =>
 			{
 				a.BraveLordRenderer = hero; a.FieldCollider = c; a.ZapsFrames = Arts("zaps", 3); a.WaveFrames = Arts("wave", 4);
-				a.FieldSizes = new[] { 0.1f, 0.2f, 0.3f, 0.4f }; a.zaps_sound = Sound("zaps"); a.wave_sound = Sound("wave");
+				a.FieldSizes = new[] { 0.1f, 0.2f, 0.3f, 0.4f };
 			});
 		}
 
@@ -83,7 +79,7 @@ namespace Host
 			Show(m, "mega_magnet");
 			Add<Rigidbody2D>(m, r => r.gravityScale = 0.5f);
 			Add<CircleCollider2D>(m, c => c.radius = 0.03f);
-			Add<MegaMagnet>(m, g => { g.hit_sound = Sound("magnet_hit"); g.water_sound = Sound("water"); g.WaterSplashEmitter = Engine.Prefab("Prefabs/Emitters/Water Splash"); });
+			Add<MegaMagnet>(m, g => g.WaterSplashEmitter = Engine.Prefab("Prefabs/Emitters/Water Splash"));
 			return m;
 		}
 
@@ -95,7 +91,7 @@ namespace Host
 			Show(body, "ninghio");
 			Box(body, 0.08f, 0.08f, true);
 			Transform aura = Fade("Ninghio Aura", 0.2f);
-			Add<NinghioController>(body, n => { n.Cast_Effect = aura; n.spellcast_sound = Sound("spellcast"); n.hit_sound = Sound("ninghio_hit"); });
+			Add<NinghioController>(body, n => n.Cast_Effect = aura);
 			return root;
 		}
 
@@ -132,7 +128,7 @@ namespace Host
 			shop.GetComponent<Animator>().transitions = a => a.state == "hold" && a.GetBool("Queued") ? "switch" : null;
 			Add<ShopController>(shop, c =>
 			{
-				c.ShopSprites = Arts("shop", 2); c.SlotPrefab = Hud.Slot(); c.PriceBaloon = price; c.buy_sound = Sound("buy");
+				c.ShopSprites = Arts("shop", 2); c.SlotPrefab = Hud.Slot(); c.PriceBaloon = price;
 				c.SlotA = slots[0]; c.SlotB = slots[1]; c.SlotC = slots[2]; c.SlotD = slots[3]; c.SlotE = slots[4]; c.SlotF = slots[5];
 				c.HatHolderA = holders[0]; c.HatHolderB = holders[1]; c.HatHolderC = holders[2]; c.HatHolderD = holders[3]; c.HatHolderE = holders[4]; c.HatHolderF = holders[5];
 			});

@@ -82,7 +82,7 @@ namespace Host
 			hero.GetComponent<Animator>().transitions = HeroState;
 			Add<BraveLordController>(hero, c =>
 			{
-				c.Hat = hat; c.CurrentHat = hats[1]; c.Hitbox = hitbox; c.Hands = hands; c.HealthBar = bar; c.HealthBar_Sprites = Arts("health_bar", 2);
+				c.Hat = hat; c.CurrentHat = hats[1]; c.Hitbox = hitbox; c.Hands = hands; c.HealthBar = bar; c.HealthBar_Sprites = new[] { bar.GetComponent<SpriteRenderer>().sprite, Art("health_bar_1") };
 				c.hearts_sound = Sound("hearts"); c.hearts_hit_sound = Sound("hearts_hit"); c.time_stop_sound = Sound("time_stop"); c.horns_stuck_sound = Sound("horns_stuck");
 				c.spawn_sound = Sound("spawn"); c.footstep_sound_A = Sound("footstep_a"); c.footstep_sound_B = Sound("footstep_b"); c.die_sound = Sound("die"); c.burning_die_sound = Sound("burning_die");
 				c.SmokePuff = Asset("Prefabs/SmokePuff"); c.BloodSprayEmitter = Asset("Prefabs/Emitters/Blood Spray"); c.BloodSplashEmitter = Asset("Prefabs/Emitters/Blood Splash");

@@ -24,9 +24,6 @@ public class BossTests
 		return s;
 	}
 
-	static void Log(string screen) { System.IO.File.AppendAllText("/tmp/boss1/test.log", System.Diagnostics.Process.GetCurrentProcess().Id + " " + Time.time.ToString("0.00") + " " + string.Join(" | ", screen.Split('\n').Where(l => l.Contains("FireChild(") || l.Contains("BraveLord(") || l.Contains("Needle") || l.Contains("Archer Body") || l.Contains("Mascarone(") || l.Contains("Fireball(")).Select(l => l.Replace("sprite=", "").Replace("(Clone)", ""))) + " deaths " + PlayerPrefs.GetInt("TotalDeaths") + "\n"); }
-
-	static System.Diagnostics.Stopwatch sw1 = new System.Diagnostics.Stopwatch(), sw2 = new System.Diagnostics.Stopwatch();
 	static GameObject Hero { get { return GameObject.FindWithTag("Player"); } }
 
 	/// <summary>
@@ -36,18 +33,16 @@ public class BossTests
 	static string Fight(Session s, float seconds, Func<float, float?> where, Func<bool> done = null)
 	{
 		System.Text.StringBuilder seen = new System.Text.StringBuilder();
-		for (int f = 0; f < seconds / 0.04f && (done == null || !done()); f++)
+		for (int f = 0; f < seconds / 0.06f && (done == null || !done()); f++)
 		{
-			sw1.Start(); string screen = s.Screen(); sw1.Stop();
+			string screen = s.Screen();
 			seen.Append(screen);
-			if (f % 25 == 0) Log(screen);
 			if (screen.Contains("DialogueArrow")) s.Do("press Jump/Confirm");
 			GameObject hero = Hero;
 			float? x = hero == null ? null : where(hero.transform.position.x);
 			float dx = x == null ? 0f : x.Value - hero.transform.position.x;
-			sw2.Start(); s.Do("axis Horizontal " + (Mathf.Abs(dx) < 0.02f ? 0f : Mathf.Sign(dx)), "frames 2"); sw2.Stop();
+			s.Do("axis Horizontal " + (Mathf.Abs(dx) < 0.02f ? 0f : Mathf.Sign(dx)), "frames 3");
 		}
-		System.IO.File.AppendAllText("/tmp/boss1/test.log", "screen " + sw1.ElapsedMilliseconds + " frames " + sw2.ElapsedMilliseconds + "\n");
 		s.Do("axis Horizontal 0");
 		return seen.ToString();
 	}
@@ -61,6 +56,7 @@ public class BossTests
 		Assert.Contains(rank, PlayerPrefs.GetString(world + "_Unlocked_Ranks"));
 		Assert.Equal(10, PlayerPrefs.GetInt("Coins"));
 		Assert.Equal(8, PlayerPrefs.GetInt("Gems"));
+		System.IO.File.WriteAllText("/tmp/boss1/errors-" + world + rank + ".txt", string.Join("\n----\n", Engine.Errors));
 	}
 
 	[Fact]
@@ -107,6 +103,7 @@ public class BossTests
 			string seen = Fight(s, 30f, x => GameObject.FindGameObjectsWithTag("bullet").Where(b => b.name.StartsWith("Fireball")).Select(b => (float?)b.transform.position.x).FirstOrDefault() ?? 0.3f,
 				() => PlayerPrefs.GetInt("TotalDeaths") > 0);
 			Assert.Contains("Fireball(Clone)", seen);
+			s.Do("wait 0.5");
 			Assert.Equal(0, furnace.Temperature);
 			Assert.Equal(5, UnityEngine.Object.FindObjectOfType<BossFireChildController>().Health);
 			Fight(s, 90f, stoke, () => MainSetup.BossBeaten);

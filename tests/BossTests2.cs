@@ -39,7 +39,7 @@ public class BossTests2
 
 	static void Walk(Session s, float dx) { s.Do("axis Horizontal " + (Mathf.Abs(dx) < 0.02f ? 0f : Mathf.Sign(dx)), "frames 2"); }
 
-	static System.IO.StreamWriter log = new System.IO.StreamWriter("/tmp/boss2/test.log") { AutoFlush = true };
+	static System.IO.StreamWriter log = new System.IO.StreamWriter("/tmp/boss2/test-" + System.Environment.ProcessId + ".log") { AutoFlush = true };
 
 	/// <summary>
 	/// Plays the Siren as a player would: keeps to the back of the pier while a piranha bites or leaps,
@@ -120,11 +120,13 @@ public class BossTests2
 	{
 		float dir = 1f;
 		string last = null;
+		int deaths = 0;
 		for (int f = 0; f < seconds / 0.04f && !done(); f++)
 		{
 			GameObject hero = Hero;
-			if (hero == null || !hero.GetComponent<BraveLordController>().Hitbox.activeSelf) { if (last != null) log.WriteLine("dead " + last); last = null; Walk(s, 0f); continue; }
-			last = string.Join(";", Object.FindObjectsOfType<Transform>().Where(t => t.name.StartsWith("Spooky") && Vector3.Distance(t.position, hero.transform.position) < 0.3f).Select(t => t.name + t.position)) + " hero " + hero.transform.position;
+			if (LevelManager.DeathsInLevel != deaths) { deaths = LevelManager.DeathsInLevel; log.WriteLine("dead " + last); }
+			if (hero == null) { Walk(s, 0f); continue; }
+			last = (last ?? "").Split('|').Reverse().Take(6).Reverse().Aggregate("", (a, b) => a + b + "|") + $"{Time.time:0.00} " + string.Join(";", Object.FindObjectsOfType<SpookyMascarinoController>().Select(t => t.name + t.transform.position)) + " hero " + hero.transform.position + hero.GetComponent<BraveLordController>().grounded;
 			float x = hero.transform.position.x;
 			if (x > 0.46f) dir = -1f; else if (x < -0.46f) dir = 1f;
 			GameObject bow = GameObject.FindObjectsOfType<Transform>().Select(t => t.gameObject)
