@@ -83,7 +83,7 @@ namespace Host
 			GameObject w = Obj("BossArcher_Weapon_" + kind);
 			Show(w, "weapon_" + kind.ToLower());
 			Add<Rigidbody2D>(w, r => r.isKinematic = true);
-			Animator(w).State("appear", 0.1f, "idle").State("idle", 0.1f, null, true, a => { SpriteRenderer s = a.GetComponent<SpriteRenderer>(); s.color = Color.white; })
+			Animator(w).State("appear", 0.1f, "idle").State("idle", 0.1f, null, true, a => a.GetComponent<SpriteRenderer>().color = Color.white)
 				.State("vanish", 0.3f, null, false, Ev(0.3f, "Vanish"));
 			GameObject hit = Obj("HitBox", w, 0f, -0.03f);
 			Box(hit, 0.03f, 0.1f, true);
@@ -124,7 +124,7 @@ namespace Host
 		static GameObject Furnace()
 		{
 			GameObject f = Obj("Furnace");
-			GameObject hatch = Obj("Hatch", f, 0f, 0f);
+			GameObject hatch = Obj("Hatch", f);
 			Show(hatch, "furnace_hatch_0");
 			FurnaceHatch h = Add<FurnaceHatch>(hatch, k => { k.Sprites = Arts("furnace_hatch", 4); k.open_sound = Sound("hatch_open"); k.close_sound = Sound("hatch_close"); });
 			GameObject body = Obj("Body", f, 0f, -0.04f);

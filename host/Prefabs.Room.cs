@@ -24,6 +24,7 @@ namespace Host
 			Engine.Prefabs["Prefabs/Inventory Slot"] = Hud.BuildSlot;
 			Engine.Prefabs["Prefabs/BraveLord"] = BraveLord;
 			Engine.Prefabs["Prefabs/Block"] = Block;
+			Engine.Prefabs["Prefabs/Lava Block"] = LavaPrefab.Build;
 			Engine.Prefabs["Prefabs/BackWall"] = BackWall;
 			Engine.Prefabs["Prefabs/Area"] = Area;
 			Engine.Prefabs["Prefabs/Trap"] = Trap;

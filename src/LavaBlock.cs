@@ -89,9 +89,8 @@ public class LavaBlock : EditorUpdater
 	{
 		SpriteRenderer HardRenderer = HardBlock.GetComponent<SpriteRenderer>();
 
-		// Alpha is clamped to 0..1, so this bound is never reached and the loop keeps running
-		// until the object goes away; the lights are only switched off after it ends.
-		while(HardRenderer.color.a < 254.96f)
+		// The lights are switched off once the hard block is fully opaque.
+		while(HardRenderer.color.a < 1f)
 		{
 			HardRenderer.color = new Color(HardRenderer.color.r, HardRenderer.color.g, HardRenderer.color.b , HardRenderer.color.a + 0.04f);
 			CoreLightRenderer.color = new Color(CoreLightRenderer.color.r, CoreLightRenderer.color.g, CoreLightRenderer.color.b , CoreLightRenderer.color.a - 0.04f);

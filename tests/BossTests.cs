@@ -56,7 +56,7 @@ public class BossTests
 		Assert.Contains(rank, PlayerPrefs.GetString(world + "_Unlocked_Ranks"));
 		Assert.Equal(10, PlayerPrefs.GetInt("Coins"));
 		Assert.Equal(8, PlayerPrefs.GetInt("Gems"));
-		System.IO.File.WriteAllText("/tmp/boss1/errors-" + world + rank + ".txt", string.Join("\n----\n", Engine.Errors));
+		Assert.Empty(Engine.Errors);
 	}
 
 	[Fact]
@@ -66,6 +66,7 @@ public class BossTests
 		{
 			string seen = Fight(s, 10f, x => null, () => PlayerPrefs.GetInt("TotalDeaths") > 0);
 			Assert.Contains("Lord Grave(Clone)", seen);
+			Assert.Contains("Cast_Effect(Clone)", seen);
 			Assert.Contains("Archer Body (", seen);
 			Assert.Contains("BossArcher_Weapon_Sword(Clone)", seen);
 			Assert.Contains("sprite=archer_body color=(0.65, 0.45", seen);
@@ -119,9 +120,10 @@ public class BossTests
 	{
 		using (Session s = Enter(2, -0.25f, 0.5f))
 		{
-			string seen = Fight(s, 15f, x => -0.35f, () => s.Screen().Contains("sprite=mascarone_cracked_0"));
+			BossMascaroneController boss = UnityEngine.Object.FindObjectOfType<BossMascaroneController>();
+			string seen = Fight(s, 15f, x => -0.35f, () => boss.Sections[0].sprite == boss.BrokenSections[0]);
 			Assert.Contains("Mascarone(Clone) (-0.49, 0.07) sprite=mascarone_face_", seen);
-			seen = Fight(s, 15f, x => 0f, () => PlayerPrefs.GetInt("TotalDeaths") > 0);
+			Fight(s, 15f, x => 0f, () => PlayerPrefs.GetInt("TotalDeaths") > 0);
 			seen = Fight(s, 4f, x => null);
 			Assert.Contains("Mascarone(Clone) (0, -0.35)", seen);
 			Assert.Contains("Section 0 (0.08, -0.01) sprite=mascarone_section_0", seen);

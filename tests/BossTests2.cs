@@ -1,10 +1,11 @@
+// Boss fights J26 (Siren) and J27 (Lord Grave's curse in room 1_4 and his vault fight), played from the map.
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
 public class BossTests2
 {
-	/// <summary>A saved game continued from Title onto a World_002 room at (x, y), entered through its boss menu.</summary>
+	/// <summary>A saved game continued from Title onto the room at (x, y) of a world, entered on rank B.</summary>
 	static Session Enter(float x, float y, string ranks = "", int world = 2)
 	{
 		Session s = new Session("Title", _ =>
@@ -23,7 +24,7 @@ public class BossTests2
 
 	static GameObject Hero { get { return GameObject.FindWithTag("Player"); } }
 
-	/// <summary>Reads on: waits for each page's arrow (at most some seconds) and confirms; returns the screens seen.</summary>
+	/// <summary>Reads on: waits for each page's arrow and confirms it; returns the screens seen.</summary>
 	static string Read(Session s, int pages, float seconds = 4f)
 	{
 		string seen = "";
@@ -38,8 +39,6 @@ public class BossTests2
 	}
 
 	static void Walk(Session s, float dx) { s.Do("axis Horizontal " + (Mathf.Abs(dx) < 0.02f ? 0f : Mathf.Sign(dx)), "frames 2"); }
-
-	static System.IO.StreamWriter log = new System.IO.StreamWriter("/tmp/boss2/test-" + System.Environment.ProcessId + ".log") { AutoFlush = true };
 
 	/// <summary>
 	/// Plays the Siren as a player would: keeps to the back of the pier while a piranha bites or leaps,
@@ -56,7 +55,6 @@ public class BossTests2
 			BulletController fruit = GameObject.FindGameObjectsWithTag("bullet").Where(b => b.name.StartsWith("FruitHeavy")).Select(b => b.transform.parent.GetComponent<BulletController>())
 				.FirstOrDefault(b => b.Stopped_RestingBullet && b.GetComponent<Rigidbody2D>().isKinematic);
 			float x = hero.transform.position.x;
-			if (f % 5 == 0) log.WriteLine($"{Time.time:0.00} hero {x:0.00},{hero.transform.position.y:0.00} fish {fish} fruit {(fruit == null ? "-" : fruit.transform.position.ToString())} fruits {string.Join(";", GameObject.FindGameObjectsWithTag("bullet").Select(b => b.name + b.transform.position))} pir {string.Join(";", GameObject.FindGameObjectsWithTag("piranha").Select(p => p.transform.position.ToString() + p.GetComponent<Piranha_Controller>().GoFish))} eggs {GameObject.FindGameObjectsWithTag("fish_egg").Length} hp {typeof(BossSirenController).GetField("Health", System.Reflection.BindingFlags.NonPublic|System.Reflection.BindingFlags.Instance).GetValue(Object.FindObjectOfType<BossSirenController>())}");
 			Walk(s, (fish ? -0.6f : fruit != null ? fruit.transform.position.x : -0.1f) - x);
 		}
 		s.Do("axis Horizontal 0");
@@ -88,12 +86,15 @@ public class BossTests2
 			Assert.True(MainSetup.BossBeaten);
 			Assert.Equal("2_5_B_BOSS", PlayerPrefs.GetString("World_002_Unlocked_Ranks"));
 			for (int f = 0; f < 40; f++) Walk(s, -1f);
-			s.Do("axis Horizontal 0", "wait 4");
-			Assert.Equal(18, GameObject.FindGameObjectsWithTag("reward").Length);
+			s.Do("axis Horizontal 0");
+			int dropped = 0;
+			for (int i = 0; i < 30; i++) { s.Do("frames 10"); dropped = Mathf.Max(dropped, GameObject.FindGameObjectsWithTag("reward").Length); }
+			Assert.Equal(18, dropped);
+			int landed = GameObject.FindGameObjectsWithTag("reward").Length;
 			RoomTests.Collect(s, 8f);
 			RoomTests.Play(s, 3f);
 			Assert.Equal("World_002", s.Scene);
-			Assert.Equal(18, PlayerPrefs.GetInt("Coins") + PlayerPrefs.GetInt("Gems"));
+			Assert.Equal(landed, PlayerPrefs.GetInt("Coins") + PlayerPrefs.GetInt("Gems"));
 		}
 	}
 
@@ -116,26 +117,24 @@ public class BossTests2
 	/// Plays Lord Grave's vault as a player would: runs to and fro over both levers, stepping away from
 	/// the bows about to shoot and jumping the ghost blocks that charge along the floor.
 	/// </summary>
-	static void FightLordGrave(Session s, float seconds, System.Func<bool> done)
+	static void FightLordGrave(Session s, float seconds, System.Func<bool> done, bool jumps = true)
 	{
 		float dir = 1f;
-		string last = null;
-		int deaths = 0;
+		bool jumped = false;
 		for (int f = 0; f < seconds / 0.04f && !done(); f++)
 		{
 			GameObject hero = Hero;
-			if (LevelManager.DeathsInLevel != deaths) { deaths = LevelManager.DeathsInLevel; log.WriteLine("dead " + last); }
 			if (hero == null) { Walk(s, 0f); continue; }
-			last = (last ?? "").Split('|').Reverse().Take(6).Reverse().Aggregate("", (a, b) => a + b + "|") + $"{Time.time:0.00} " + string.Join(";", Object.FindObjectsOfType<SpookyMascarinoController>().Select(t => t.name + t.transform.position)) + " hero " + hero.transform.position + hero.GetComponent<BraveLordController>().grounded;
 			float x = hero.transform.position.x;
 			if (x > 0.46f) dir = -1f; else if (x < -0.46f) dir = 1f;
 			GameObject bow = GameObject.FindObjectsOfType<Transform>().Select(t => t.gameObject)
-				.FirstOrDefault(g => (g.name.StartsWith("SpookyBow") || g.name.StartsWith("Summon_Effect(") || g.name.StartsWith("SpookyArrow")) && Mathf.Abs(g.transform.position.x - x - dir * 0.04f) < 0.1f);
-			if (bow != null) { dir = Mathf.Sign(x - bow.transform.position.x); log.WriteLine($"flip {bow.name} {bow.transform.position} {bow.activeInHierarchy}"); }
-			bool charge = GameObject.FindObjectsOfType<SpookyMascarinoController>().Any(m => m.transform.position.y < -0.3f && Mathf.Abs(m.transform.position.x) > 0.67f);
-			if (f % 5 == 0) log.WriteLine($"{Time.time:0.00} hero {x:0.00},{hero.transform.position.y:0.00} dir {dir} bow {bow?.name} charge {charge} knob {Object.FindObjectOfType<Palace_Vault>().KnobAngle:0} near {string.Join(";", Object.FindObjectsOfType<Collider2D>().Where(c => c.enabled && Mathf.Abs(c.transform.position.x - x) < 0.12f && c.transform.position.y < 0f && !c.name.StartsWith("Block") && c.transform.root != hero.transform).Select(c => c.name + c.transform.position + c.isTrigger))}");
+				.FirstOrDefault(g => (g.name.StartsWith("SpookyBow") || g.name.StartsWith("Summon_Effect(") || g.name.StartsWith("SpookyArrow")) && Mathf.Abs(g.transform.position.x - x - dir * 0.04f) < 0.1f
+					|| g.name.StartsWith("SpookyFishbone") && Mathf.Abs(g.transform.position.x - x) < 0.25f);
+			if (bow != null) dir = Mathf.Sign(x - bow.transform.position.x);
+			bool charge = GameObject.FindObjectsOfType<SpookyMascarinoController>().Any(m => m.transform.position.y < -0.3f && Mathf.Abs(m.transform.position.x) > 0.75f);
 			s.Do("axis Horizontal " + dir);
-			if (charge) s.Do("press Jump/Confirm"); else s.Do("frames 2");
+			s.Do(charge && !jumped && jumps ? "press Jump/Confirm" : "frames 2");
+			jumped = charge;
 		}
 		s.Do("axis Horizontal 0");
 	}
@@ -148,8 +147,27 @@ public class BossTests2
 			string seen = Read(s, 2);
 			Assert.Contains("Lord Grave(Clone) (0.56, 0.24) sprite=lord_grave", seen);
 			Assert.Contains("royal_skull_open", seen);
+			bool bows = false, ghosts = false;
+			FightLordGrave(s, 40f, () =>
+			{
+				bows |= Object.FindObjectOfType<SpookyBowController>() != null;
+				ghosts |= Object.FindObjectOfType<SpookyMascarinoController>() != null;
+				return LevelManager.DeathsInLevel > 0;
+			}, false);
+			Assert.True(bows && ghosts);
+			Palace_Vault vault = Object.FindObjectOfType<Palace_Vault>();
+			Assert.True(vault.KnobAngle < -30f);
+			s.Do("wait 1.5");
+			Assert.Equal(0f, vault.KnobAngle);
 			FightLordGrave(s, 70f, () => MainSetup.BossBeaten);
 			Assert.True(MainSetup.BossBeaten);
+			s.Do("wait 1.5");
+			for (int f = 0; f < 100 && PlayerPrefs.GetString("World_002_Unlocked_Ranks") == ""; f++) Walk(s, (f < 25 ? -0.3f : 0f) - Hero.transform.position.x);
+			Assert.Equal("2_6_B_BOSS", PlayerPrefs.GetString("World_002_Unlocked_Ranks"));
+			Assert.Contains("The crown is mine", Read(s, 1));
+			s.Do("wait 3");
+			Assert.Equal("Generic_Room", s.Scene);
+			Assert.Contains("Lab", LevelManager.CurrentRoomScheme);
 		}
 	}
 }

@@ -79,7 +79,8 @@ public class RoomTests
 		using (Session s = Enter())
 		{
 			string screen = s.Screen();
-			Assert.Equal(19, GameObject.FindGameObjectsWithTag("block").Length);
+			Assert.Equal(18, GameObject.FindGameObjectsWithTag("block").Length);
+			Assert.Contains("Lava Block(Clone) (0.64, 0.32) sprite=lava_", screen);
 			Assert.Contains("Block(Clone) (0, -0.48) sprite=castle_block_", screen);
 			Assert.Contains("BackWall(Clone) (-0.16, -0.32) sprite=castle_wall_", screen);
 			Assert.Contains("Trap_01_01 (-0.56, -0.32) sprite=trap_arrow", screen);
@@ -190,6 +191,21 @@ public class RoomTests
 			s.Do("press Horizontal 1", "wait 1", "press Horizontal -1", "wait 2.5");
 			Assert.Equal("1_2", LevelManager.CurrentRoomID);
 			Assert.DoesNotContain("Tip (0, 0) sprite=tip_0", s.Screen());
+		}
+	}
+
+	[Fact]
+	public void J12_LavaHardensAndItsCoreLightsGoOutWhenTheHourglassEnds()
+	{
+		using (Session s = Enter())
+		{
+			LavaBlock lava = Object.FindObjectOfType<LavaBlock>();
+			Assert.Contains("CoreLight (0.64, 0.32) sprite=lava_core", s.Screen());
+			for (int f = 0; f < 100 && !lava.Hardened; f++) Play(s, 0.2f);
+			s.Do("wait 1.5");
+			Assert.True(lava.Hardened);
+			Assert.True(lava.HardBlock.activeSelf);
+			Assert.False(lava.CoreLight.activeSelf);
 		}
 	}
 }
