@@ -26,10 +26,10 @@ namespace Host
 		}
 
 		/// <summary>A copy that shows for a moment and removes itself (MagicEffect's OnAnimationEnd).</summary>
-		static Transform Fade(string name, float length)
+		static Transform Fade(string name, float length, Color? tint = null)
 		{
 			GameObject f = Obj(name);
-			Show(f, name.ToLower());
+			Show(f, name.ToLower(), tint);
 			Animator(f).State("fade", length, null, true, Ev(length, "OnAnimationEnd"));
 			Add<MagicEffect>(f);
 			return f.transform;
@@ -49,7 +49,7 @@ namespace Host
 			GameObject organ = Obj("Small Organ");
 			Show(organ, "small_organ");
 			BraveLordEffects e = hero.GetComponent<BraveLordEffects>();
-			e.MagicShield_Effect = Fade("Magic Shield", 0.3f); e.ProjectEast_Effect = organ.transform; e.HeavensLight = light.transform;
+			e.MagicShield_Effect = Fade("Magic Shield", 0.3f, new Color(0.8f, 0.4f, 1f)); e.ProjectEast_Effect = organ.transform; e.HeavensLight = light.transform;
 			foreach (HatInternal h in hero.GetComponentsInChildren<HatInternal>().Where(h => h.name != "No Hat"))
 			{
 				Box(h.gameObject, 0.08f, 0.05f, true);

@@ -316,7 +316,7 @@ public class BraveLordEffects : MonoBehaviour {
 		Color sprite_color = effect.GetComponent<SpriteRenderer>().color;
 		float reduction = 1.6f;
 		// Each colour channel is divided by 1.6; for example, 0.8 becomes 0.5.
-		effect.GetComponent<SpriteRenderer>().color = randnum == 1 ? new Color(sprite_color.r / reduction, sprite_color.b / reduction, sprite_color.g / reduction, sprite_color.a) : sprite_color;
+		effect.GetComponent<SpriteRenderer>().color = randnum == 1 ? new Color(sprite_color.r / reduction, sprite_color.g / reduction, sprite_color.b / reduction, sprite_color.a) : sprite_color;
 	}
 	
 	IEnumerator MagicShieldShader() {

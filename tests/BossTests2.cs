@@ -38,6 +38,7 @@ public class BossTests2
 		return seen;
 	}
 
+	static System.IO.StreamWriter log = new System.IO.StreamWriter("/tmp/boss2/test-" + System.Environment.ProcessId + ".log") { AutoFlush = true };
 	static void Walk(Session s, float dx) { s.Do("axis Horizontal " + (Mathf.Abs(dx) < 0.02f ? 0f : Mathf.Sign(dx)), "frames 2"); }
 
 	/// <summary>
@@ -119,13 +120,16 @@ public class BossTests2
 	/// </summary>
 	static void FightLordGrave(Session s, float seconds, System.Func<bool> done, bool jumps = true)
 	{
-		float dir = 1f;
+		float dir = 1f; int dd = LevelManager.DeathsInLevel; string last = "";
 		bool jumped = false;
 		for (int f = 0; f < seconds / 0.04f && !done(); f++)
 		{
 			GameObject hero = Hero;
 			if (hero == null) { Walk(s, 0f); continue; }
 			float x = hero.transform.position.x;
+			if (LevelManager.DeathsInLevel != dd) { dd = LevelManager.DeathsInLevel; log.WriteLine("dead " + last); }
+			last = $"{Time.time:0.00} hero {hero.transform.position} " + string.Join(";", Object.FindObjectsOfType<Transform>().Where(t => t.name.StartsWith("Spooky") && !t.name.StartsWith("SpookyB")).Select(t => t.name + t.transform.position));
+			if (f % 10 == 0) log.WriteLine(last + " knob " + Object.FindObjectOfType<Palace_Vault>().KnobAngle);
 			if (x > 0.46f) dir = -1f; else if (x < -0.46f) dir = 1f;
 			GameObject bow = GameObject.FindObjectsOfType<Transform>().Select(t => t.gameObject)
 				.FirstOrDefault(g => (g.name.StartsWith("SpookyBow") || g.name.StartsWith("Summon_Effect(") || g.name.StartsWith("SpookyArrow")) && Mathf.Abs(g.transform.position.x - x - dir * 0.04f) < 0.1f

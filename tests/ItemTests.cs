@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityStandardAssets.ImageEffects;
@@ -123,6 +124,19 @@ public class ItemTests
 			Assert.Contains("Come back when your purse is heavier.", Plain(s));
 			s.Do("press Jump/Confirm", "wait 1", "press Jump/Confirm", "wait 2");
 			Assert.Equal("World_001", s.Scene);
+		}
+	}
+
+	[Fact]
+	public void TheMagicShieldsFrontCopiesAreItsOwnColourDarkened()
+	{
+		using (Session s = Map(-0.25f, 0f, ("Items", "1:1:2"), ("EquippedItem", 1)))
+		{
+			EnterRoom(s);
+			s.Do("wait 1.2", "press Use/SwitchTab", "wait 0.3");
+			SpriteRenderer[] front = Object.FindObjectsOfType<SpriteRenderer>().Where(r => r.name.StartsWith("Magic Shield") && r.transform.localPosition.z < 0f).ToArray();
+			Assert.NotEmpty(front);
+			Assert.All(front, r => Assert.Equal(new Color(0.5f, 0.25f, 0.625f), r.color));
 		}
 	}
 }
