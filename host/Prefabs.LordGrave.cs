@@ -12,7 +12,8 @@ namespace Host
 		{
 			Engine.Prefabs["Prefabs/Lord Grave"] = LordGrave;
 			Engine.Prefabs["Prefabs/Royal_Skull"] = RoyalSkull;
-			foreach (string e in new[] { "Spooky Leftovers", "SpookyMascarinoGibs", "Spooky Flames" }) { string n = e; Engine.Prefabs["Prefabs/Emitters/" + n] = () => SirenPrefabs.Emitter(n); }
+			Resources.Assets["SpookyGibEdgeTemplate"] = new Material((Shader)null) { name = "SpookyGibEdgeTemplate" };
+			foreach (string e in new[] { "Spooky Leftovers", "SpookyMascarinoGibs", "Spooky Flames", "Spooky Sparks" }) { string n = e; Engine.Prefabs["Prefabs/Emitters/" + n] = () => SirenPrefabs.Emitter(n); }
 		}
 
 		/// <summary>A fading copy of a ghost's sprite (MagicEffect), gone when its clip ends.</summary>

@@ -124,6 +124,7 @@ namespace Host
 				r.RoomType = type;
 				r.Tileset = set;
 				r.TipID = tip;
+				r.GenericDiags = new string[0];
 				r.CellarsSprites = r.CastleSprites = r.GardenSprites = r.ForgeSprites = r.PalaceSprites = TileArts(set, "room", 3);
 				r.RoomRank = rank;
 				r.DifficultyMenu = difficulty; r.UseKeyMenu = usekey; r.CurseMenu = curse; r.IntroMenu = introMenu; r.BossMenu = bossMenu; r.PassageMenu = passage;

@@ -1,4 +1,5 @@
 // Boss fights J26 (Siren) and J27 (Lord Grave's curse in room 1_4 and his vault fight), played from the map.
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -38,7 +39,6 @@ public class BossTests2
 		return seen;
 	}
 
-	static System.IO.StreamWriter log = new System.IO.StreamWriter("/tmp/boss2/test-" + System.Environment.ProcessId + ".log") { AutoFlush = true };
 	static void Walk(Session s, float dx) { s.Do("axis Horizontal " + (Mathf.Abs(dx) < 0.02f ? 0f : Mathf.Sign(dx)), "frames 2"); }
 
 	/// <summary>
@@ -115,28 +115,36 @@ public class BossTests2
 	}
 
 	/// <summary>
-	/// Plays Lord Grave's vault as a player would: runs to and fro over both levers, stepping away from
-	/// the bows about to shoot and jumping the ghost blocks that charge along the floor.
+	/// Plays Lord Grave's vault as a player would: runs to and fro over both levers, keeping out of the
+	/// way of bows about to shoot and of fish bones about to leap or coming down, and jumping the ghost
+	/// blocks that charge along the floor.
 	/// </summary>
 	static void FightLordGrave(Session s, float seconds, System.Func<bool> done, bool jumps = true)
 	{
-		float dir = 1f; int dd = LevelManager.DeathsInLevel; string last = "";
+		float goal = 0.5f;
 		bool jumped = false;
 		for (int f = 0; f < seconds / 0.04f && !done(); f++)
 		{
 			GameObject hero = Hero;
 			if (hero == null) { Walk(s, 0f); continue; }
 			float x = hero.transform.position.x;
-			if (LevelManager.DeathsInLevel != dd) { dd = LevelManager.DeathsInLevel; log.WriteLine("dead " + last); }
-			last = $"{Time.time:0.00} hero {hero.transform.position} " + string.Join(";", Object.FindObjectsOfType<Transform>().Where(t => t.name.StartsWith("Spooky") && !t.name.StartsWith("SpookyB")).Select(t => t.name + t.transform.position));
-			if (f % 10 == 0) log.WriteLine(last + " knob " + Object.FindObjectOfType<Palace_Vault>().KnobAngle);
-			if (x > 0.46f) dir = -1f; else if (x < -0.46f) dir = 1f;
-			GameObject bow = GameObject.FindObjectsOfType<Transform>().Select(t => t.gameObject)
-				.FirstOrDefault(g => (g.name.StartsWith("SpookyBow") || g.name.StartsWith("Summon_Effect(") || g.name.StartsWith("SpookyArrow")) && Mathf.Abs(g.transform.position.x - x - dir * 0.04f) < 0.1f
-					|| g.name.StartsWith("SpookyFishbone") && Mathf.Abs(g.transform.position.x - x) < 0.25f);
-			if (bow != null) dir = Mathf.Sign(x - bow.transform.position.x);
-			bool charge = GameObject.FindObjectsOfType<SpookyMascarinoController>().Any(m => m.transform.position.y < -0.3f && Mathf.Abs(m.transform.position.x) > 0.75f);
-			s.Do("axis Horizontal " + dir);
+			if (Mathf.Abs(x - goal) < 0.04f) goal = -goal;
+			List<float> danger = new List<float>();
+			foreach (Transform t in Object.FindObjectsOfType<Transform>())
+			{
+				Vector3 p = t.position;
+				if (t.name.StartsWith("SpookyBow") || t.name.StartsWith("Summon_Effect(") || t.name.StartsWith("SpookyArrow")) danger.Add(p.x);
+				if (!t.name.StartsWith("SpookyFishbone")) continue;
+				Vector2 v = t.tag == "piranha" ? new Vector2(p.x < 0f ? 1f : -1f, 1.6f) : t.GetComponent<Rigidbody2D>().velocity;
+				for (float k = 0f; k < 0.5f; k += 0.03f)
+					if (Mathf.Abs(p.y + v.y * k - 1.47f * k * k + 0.41f) < 0.19f) danger.Add(p.x + v.x * k);
+			}
+			System.Func<float, bool> safe = px => danger.All(d => Mathf.Abs(px - d) > 0.1f);
+			float target = goal;
+			for (float px = x; Mathf.Abs(px - x) < 0.3f; px += Mathf.Sign(goal - x) * 0.02f)
+				if (!safe(px)) { target = Enumerable.Range(-25, 51).Select(i => i * 0.02f).Where(safe).OrderBy(c => Mathf.Abs(c - x)).DefaultIfEmpty(x).First(); break; }
+			bool charge = Object.FindObjectsOfType<SpookyMascarinoController>().Any(m => m.transform.position.y < -0.3f && Mathf.Abs(m.transform.position.x) > 0.75f);
+			s.Do("axis Horizontal " + (Mathf.Abs(target - x) < 0.02f ? 0f : Mathf.Sign(target - x)));
 			s.Do(charge && !jumped && jumps ? "press Jump/Confirm" : "frames 2");
 			jumped = charge;
 		}
