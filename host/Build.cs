@@ -198,14 +198,20 @@ namespace Host
 			s.Value_Item = value;
 		}
 
+		/// <summary>The blanket and the system (pause), options and help menus.</summary>
+		public static void PauseMenus(out SystemMenuController system, out SystemMenuController options, out SystemMenuController help)
+		{
+			Blanket();
+			system = Menu("System Menu", "system_menu", SystemMenuTypes.System, "Help", "Options", "To Title", "Continue");
+			options = OptionsMenu();
+			help = Menu("Help Menu", "help_menu", SystemMenuTypes.Help);
+			Show(Obj("Help Page", help.gameObject), "help_page");
+		}
+
 		/// <summary>System (pause), options, help and reset menus with the blanket and OverWorld_MainSetup.</summary>
 		public static void SystemMenus(bool reset)
 		{
-			Blanket();
-			SystemMenuController system = Menu("System Menu", "system_menu", SystemMenuTypes.System, "Help", "Options", "To Title", "Continue");
-			SystemMenuController options = OptionsMenu();
-			SystemMenuController help = Menu("Help Menu", "help_menu", SystemMenuTypes.Help);
-			Show(Obj("Help Page", help.gameObject), "help_page");
+			PauseMenus(out SystemMenuController system, out SystemMenuController options, out SystemMenuController help);
 			SystemMenuController resetMenu = reset ? Menu("Reset Menu", "reset_menu", SystemMenuTypes.Reset, "Yes", "No") : null;
 			Add<OverWorld_MainSetup>(Obj("OverWorld_MainSetup"), m => { m.SystemMenu = system; m.OptionsMenu = options; m.HelpMenu = help; m.ResetMenu = resetMenu; });
 		}

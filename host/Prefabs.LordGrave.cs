@@ -94,16 +94,8 @@ namespace Host
 		/// <summary>A fish skeleton (tag piranha): it rises from under the floor and leaps across the room.</summary>
 		static GameObject Fishbone()
 		{
-			GameObject fish = Obj("SpookyFishbone", tag: "piranha");
-			Add<Rigidbody2D>(fish, r => r.gravityScale = 0f);
-			Add<CircleCollider2D>(fish, c => { c.radius = 0.03f; c.isTrigger = true; });
-			GameObject body = Obj("PiranhaBody", fish);
-			Show(body, "fishbone_swim_00");
-			Add<Piranha_Controller>(fish, p =>
-			{
-				p.PiranhaBody = body; p.SwimFrames = SirenPrefabs.Frames("fishbone_swim", 4); p.BiteFrames = SirenPrefabs.Frames("fishbone_bite", 6);
-				p.Ghost_Effect = Ghost(); p.WaterSplashEmitter = Engine.Prefab("Prefabs/Emitters/Water Splash"); p.water_sound = Sound("water"); p.chomp_sound = Sound("chomp"); p.jump_sound = Sound("fish_jump");
-			});
+			GameObject fish = SirenPrefabs.Fish("SpookyFishbone", "fishbone");
+			fish.GetComponent<Piranha_Controller>().Ghost_Effect = Ghost();
 			return fish;
 		}
 

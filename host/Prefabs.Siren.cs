@@ -63,22 +63,22 @@ namespace Host
 			{
 				f.Hatching = true; f.Egg = shell; f.BabyFish = fish; f.BabyFishSprites = Arts("baby_fish", 4); f.Light = light;
 				f.WaterSplashEmitter = Asset("Prefabs/Emitters/Water Splash"); f.water_sound = Sound("water"); f.GibsEmitter = Asset("Prefabs/Emitters/Egg Gibs");
-				f.PiranhaPrefab = Piranha().transform;
+				f.PiranhaPrefab = Fish("Piranha", "piranha").transform;
 			});
 			return egg;
 		}
 
-		/// <summary>A piranha (tag piranha): swims under the water line and leaps at the hero when told to go fish.</summary>
-		static GameObject Piranha()
+		/// <summary>A fish (tag piranha): swims under the water line and leaps at the hero when told to go fish; art names its frames.</summary>
+		internal static GameObject Fish(string name, string art)
 		{
-			GameObject fish = Obj("Piranha", tag: "piranha");
+			GameObject fish = Obj(name, tag: "piranha");
 			Add<Rigidbody2D>(fish, r => r.gravityScale = 0f);
 			Add<CircleCollider2D>(fish, c => { c.radius = 0.03f; c.isTrigger = true; });
 			GameObject body = Obj("PiranhaBody", fish);
-			Show(body, "piranha_swim_00");
+			Show(body, art + "_swim_00");
 			Add<Piranha_Controller>(fish, p =>
 			{
-				p.PiranhaBody = body; p.SwimFrames = Frames("piranha_swim", 4); p.BiteFrames = Frames("piranha_bite", 6);
+				p.PiranhaBody = body; p.SwimFrames = Frames(art + "_swim", 4); p.BiteFrames = Frames(art + "_bite", 6);
 				p.WaterSplashEmitter = Asset("Prefabs/Emitters/Water Splash"); p.water_sound = Sound("water"); p.chomp_sound = Sound("chomp"); p.jump_sound = Sound("fish_jump");
 			});
 			return fish;

@@ -28,11 +28,7 @@ namespace Host
 		/// <summary>MainSetup (with GUISetup, its debug displays and the system, options and help menus) and ExitRoom.</summary>
 		static void IntroSetup()
 		{
-			Blanket();
-			SystemMenuController system = Menu("System Menu", "system_menu", SystemMenuTypes.System, "Help", "Options", "To Title", "Continue");
-			SystemMenuController options = OptionsMenu();
-			SystemMenuController help = Menu("Help Menu", "help_menu", SystemMenuTypes.Help);
-			Show(Obj("Help Page", help.gameObject), "help_page");
+			PauseMenus(out SystemMenuController system, out SystemMenuController options, out SystemMenuController help);
 			GameObject setup = Obj("MainSetup");
 			Add<GUISetup>(setup, g => g.enabled = false);
 			Add<GUITraps>(setup, g => g.enabled = false);

@@ -30,11 +30,7 @@ namespace Host
 			GameObject.Find("Cameras").GetComponent<CamerasInit>().TimelessCamera = tc;
 			Add<ExitRoom>(place, e => { e.camera1 = main.GetComponent<Camera>(); e.camera2 = GameObject.FindWithTag("UICameraLowest").GetComponent<Camera>(); e.shapeMesh = new[] { new Mesh { name = "wipe" } }; });
 
-			Blanket();
-			SystemMenuController system = Menu("System Menu", "system_menu", SystemMenuTypes.System, "Help", "Options", "To Title", "Continue");
-			SystemMenuController options = OptionsMenu();
-			SystemMenuController help = Menu("Help Menu", "help_menu", SystemMenuTypes.Help);
-			Show(Obj("Help Page", help.gameObject), "help_page");
+			PauseMenus(out SystemMenuController system, out SystemMenuController options, out SystemMenuController help);
 
 			GameObject setup = Obj("MainSetup");
 			GameObject debug = Obj("TextDebugger", setup), fps = Obj("FpsDisplay", setup), pause = Obj("PauseDisplay", setup, layer: UILayer);
