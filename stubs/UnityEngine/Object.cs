@@ -64,17 +64,9 @@ namespace UnityEngine
 
 		public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
 
-		public static Object Instantiate(Object original) { return Engine.Clone(original, null, null, null); }
-
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Engine.Clone(original, position, rotation, null); }
 
-		public static Object Instantiate(Object original, Transform parent) { return Engine.Clone(original, null, null, parent); }
-
-		public static T Instantiate<T>(T original) where T : Object { return (T)Engine.Clone(original, null, null, null); }
-
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Engine.Clone(original, position, rotation, null); }
-
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Engine.Clone(original, position, rotation, parent); }
 	}
 
 	public sealed class GameObject : Object
@@ -127,8 +119,6 @@ namespace UnityEngine
 			else Engine.Deactivate(wereActive);
 		}
 
-		public bool CompareTag(string t) { return tag == t; }
-
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
 		public Component AddComponent(Type type)
@@ -151,11 +141,7 @@ namespace UnityEngine
 
 		public T[] GetComponents<T>() { return components.Where(c => !c.destroyed && c is T).Cast<T>().ToArray(); }
 
-		public T GetComponentInChildren<T>() { return transform.Walk().Select(t => t.gameObject.GetComponent<T>()).FirstOrDefault(c => c != null); }
-
 		public T[] GetComponentsInChildren<T>() { return transform.Walk().SelectMany(t => t.gameObject.GetComponents<T>()).ToArray(); }
-
-		public void SendMessage(string methodName, object value = null) { Engine.Send(this, methodName, value); }
 
 		public static GameObject Find(string name)
 		{
@@ -174,8 +160,6 @@ namespace UnityEngine
 		}
 
 		public static GameObject FindWithTag(string tag) { return Engine.LiveObjects().FirstOrDefault(go => go.tag == tag && go.activeInHierarchy); }
-
-		public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
 
 		public static GameObject[] FindGameObjectsWithTag(string tag) { return Engine.LiveObjects().Where(go => go.tag == tag && go.activeInHierarchy).ToArray(); }
 	}
@@ -197,14 +181,6 @@ namespace UnityEngine
 		public Component GetComponent(Type type) { return gameObjectValue.GetComponent(type); }
 
 		public T[] GetComponents<T>() { return gameObjectValue.GetComponents<T>(); }
-
-		public T GetComponentInChildren<T>() { return gameObjectValue.GetComponentInChildren<T>(); }
-
-		public T[] GetComponentsInChildren<T>() { return gameObjectValue.GetComponentsInChildren<T>(); }
-
-		public bool CompareTag(string t) { return gameObjectValue.tag == t; }
-
-		public void SendMessage(string methodName, object value = null) { Engine.Send(gameObjectValue, methodName, value); }
 	}
 
 	public class Behaviour : Component
@@ -221,8 +197,6 @@ namespace UnityEngine
 				if (gameObjectValue != null && gameObjectValue.activeInHierarchy) Engine.EnabledChanged(this, value);
 			}
 		}
-
-		public bool isActiveAndEnabled { get { return enabledValue && gameObjectValue.activeInHierarchy; } }
 	}
 
 	public class MonoBehaviour : Behaviour
@@ -231,8 +205,6 @@ namespace UnityEngine
 		internal readonly List<Engine.Invocation> invocations = new List<Engine.Invocation>();
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
-
-		public Coroutine StartCoroutine(string methodName) { return StartCoroutine((IEnumerator)Engine.Call(this, methodName, null)); }
 
 		public void StopAllCoroutines() { foreach (Coroutine c in coroutines.ToArray()) c.Stop(); }
 
@@ -245,8 +217,6 @@ namespace UnityEngine
 		public void CancelInvoke(string methodName) { invocations.RemoveAll(i => i.method == methodName); }
 
 		public bool IsInvoking(string methodName) { return invocations.Any(i => i.method == methodName); }
-
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public class Transform : Component, IEnumerable
@@ -301,12 +271,6 @@ namespace UnityEngine
 
 		public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
 
-		public Vector3 right { get { return rotation * Vector3.right; } }
-
-		public Vector3 up { get { return rotation * Vector3.up; } }
-
-		public Vector3 forward { get { return rotation * Vector3.forward; } }
-
 		public Vector3 TransformPoint(Vector3 p) { return position + rotation * Vector3.Scale(lossyScale, p); }
 
 		public Vector3 InverseTransformPoint(Vector3 p)
@@ -333,8 +297,6 @@ namespace UnityEngine
 			return t;
 		}
 
-		public Transform FindChild(string n) { return Find(n); }
-
 		public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
 
 		internal IEnumerable<Transform> Walk()
@@ -343,12 +305,6 @@ namespace UnityEngine
 			foreach (Transform c in children.ToList())
 				foreach (Transform t in c.Walk()) yield return t;
 		}
-
-		public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.parentValue) if (t == p) return true; return false; }
-
-		public void Translate(Vector3 translation) { position += translation; }
-
-		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
 
 		public void Rotate(Vector3 eulers) { localRotation = localRotation * Quaternion.Euler(eulers); }
 

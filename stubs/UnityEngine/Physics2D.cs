@@ -28,8 +28,6 @@ namespace UnityEngine
 		}
 
 		public Vector2 position { get { return transform.position; } set { transform.position = new Vector3(value.x, value.y, transform.position.z); } }
-
-		public void MovePosition(Vector2 p) { position = p; }
 	}
 
 	public class Collider : Component
@@ -292,8 +290,6 @@ namespace UnityEngine
 		{
 			return All().Where(c => InMask(c, layerMask) && CircleHits(c, point, radius)).ToArray();
 		}
-
-		public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask) { return OverlapCircleAll(point, radius, layerMask).FirstOrDefault(); }
 
 		static bool CircleHits(Collider2D c, Vector2 p, float r)
 		{

@@ -29,15 +29,11 @@ namespace UnityEngine
 		}
 
 		public static float GetAxis(string axisName) { float v; return axes.TryGetValue(axisName, out v) ? v : 0f; }
-		public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
 		public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
-		public static bool GetKey(KeyCode key) { return down.Contains(key); }
 		public static bool GetMouseButton(int button) { return mouseHeld[button]; }
 		public static bool GetMouseButtonDown(int button) { return mouseDown[button]; }
-		public static bool GetMouseButtonUp(int button) { return mouseUp[button]; }
 		public static bool anyKey { get { return down.Count > 0 || axes.Values.Any(v => v != 0f) || mouseHeld.Any(b => b); } }
-		public static bool anyKeyDown { get { return down.Count > 0 || pressedAxes.Count > 0 || mouseDown.Any(b => b); } }
 		public static string[] GetJoystickNames() { return new string[0]; }
 
 		// ---- set by the host or a test (not Unity API) ----
@@ -310,7 +306,6 @@ namespace UnityEngine
 		public static int targetFrameRate { get; set; } = -1;
 		public static string buildGUID { get { return "00000000000000000000000000000000"; } }
 		public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
-		public static string persistentDataPath { get { return Path.GetDirectoryName(PlayerPrefs.FilePath); } }
 		public static RuntimePlatform platform
 		{
 			get
@@ -335,7 +330,6 @@ namespace UnityEngine
 				return new[] { new Resolution { width = 960, height = 600 }, new Resolution { width = 1280, height = 720 }, new Resolution { width = 1920, height = 1080 } };
 			}
 		}
-		public static Resolution currentResolution { get { return new Resolution { width = width, height = height }; } }
 		public static void SetResolution(int width, int height, bool fullscreen)
 		{
 			Resolution max = resolutions[resolutions.Length - 1];
@@ -354,14 +348,12 @@ namespace UnityEngine
 
 	public class Debug
 	{
-		public static readonly List<string> Messages = new List<string>();
 		static void Write(string kind, object message)
 		{
 			if (Environment.GetEnvironmentVariable("GAME_TRACE") != null) Console.Error.WriteLine("[" + kind + "] " + message);
 		}
 		public static void Log(object message) { Write("log", message); }
 		public static void LogWarning(object message) { Write("warning", message); }
-		public static void LogError(object message) { Write("error", message); }
 	}
 
 	public sealed class QualitySettings
