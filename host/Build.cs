@@ -171,9 +171,12 @@ namespace Host
 			{
 				GameObject item = items[3 + i];
 				item.GetComponent<SystemMenuItem>().MenuType = MenuTypes.Option_Perc;
-				GameObject bar = Obj("Bar", item, 0.3f, 0f);
-				Show(bar, "progressbar");
-				Box(bar, 0.4f, 0.1f, true);
+				// The bar's origin is its left end (FillByMousePosition measures from it), its sprite 40 px wide
+				// (0.4 units at 3 screen pixels a sprite pixel), and it lies in front of its item's box.
+				GameObject bar = Obj("Bar", item);
+				bar.transform.localPosition = new Vector3(0.1f, 0f, -0.1f);
+				Show(bar, "progressbar").sprite.rect = new Rect(0, 0, 40, 10);
+				Box(bar, 0.4f, 0.1f, true).offset = new Vector2(0.2f, 0f);
 				GameObject fill = Obj("Fill", bar);
 				Show(fill, "progressbar_fill");
 				Option_Progressbar.VolumeTypes type = volumes[i];

@@ -25,6 +25,9 @@ namespace Host
 
 		static float Num(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
 
+		/// <summary>The mouse button a click or drag names after its points: left (0) unless "right" (1).</summary>
+		static int Button(string[] w, int i) { return w.Length > i && w[i] == "right" ? 1 : 0; }
+
 		/// <summary>Carries out one command; returns what it prints, or null to quit.</summary>
 		public static string Command(string line)
 		{
@@ -39,8 +42,8 @@ namespace Host
 				case "key": Input.Key((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true)); Engine.Frames(2); return "";
 				case "type": Input.Type(line.Trim().Substring(4).TrimStart()); Engine.Frame(); return "";
 				case "mouse": Input.MoveMouse(Num(w[1]), Num(w[2])); Engine.Frame(); return "";
-				case "click": Input.MoveMouse(Num(w[1]), Num(w[2])); Engine.Frames(2); Input.Click(Num(w[1]), Num(w[2])); Engine.Frames(2); return "";
-				case "drag": Input.Hold(Num(w[1]), Num(w[2])); Engine.Frames(2); Input.MoveMouse(Num(w[3]), Num(w[4])); Engine.Frames(2); Input.Release(); Engine.Frames(2); return "";
+				case "click": Input.MoveMouse(Num(w[1]), Num(w[2])); Engine.Frames(2); Input.Click(Num(w[1]), Num(w[2]), Button(w, 3)); Engine.Frames(2); return "";
+				case "drag": Input.Hold(Num(w[1]), Num(w[2]), Button(w, 5)); Engine.Frames(2); Input.MoveMouse(Num(w[3]), Num(w[4])); Engine.Frames(2); Input.Release(Button(w, 5)); Engine.Frames(2); return "";
 				case "screen": return Screen();
 				case "prefs": return string.Join("\n", PlayerPrefs.All().Select(p => p.Key + " = " + Convert.ToString(p.Value, CultureInfo.InvariantCulture)));
 				case "quit": return null;
@@ -65,13 +68,14 @@ namespace Host
 			return sb.ToString();
 		}
 
-		/// <summary>Where to click an object that takes the mouse: its screen pixel through the camera that renders it.</summary>
+		/// <summary>Where to click an object that takes the mouse: the screen pixel of its collider's centre through the camera that renders it.</summary>
 		static string Clickable(GameObject go)
 		{
-			if (go.GetComponent<Collider2D>() == null && go.GetComponent<BoxCollider>() == null) return "";
+			Collider2D box = go.GetComponent<Collider2D>();
+			if (box == null && go.GetComponent<BoxCollider>() == null) return "";
 			Camera cam = Camera.allCameras.OrderByDescending(c => c.depth).FirstOrDefault(c => (c.cullingMask & (1 << go.layer)) != 0);
 			if (cam == null) return "";
-			Vector3 px = cam.WorldToScreenPoint(go.transform.position);
+			Vector3 px = cam.WorldToScreenPoint(box == null ? go.transform.position : go.transform.TransformPoint(box.offset));
 			return string.Format(CultureInfo.InvariantCulture, " click={0:0} {1:0}", px.x, px.y);
 		}
 

@@ -74,13 +74,18 @@ namespace Host
 		{
 			GameObject inv = Obj("Inventory", tag: "inventory", layer: UILayer);
 			OpenClose(inv, "OnClose");
-			Show(Obj("Blanket", inv), "blanket", new Color(0f, 0f, 0f, 0.5f));
+			// The blanket (stretched to the screen by InventoryController) lies behind the pack: a click on it closes.
+			GameObject blanket = Obj("Blanket", inv);
+			blanket.transform.localPosition = new Vector3(0f, 0f, 0.1f);
+			Show(blanket, "blanket", new Color(0f, 0f, 0f, 0.5f));
+			Box(blanket, 0.16f, 0.16f, true);
+			Add<InventoryBlanket>(blanket);
 			GameObject pack = Obj("Pack", inv);
 			Show(pack, "backpack");
 			Add<InventoryPack>(pack);
 			Box(pack, 0.8f, 0.06f, true).offset = new Vector2(0f, 0.38f);
 			GameObject area = Obj("SlotsArea", pack);
-			Show(area, "slots_area");
+			Show(area, "slots_area").sprite.rect = new Rect(0, 0, 75, 45);
 			Box(area, 0.75f, 0.45f, true);
 			Add<InventorySlotsArea>(area);
 			GameObject marker = Obj("SelectionMarker", pack, -0.3f, 0.145f);
@@ -92,19 +97,20 @@ namespace Host
 				Box(tab, 0.18f, 0.06f, true);
 				return Add<InventoryTab>(tab, t => { t.SpriteOn = Art(n + "_on"); t.SpriteOff = tab.GetComponent<SpriteRenderer>().sprite; });
 			}).ToArray();
+			// The dialog opens 0.06 right of its slot's centre; its buttons lie right of the slot's box.
 			GameObject dialog = Obj("Dialog", pack);
-			Show(Obj("Container", dialog), "dialog");
+			Show(Obj("Container", dialog, 0.12f), "dialog");
 			OpenClose(dialog);
 			GameObject[] buttons = new[] { "EquipButton", "RemButton", "InfoButton", "MoveButton", "DropButton" }.Select((n, i) =>
 			{
 				int v = i < 2 ? 0 : i - 1;
-				GameObject b = Obj(n, dialog, 0f, 0.045f - 0.11f * v);
+				GameObject b = Obj(n, dialog, 0.12f, 0.045f - 0.11f * v);
 				Show(b, n);
 				Box(b, 0.2f, 0.1f, true);
 				Add<InventoryDialogButton>(b, d => d.SelectionValue = v);
 				return b;
 			}).ToArray();
-			GameObject arrow = Obj("Arrow", dialog, -0.1f, 0.045f);
+			GameObject arrow = Obj("Arrow", dialog, 0.02f, 0.045f);
 			Show(arrow, "dialog_arrow");
 			InventoryDialog dlg = Add<InventoryDialog>(dialog, d =>
 			{

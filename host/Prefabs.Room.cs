@@ -79,7 +79,7 @@ namespace Host
 				.State("walk", 0.4f, null, true).State("jump start", 0.1f, "jump midair").State("jump midair", 0.2f, null, true)
 				.State("crouched", 0.2f, null, true, Ev(0f, "HatToFront")).State("crouch walk", 0.4f, null, true)
 				.State("flip", 0.06f, "idle", false, Ev(0.06f, "Flip")).State("crouch flip", 0.06f, "crouched", false, Ev(0.06f, "Flip"))
-				.State("got key", 1f, null, true, Ev(0f, "HatGotKey_Fixes"));
+				.State("got key", 1f, null, true, Ev(0f, "HatGotKey_Fixes")).State("got crown", 1f, null, true);
 			hero.GetComponent<Animator>().transitions = HeroState;
 			Add<BraveLordController>(hero, c =>
 			{
@@ -108,7 +108,7 @@ namespace Host
 		static string HeroState(Animator a)
 		{
 			string s = a.state;
-			if (s == "got key" || s == "flip" || s == "crouch flip" || s == "jump start") return null;
+			if (s == "got key" || s == "got crown" || s == "flip" || s == "crouch flip" || s == "jump start") return null;
 			bool crouch = a.GetBool("Crouch"), moving = a.GetFloat("Speed") > 0.01f;
 			if (a.GetBool("Flip")) return crouch ? "crouch flip" : "flip";
 			if (!a.GetBool("Ground")) return "jump midair";

@@ -35,6 +35,9 @@ namespace Host
 			GameObject[] displays = new[] { "TextDebugger", "FpsDisplay", "PauseDisplay" }.Select(n => Obj(n, setup)).ToArray();
 			foreach (GameObject d in displays) d.SetActive(false);
 			Show(displays[2], "pause");
+			Add<GUIText>(displays[1], t => t.text = "FPS");
+			Add<ShowFPS>(displays[1], s => s.labelfps = displays[1].GetComponent<GUIText>());
+			Add<FontScaleFix>(displays[1]);
 			GameObject exit = Obj("ExitRoom");
 			Add<ExitRoom>(exit, e =>
 			{
@@ -44,7 +47,7 @@ namespace Host
 			});
 			Add<MainSetup>(setup, m =>
 			{
-				m.SystemMenu = system; m.OptionsMenu = options; m.HelpMenu = help;
+				m.SystemButton = KeyCode.F1; m.SystemMenu = system; m.OptionsMenu = options; m.HelpMenu = help;
 				m.TextDebugger = displays[0]; m.FpsDisplay = displays[1]; m.PauseDisplay = displays[2];
 			});
 		}

@@ -106,7 +106,7 @@ public class DialogueController : MonoBehaviour
         OP_Read = world_read_op.Contains(DiagSaveName("OP"));
         ED_Read = world_read_ed.Contains(DiagSaveName("ED"));
 
-        if(CamerasInit.JustRefreshedScreen && OP_Read)
+        if((CamerasInit.JustRefreshedScreen || PlayerPrefs.GetInt("Option_SkipDiags") == 1) && OP_Read)
         {
             Skip_OP = true;
         }

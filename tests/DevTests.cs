@@ -124,6 +124,9 @@ public class DevTests
 			s.Do("click " + Px(GameObject.Find("Trap_01_04")), "click " + Px(GameObject.Find("EditorPauseButton_01")), "key Period");
 			Assert.Contains("gui: 3 - 4 ,.", s.Screen());
 			Assert.Contains("gui: <color=yellow>04</color>", s.Screen());
+			s.Do("click " + Px(GameObject.Find("EditorTypeButton")) + " right", "click " + Px(GameObject.Find("Trap_01_04")) + " right");
+			Assert.Equal(1, PlayerPrefs.GetInt("EditorType"));
+			Assert.Contains("ArrowSlow(Clone)", s.Screen());
 			s.Do("key Escape", "key F3", "wait 0.2");
 			Assert.Contains("ArrowNormal(Clone)", s.Screen());
 			EquipSlot item = GameObject.FindWithTag("item_slot").GetComponent<EquipSlot>();

@@ -55,7 +55,9 @@ public class EndingTests
 			Assert.InRange(vault.Lid.transform.localPosition.y, 0.13f, 0.17f);
 			for (int f = 0; f < 50; f++) Step(s, 0.3f);
 			for (int f = 0; f < 50 && GameObject.Find("Crown") != null; f++) Step(s, 0f);
-			s.Do("axis Horizontal 0");
+			float x = Hero.position.x;
+			s.Do("axis Horizontal 1", "wait 0.5", "axis Horizontal 0");
+			Assert.Equal(x, Hero.position.x, 3);
 			Assert.Contains("It is mine again", Read(s, 5));
 			Assert.Equal("World_003", s.Scene);
 			Assert.Equal("3_1_B_BOSS", PlayerPrefs.GetString("World_003_Unlocked_Ranks"));

@@ -139,4 +139,18 @@ public class ItemTests
 			Assert.All(front, r => Assert.Equal(new Color(0.5f, 0.25f, 0.625f), r.color));
 		}
 	}
+
+	[Fact]
+	public void J18_TheMouseDragsToASlotOpensTheDialogShowsInfoAndTheBlanketCloses()
+	{
+		using (Session s = Map(-0.25f, 0f, ("Items", "1:3:2,2:6:1")))
+		{
+			s.Do("press Inventory", "wait 0.5", "drag 434 343 524 343", "wait 0.3");
+			Assert.Equal("1:3:2,4:6:1", PlayerPrefs.GetString("Items"));
+			s.Do("click 389 343", "wait 0.3", "click 389 343", "wait 0.3", "click 443 323", "wait 0.5");
+			Assert.Contains("Name (0, 0) text=\"Slime\"", s.Screen());
+			s.Do("click 479 299", "wait 0.3", "click 300 500", "wait 0.5");
+			Assert.DoesNotContain("SlotsArea", s.Screen());
+		}
+	}
 }

@@ -109,4 +109,45 @@ public class MenuTests
 			Assert.Equal(0.6f, music.volume, 3);
 		}
 	}
+
+	[Fact]
+	public void J3_ADragFromTheLeftOfTheSoundsBarToItsMiddleSetsHalfVolume()
+	{
+		using (Session s = new Session())
+		{
+			s.Do("wait 6", "press Vertical -1", "wait 0.3", "press Jump/Confirm", "wait 1", "drag 515 284 569 284");
+			Assert.Equal(0.5f, PlayerPrefs.GetFloat("SoundVolume"), 2);
+		}
+	}
+
+	[Fact]
+	public void J3_FullscreenAppliedIsKeptOnTheNextStart()
+	{
+		using (Session s = new Session())
+		{
+			s.Do("wait 6", "press Vertical -1", "wait 0.3", "press Jump/Confirm", "wait 1", "click 479 419", "wait 0.3", "click 479 329", "wait 3");
+			Host.Game.Start("Title");
+			s.Do("wait 1");
+			Assert.True(UnityEngine.Screen.fullScreen);
+			Assert.Equal(1, PlayerPrefs.GetInt("Option_Fullscreen"));
+		}
+	}
+
+	[Fact]
+	public void J3_WithSkipDialoguesTickedAReadOpeningIsNotPlayedAgain()
+	{
+		using (Session s = new Session("Title", _ =>
+		{
+			PlayerPrefs.SetFloat("ChibiPositionX", -0.25f);
+			PlayerPrefs.SetInt("CurrentWorld", 1);
+			PlayerPrefs.SetInt("TipsRead", 1);
+			PlayerPrefs.SetString("World_001_Read_OPs", "OP_1_2_B_REGULAR");
+			PlayerPrefs.SetInt("Option_SkipDiags", 1);
+		}))
+		{
+			s.Do("wait 1", "press Jump/Confirm", "wait 2", "press Jump/Confirm", "frames 2", "press Jump/Confirm", "wait 3.5");
+			Assert.Equal("Generic_Room", s.Scene);
+			Assert.DoesNotContain("DialogueText", s.Screen());
+		}
+	}
 }

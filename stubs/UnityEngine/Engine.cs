@@ -57,7 +57,7 @@ namespace UnityEngine
 			coroutines.Clear(); pendingDestroy.Clear(); prefabCache.Clear(); Errors.Clear(); GuiText.Clear();
 			batch = 0; fixedAccumulator = 0f; pendingScene = null; QuitRequested = false; FrameCount = 0;
 			ActiveScene = ""; ActiveSceneIndex = -1;
-			Screen.SetResolution(960, 600, false); AudioListener.volume = 1f;
+			Screen.Load(); AudioListener.volume = 1f;
 			Time.Reset(); Input.Reset(); Physics2D.Reset(); Camera.Reset(); GUI.Reset();
 		}
 

@@ -314,7 +314,8 @@ namespace UnityEngine
 				Rect b = c.Box;
 				float t0 = 0f, t1 = distance;
 				if (!Slab(origin.x, d.x, b.xMin, b.xMax, ref t0, ref t1) || !Slab(origin.y, d.y, b.yMin, b.yMax, ref t0, ref t1)) continue;
-				if (t0 < bestT) { bestT = t0; best = new RaycastHit2D { collider = c, distance = t0, point = origin + d * t0 }; }
+				// Where several colliders hold the ray at the same distance (its start), the one nearest the camera comes first.
+				if (t0 < bestT || t0 == bestT && c.transform.position.z < best.collider.transform.position.z) { bestT = t0; best = new RaycastHit2D { collider = c, distance = t0, point = origin + d * t0 }; }
 			}
 			return best;
 		}

@@ -255,7 +255,12 @@ namespace UnityEngine
 		public static string GetString(string key, string defaultValue) { object v; return Prefs.TryGetValue(key, out v) && v is string ? (string)v : defaultValue; }
 		public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
 		public static void DeleteKey(string key) { if (Prefs.Remove(key)) Save(); }
-		public static void DeleteAll() { Prefs.Clear(); Save(); }
+		/// <summary>The game's keys; the screen's own stay, as Unity writes them again when it quits.</summary>
+		public static void DeleteAll()
+		{
+			foreach (string key in Prefs.Keys.Where(k => !k.StartsWith("Screenmanager ", StringComparison.Ordinal)).ToList()) Prefs.Remove(key);
+			Save();
+		}
 	}
 
 	public sealed class Resources
@@ -336,6 +341,19 @@ namespace UnityEngine
 			Screen.width = Math.Min(width, max.width);
 			Screen.height = Math.Min(height, max.height);
 			fullScreen = fullscreen;
+			PlayerPrefs.SetInt(WidthKey, Screen.width);
+			PlayerPrefs.SetInt(HeightKey, Screen.height);
+			PlayerPrefs.SetInt(FullScreenKey, fullscreen ? 1 : 0);
+		}
+
+		// As Unity's player, the mode and size are kept in the prefs under keys of their own, and the next run starts in them.
+		internal const string WidthKey = "Screenmanager Resolution Width", HeightKey = "Screenmanager Resolution Height", FullScreenKey = "Screenmanager Is Fullscreen mode";
+
+		internal static void Load()
+		{
+			width = PlayerPrefs.GetInt(WidthKey, 960);
+			height = PlayerPrefs.GetInt(HeightKey, 600);
+			fullScreen = PlayerPrefs.GetInt(FullScreenKey) == 1;
 		}
 	}
 
