@@ -1,5 +1,6 @@
 // Stand-in for Steamworks.NET (namespace Steamworks) and its SteamManager drop-in script: a client that is
-// always running, keeps achievements in memory for the run, and names the user after this machine's account.
+// always running, keeps achievements in memory for the run (printing "achievement ACH_X" on standard output
+// for each one newly stored, where Steam would pop up), and names the user after this machine's account.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -70,7 +71,14 @@ namespace Steamworks
 
 		public static bool SetAchievement(string pchName) { return Names.Contains(pchName) && achieved.Add(pchName) | true; }
 		public static bool ClearAchievement(string pchName) { achieved.Remove(pchName); return Names.Contains(pchName); }
-		public static bool StoreStats() { stored.Clear(); stored.UnionWith(achieved); return true; }
+		/// <summary>Stores the achievements set; each one newly stored prints a line, as Steam's pop-up would show it.</summary>
+		public static bool StoreStats()
+		{
+			foreach (string a in achieved.Except(stored).OrderBy(s => s, StringComparer.Ordinal)) Console.WriteLine("achievement " + a);
+			stored.Clear();
+			stored.UnionWith(achieved);
+			return true;
+		}
 		public static bool ResetAllStats(bool bAchievementsToo) { if (bAchievementsToo) { achieved.Clear(); stored.Clear(); } return true; }
 	}
 }
