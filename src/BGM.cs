@@ -343,12 +343,10 @@ public class BGM : MonoBehaviour {
             {
                 Garden_BGM = www.GetAudioClip(false, false);
             }
-            if( ost_file.Name.Contains("04.Forge") )
+            if( ost_file.Name.Contains("04.Forge") && !ost_file.Name.Contains("04.Forge_Lava") )
             {
                 Forge_BGM = www.GetAudioClip(false, false);
             }
-            // A Forge_Lava file also contains "04.Forge", so it sets Forge_BGM as well; whichever
-            // of these files loads last decides Forge_BGM.
             if( ost_file.Name.Contains("04.Forge_Lava") )
             {
                 Forge_Lava_BGM = www.GetAudioClip(false, false);
