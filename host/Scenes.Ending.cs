@@ -1,6 +1,6 @@
-// The end of the game: World_003 with the palace room 3_1 (the vault) and the stair "ending" to the
-// lab; Ending_Intro (the weeks-later card, GameEnd_Dialogue) and EndCredits; the vault, crown and lab
-// exit prefabs that the Palace designs list.
+// The end of the game: World_005, the palace, with the vault 5_9 and the stair "ending" to the lab;
+// Ending_Intro (the weeks-later card, GameEnd_Dialogue) and EndCredits; the vault, crown and lab exit
+// prefabs that the Palace designs list.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -12,7 +12,7 @@ namespace Host
 	{
 		static partial void RegisterEnding()
 		{
-			Scene("World_003", Overworld.World003);
+			Scene("World_005", Overworld.World005);
 			Scene("Ending_Intro", EndingIntro);
 			Scene("EndCredits", EndingCredits);
 			Engine.Prefabs["Prefabs/Palace_Vault"] = Vault;
@@ -76,14 +76,11 @@ namespace Host
 
 	static partial class Overworld
 	{
-		/// <summary>The palace: the vault room 3_1, the stair back to World_002 and the stair "ending" that its win opens.</summary>
-		public static void World003()
+		/// <summary>The palace: rooms 5_1 to 5_7, Lord Grave's room 5_8, the vault 5_9 behind it and the stair "ending" that the vault's win opens.</summary>
+		public static void World005()
 		{
-			Map();
-			RoomController vault = Room("3_1", RoomTypes.Boss, Tilesets.Palace, -0.75f, 0f);
-			Stair("S_3_1", -0.98f, 0f, Tilesets.Palace, true, "2_6", false);
-			vault.AutoOpenDoors = new[] { Stair("S_3_E", -0.52f, 0f, Tilesets.Palace, false, "ending", true) };
-			Chibi(-0.75f, 0f);
+			RoomController vault = World(5, Tilesets.Palace)[8];
+			vault.AutoOpenDoors = new[] { Stair("S_5_E", 0.98f, -0.5f, Tilesets.Palace, false, "ending", true) };
 		}
 	}
 }

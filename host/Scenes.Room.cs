@@ -57,12 +57,29 @@ namespace Host
 			Hud.Loot(1.3f, 0.85f);
 			Hud.HourglassMenu(item, 0f, 0.85f);
 			Hud.DialogueBox();
+			TutorialSign();
 
 			GameObject traps = Obj("TrapController");
 			GUIText[] texts = new[] { "PatternName", "PatternName_Shadow", "BenchmarkTimer" }.Select(n => Add<GUIText>(Obj(n, traps))).ToArray();
 			Add<TrapController>(traps, t => { t.PatternName = texts[0].gameObject; t.PatternName_Shadow = texts[1].gameObject; t.BenchmarkTimer = texts[2].gameObject; t.ItemSlot = item; });
 
 			Add<RoomDesignImporter>(Obj("RoomDesignImporter"));
+		}
+
+		/// <summary>
+		/// The tutorial's sign (tag decoration, a name with "Tutorial"): hidden until DialogueController
+		/// plays "fadein" in room 1_1 on rank B, "fadeout" at its end; Tutorial_Sign drops it in other rooms.
+		/// </summary>
+		static void TutorialSign()
+		{
+			GameObject sign = Obj("Tutorial_Sign", tag: "decoration");
+			Show(sign, "tutorial_sign", Color.clear);
+			Animator(sign)
+				.State("hidden", 0.1f, null, true)
+				.State("fadein", 0.5f, "shown", false, a => a.GetComponent<SpriteRenderer>().color = Color.white)
+				.State("shown", 0.1f, null, true)
+				.State("fadeout", 0.5f, "hidden", false, a => a.GetComponent<SpriteRenderer>().color = Color.clear);
+			Add<Tutorial_Sign>(sign);
 		}
 	}
 }

@@ -1,6 +1,7 @@
-// The overworld scenes World_001 and World_002: rooms (RoomController, data from Resources "Room Data/<id>")
-// on the map grid, doors and stairs (DoorController) between them, the Chibi hero, the menus each room
-// opens, and the HUD the map scripts look up (Hud's loot counters, equip slots and inventory; tips).
+// The overworld scenes World_001 to World_004 (World_005 with the ending in Scenes.Ending.cs): rooms
+// (RoomController, data from Resources "Room Data/<id>") on the map grid, doors and stairs (DoorController)
+// between them, the Chibi hero, the menus each room opens, and the HUD the map scripts look up (Hud's loot
+// counters, equip slots and inventory; tips).
 using System.Linq;
 using UnityEngine;
 using static Host.Build;
@@ -13,48 +14,72 @@ namespace Host
 		{
 			Scene("Start_Intro", StartIntro);
 			Scene("World_001", Overworld.World001);
-			Scene("World_002", Overworld.World002);
+			Scene("World_002", () => Overworld.World(2, Tilesets.Castle));
+			Scene("World_003", () => Overworld.World(3, Tilesets.Garden));
+			Scene("World_004", () => Overworld.World(4, Tilesets.Forge));
 			CurseParts.Register();
 		}
 	}
 
 	static partial class Overworld
 	{
+		/// <summary>
+		/// The cellars and the castle: the intro and the tutorial (both 1_1, regular 1_1 to 1_7 as the
+		/// world's achievement reads them), the shop 1_8 and the boss 1_9 whose win opens the stair to 2_1.
+		/// </summary>
 		public static void World001()
 		{
 			Map();
-			RoomController intro = Room("1_1", RoomTypes.Intro, Tilesets.Cellars, -0.75f, 0f);
+			RoomController intro = Room("1_1", RoomTypes.Intro, Tilesets.Cellars, -0.75f, 0f, data: "1_1_Intro");
+			Room("1_1", RoomTypes.Regular, Tilesets.Cellars, -0.75f, 0.5f);
 			Room("1_2", RoomTypes.Regular, Tilesets.Castle, -0.25f, 0f, 1);
 			Room("1_3", RoomTypes.Regular, Tilesets.Castle, 0.25f, 0f);
 			Room("1_4", RoomTypes.Regular, Tilesets.Castle, 0.75f, 0f);
-			Room("1_5", RoomTypes.Shop, Tilesets.Castle, -0.25f, 0.5f);
-			Room("1_6", RoomTypes.Passage, Tilesets.Castle, 0.25f, -0.5f);
-			RoomController boss = Room("1_7", RoomTypes.Boss, Tilesets.Castle, 0.75f, -0.5f);
-			intro.AutoOpenDoors = new[] { Door("D_1_1", -0.5f, 0f, Tilesets.Cellars, true, true) };
+			Room("1_5", RoomTypes.Regular, Tilesets.Castle, 0.75f, 0.5f);
+			Room("1_6", RoomTypes.Regular, Tilesets.Castle, 0.25f, 0.5f);
+			Room("1_7", RoomTypes.Regular, Tilesets.Castle, 0.25f, -0.5f);
+			Room("1_8", RoomTypes.Shop, Tilesets.Castle, -0.25f, 0.5f);
+			RoomController boss = Room("1_9", RoomTypes.Boss, Tilesets.Castle, 0.75f, -0.5f);
+			intro.AutoOpenDoors = new[] { Door("D_1_1", -0.5f, 0f, Tilesets.Cellars, true, true), Door("D_1_T", -0.75f, 0.25f, Tilesets.Cellars, true, true) };
 			Door("D_1_2", 0f, 0f, Tilesets.Castle);
 			Door("D_1_3", 0.5f, 0f, Tilesets.Castle, true);
-			Door("D_1_5", -0.25f, 0.25f, Tilesets.Castle);
-			Door("D_1_6", 0.25f, -0.25f, Tilesets.Castle);
-			Door("D_1_7", 0.5f, -0.5f, Tilesets.Castle);
-			boss.AutoOpenDoors = new[] { Stair("S_1_7", 0.98f, -0.5f, Tilesets.Castle, false, "2_1", true) };
+			Door("D_1_4", 0.75f, 0.25f, Tilesets.Castle);
+			Door("D_1_5", 0.5f, 0.5f, Tilesets.Castle);
+			Door("D_1_6", 0f, 0.5f, Tilesets.Castle);
+			Door("D_1_7", 0.25f, -0.25f, Tilesets.Castle, true);
+			Door("D_1_8", -0.25f, 0.25f, Tilesets.Castle);
+			Door("D_1_9", 0.5f, -0.5f, Tilesets.Castle);
+			boss.AutoOpenDoors = new[] { Stair("S_1_9", 0.98f, -0.5f, Tilesets.Castle, false, "2_1", true) };
 			Chibi(-0.75f, 0f);
 		}
 
-		public static void World002()
+		/// <summary>The grid cells that rooms N_1 to N_9 of worlds 2 to 5 take, each joined to the next by a door.</summary>
+		static readonly float[] PathX = { -0.75f, -0.75f, -0.25f, -0.25f, -0.25f, 0.25f, 0.25f, 0.25f, 0.75f };
+		static readonly float[] PathY = { 0f, -0.5f, -0.5f, 0f, 0.5f, 0.5f, 0f, -0.5f, -0.5f };
+
+		/// <summary>
+		/// Worlds 2 to 5: regular rooms N_1 to N_8 with the passage N_7 (worlds 2 to 4), as the world's
+		/// achievement reads them, and the boss N_9 whose win opens the stair to the next world; the stair
+		/// back leads to the previous world's boss. World 5 has no passage: its boss 5_8 opens the door to
+		/// the vault 5_9 instead.
+		/// </summary>
+		public static RoomController[] World(int w, Tilesets set)
 		{
 			Map();
-			Room("2_1", RoomTypes.Regular, Tilesets.Garden, -0.75f, 0f);
-			Room("2_2", RoomTypes.Regular, Tilesets.Garden, -0.25f, 0f);
-			Door("D_2_1", -0.5f, 0f, Tilesets.Garden);
-			Room("2_3", RoomTypes.Boss, Tilesets.Forge, 0.25f, 0f);
-			Room("2_4", RoomTypes.Boss, Tilesets.Castle, -0.25f, 0.5f);
-			Door("D_2_2", 0f, 0f, Tilesets.Garden);
-			Door("D_2_4", -0.25f, 0.25f, Tilesets.Garden);
-			Room("2_5", RoomTypes.Boss, Tilesets.Garden, -0.25f, -0.5f).AutoOpenDoors = new[] { Door("D_2_6", 0f, -0.5f, Tilesets.Palace, true) };
-			Room("2_6", RoomTypes.Boss, Tilesets.Palace, 0.25f, -0.5f).AutoOpenDoors = new[] { Stair("S_2_6", 0.48f, -0.5f, Tilesets.Palace, false, "3_1", true) };
-			Door("D_2_5", -0.25f, -0.25f, Tilesets.Garden);
-			Stair("S_2_1", -0.98f, 0f, Tilesets.Garden, true, "1_7", false);
+			RoomController[] rooms = new RoomController[9];
+			for (int i = 0; i < 9; i++)
+			{
+				bool vault = w == 5 && i == 8;
+				RoomTypes type = i == 8 || w == 5 && i == 7 ? RoomTypes.Boss : i == 6 && w < 5 ? RoomTypes.Passage : RoomTypes.Regular;
+				rooms[i] = Room(w + "_" + (i + 1), type, set, PathX[i], PathY[i]);
+				if (i == 0) continue;
+				DoorController door = Door("D_" + w + "_" + i, (PathX[i - 1] + PathX[i]) / 2f, (PathY[i - 1] + PathY[i]) / 2f, set, vault, vault);
+				if (vault) rooms[7].AutoOpenDoors = new[] { door };
+			}
+			Stair("S_" + w + "_1", -0.98f, 0f, set, true, (w - 1) + "_9", false);
+			if (w < 5) rooms[8].AutoOpenDoors = new[] { Stair("S_" + w + "_9", 0.98f, -0.5f, set, false, (w + 1) + "_1", true) };
 			Chibi(-0.75f, 0f);
+			return rooms;
 		}
 
 		/// <summary>What every map holds besides rooms and doors: cameras, menus, sign, HUD, tips.</summary>
@@ -84,12 +109,13 @@ namespace Host
 		static Sprite[] TileArts(Tilesets set, string part, int count) { return Arts(set.ToString().ToLower() + "_" + part, count); }
 
 		/// <summary>
-		/// A room tile (tag room) with its data, children Shop, Rank, boss overlay and two lights, and
+		/// A room tile (tag room) with its data (Room Data/<id>, or the named file where two rooms share
+		/// an id), children Shop, Rank, boss overlay and two lights, and
 		/// the menus the Chibi opens on it.
 		/// </summary>
-		static RoomController Room(string id, RoomTypes type, Tilesets set, float x, float y, int tip = 0)
+		static RoomController Room(string id, RoomTypes type, Tilesets set, float x, float y, int tip = 0, string data = null)
 		{
-			GameObject room = Obj("Room " + id, null, x, y, "room");
+			GameObject room = Obj("Room " + (data ?? id), null, x, y, "room");
 			Show(room, null);
 			Box(room, 0.4f, 0.4f, true);
 			Animator(room).State("idle", 1f, null, true);
@@ -119,7 +145,7 @@ namespace Host
 			GameObject curse = Popup("Curse Menu", room), introMenu = Popup("Intro Menu", room), bossMenu = Popup("Boss Menu", room), passage = Popup("Passage Menu", room);
 			return Add<RoomController>(room, r =>
 			{
-				r.RoomData = Resources.Load("Room Data/" + id) as TextAsset;
+				r.RoomData = Resources.Load("Room Data/" + (data ?? id)) as TextAsset;
 				r.RoomID = id;
 				r.RoomType = type;
 				r.Tileset = set;

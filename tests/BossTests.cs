@@ -83,14 +83,14 @@ public class BossTests
 			Assert.True(MainSetup.BossBeaten);
 			seen = Fight(s, 8f, x => null);
 			Assert.Contains("sprite=archer_broken_3", seen);
-			Leave(s, "World_001", "1_7_B_BOSS");
+			Leave(s, "World_001", "1_9_B_BOSS");
 		}
 	}
 
 	[Fact]
 	public void J24_TheFireChildIsPushedIntoTheFurnaceTrappedByThePlateAndBurnsOutAt100()
 	{
-		using (Session s = Enter(2, 0.25f, 0f))
+		using (Session s = Enter(4, 0.75f, -0.5f))
 		{
 			Furnace furnace = UnityEngine.Object.FindObjectOfType<Furnace>();
 			Func<float, float?> stoke = x =>
@@ -111,14 +111,14 @@ public class BossTests
 			Assert.True(MainSetup.BossBeaten);
 			Assert.Equal(100, furnace.Temperature);
 			Fight(s, 9f, x => null);
-			Leave(s, "World_002", "2_3_B_BOSS");
+			Leave(s, "World_004", "4_9_B_BOSS");
 		}
 	}
 
 	[Fact]
 	public void J25_MascaroneSlamsTowardsTheHerosZoneCracksOnEachSlamHealsOnADeathAndBreaks()
 	{
-		using (Session s = Enter(2, -0.25f, 0.5f))
+		using (Session s = Enter(2, 0.75f, -0.5f))
 		{
 			BossMascaroneController boss = UnityEngine.Object.FindObjectOfType<BossMascaroneController>();
 			string seen = Fight(s, 15f, x => -0.35f, () => boss.Sections[0].sprite == boss.BrokenSections[0]);
@@ -131,7 +131,7 @@ public class BossTests
 			Assert.True(MainSetup.BossBeaten);
 			seen = Fight(s, 12f, x => null);
 			Assert.Contains("sprite=mascarone_destroyed", seen);
-			Leave(s, "World_002", "2_4_B_BOSS");
+			Leave(s, "World_002", "2_9_B_BOSS");
 		}
 	}
 }

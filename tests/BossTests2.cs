@@ -7,7 +7,7 @@ using Xunit;
 public class BossTests2
 {
 	/// <summary>A saved game continued from Title onto the room at (x, y) of a world, entered on rank B.</summary>
-	static Session Enter(float x, float y, string ranks = "", int world = 2)
+	static Session Enter(float x, float y, string ranks = "", int world = 1)
 	{
 		Session s = new Session("Title", _ =>
 		{
@@ -66,7 +66,7 @@ public class BossTests2
 	[Fact]
 	public void J26_TheSirenLaysEggsTakesHeavyFruitHealsOnADeathAndIsBeaten()
 	{
-		using (Session s = Enter(-0.25f, -0.5f))
+		using (Session s = Enter(0.75f, -0.5f, world: 3))
 		{
 			Assert.Contains("Siren (0.56, ", s.Screen());
 			s.Do("wait 1.5", "press Cancel");
@@ -85,7 +85,7 @@ public class BossTests2
 			});
 			Assert.True(hatched && leapt);
 			Assert.True(MainSetup.BossBeaten);
-			Assert.Equal("2_5_B_BOSS", PlayerPrefs.GetString("World_002_Unlocked_Ranks"));
+			Assert.Equal("3_9_B_BOSS", PlayerPrefs.GetString("World_003_Unlocked_Ranks"));
 			for (int f = 0; f < 40; f++) Walk(s, -1f);
 			s.Do("axis Horizontal 0");
 			int dropped = 0;
@@ -94,7 +94,7 @@ public class BossTests2
 			int landed = GameObject.FindGameObjectsWithTag("reward").Length;
 			RoomTests.Collect(s, 8f);
 			RoomTests.Play(s, 3f);
-			Assert.Equal("World_002", s.Scene);
+			Assert.Equal("World_003", s.Scene);
 			Assert.Equal(landed, PlayerPrefs.GetInt("Coins") + PlayerPrefs.GetInt("Gems"));
 		}
 	}
@@ -102,7 +102,7 @@ public class BossTests2
 	[Fact]
 	public void J27_LordGraveGivesTheCurseInRoom1_4()
 	{
-		using (Session s = Enter(0.75f, 0f, world: 1))
+		using (Session s = Enter(0.75f, 0f))
 		{
 			string seen = Read(s, 4);
 			Assert.Contains("text=\"A ghost? Who are you supposed to be?\"", seen);
@@ -154,7 +154,7 @@ public class BossTests2
 	[Fact]
 	public void J27_LordGraveCastsHisSpellsWhileTheVaultOpensAndTheCrownEndsTheFight()
 	{
-		using (Session s = Enter(0.25f, -0.5f))
+		using (Session s = Enter(0.25f, -0.5f, world: 5))
 		{
 			string seen = Read(s, 2);
 			Assert.Contains("Lord Grave(Clone) (0.56, 0.24) sprite=lord_grave", seen);
@@ -174,8 +174,8 @@ public class BossTests2
 			FightLordGrave(s, 70f, () => MainSetup.BossBeaten);
 			Assert.True(MainSetup.BossBeaten);
 			s.Do("wait 1.5");
-			for (int f = 0; f < 100 && PlayerPrefs.GetString("World_002_Unlocked_Ranks") == ""; f++) Walk(s, (f < 25 ? -0.3f : 0f) - Hero.transform.position.x);
-			Assert.Equal("2_6_B_BOSS", PlayerPrefs.GetString("World_002_Unlocked_Ranks"));
+			for (int f = 0; f < 100 && PlayerPrefs.GetString("World_005_Unlocked_Ranks") == ""; f++) Walk(s, (f < 25 ? -0.3f : 0f) - Hero.transform.position.x);
+			Assert.Equal("5_8_B_BOSS", PlayerPrefs.GetString("World_005_Unlocked_Ranks"));
 			Assert.Contains("The crown is mine", Read(s, 1));
 			s.Do("wait 3");
 			Assert.Equal("Generic_Room", s.Scene);

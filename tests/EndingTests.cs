@@ -31,9 +31,9 @@ public class EndingTests
 	{
 		using (Session s = new Session("Title", _ =>
 		{
-			PlayerPrefs.SetInt("CurrentWorld", 3);
-			PlayerPrefs.SetFloat("ChibiPositionX", -0.75f);
-			PlayerPrefs.SetFloat("ChibiPositionY", 0f);
+			PlayerPrefs.SetInt("CurrentWorld", 5);
+			PlayerPrefs.SetFloat("ChibiPositionX", 0.75f);
+			PlayerPrefs.SetFloat("ChibiPositionY", -0.5f);
 			PlayerPrefs.SetInt("TipsRead", 1);
 			PlayerPrefs.SetInt("PlayedTime", 3725);
 			PlayerPrefs.SetInt("TotalDeaths", 7);
@@ -41,7 +41,7 @@ public class EndingTests
 		}))
 		{
 			s.Do("wait 1", "press Jump/Confirm", "wait 2");
-			Assert.Contains("Panel (-0.52, 0) sprite=palace_door_9", s.Screen());
+			Assert.Contains("Panel (0.98, -0.5) sprite=palace_door_9", s.Screen());
 			s.Do("press Jump/Confirm", "frames 2", "press Jump/Confirm", "wait 2.5", "press Cancel", "wait 1.5");
 			Palace_Vault vault = Object.FindObjectOfType<Palace_Vault>();
 			PalaceLever[] levers = { vault.LeverLX, vault.LeverRX };
@@ -57,10 +57,10 @@ public class EndingTests
 			for (int f = 0; f < 50 && GameObject.Find("Crown") != null; f++) Step(s, 0f);
 			s.Do("axis Horizontal 0");
 			Assert.Contains("It is mine again", Read(s, 5));
-			Assert.Equal("World_003", s.Scene);
-			Assert.Equal("3_1_B_BOSS", PlayerPrefs.GetString("World_003_Unlocked_Ranks"));
+			Assert.Equal("World_005", s.Scene);
+			Assert.Equal("5_9_B_BOSS", PlayerPrefs.GetString("World_005_Unlocked_Ranks"));
 			s.Do("wait 1");
-			Assert.Equal("S_3_E", PlayerPrefs.GetString("World_003_Unlocked_Doors"));
+			Assert.Equal("S_5_E", PlayerPrefs.GetString("World_005_Unlocked_Doors"));
 			s.Do("press Horizontal 1", "wait 2");
 			Assert.Equal("Palace_Lab_Nx", LevelManager.CurrentRoomScheme);
 			string seen = Read(s, 5);

@@ -1,24 +1,26 @@
 using System;
+using Steamworks;
 using UnityEngine;
 using Xunit;
 
 public class WorldTests
 {
-	/// <summary>A saved game on World_001 with the hero at (x, y), continued from Title.</summary>
-	static Session Map(float x, float y, string ranks = "", int keys = 0)
+	/// <summary>A saved game on a world (World_001 unless told) with the hero at (x, y), continued from Title.</summary>
+	static Session Map(float x, float y, string ranks = "", int keys = 0, int world = 1, bool dev = false)
 	{
 		Session s = new Session(before: _ =>
 		{
 			PlayerPrefs.SetFloat("ChibiPositionX", x);
 			PlayerPrefs.SetFloat("ChibiPositionY", y);
-			PlayerPrefs.SetInt("CurrentWorld", 1);
+			PlayerPrefs.SetInt("CurrentWorld", world);
 			PlayerPrefs.SetInt("TipsRead", 1);
 			PlayerPrefs.SetInt("Keys", keys);
-			PlayerPrefs.SetString("World_001_Unlocked_Ranks", ranks);
+			if (dev) PlayerPrefs.SetInt("DevMode", 1);
+			PlayerPrefs.SetString("World_00" + world + "_Unlocked_Ranks", ranks);
 			PlayerPrefs.Save();
 		});
 		s.Do("wait 6", "press Jump/Confirm", "wait 2");
-		Assert.Equal("World_001", s.Scene);
+		Assert.Equal("World_00" + world, s.Scene);
 		return s;
 	}
 
@@ -71,10 +73,10 @@ public class WorldTests
 			Assert.Equal("Castle_Regular_B", LevelManager.CurrentRoomScheme);
 			Assert.Contains("LevelNumberSign (0, 0.85) sprite=roman_3", s.Screen());
 			Assert.Contains("Light (0.15, 0.15)", s.Screen());
-			s.Do("press Vertical -1", "wait 1");
-			Assert.Equal(RoomTypes.Passage, LevelManager.CurrentRoomType);
-			Assert.Equal(0.25f, PlayerPrefs.GetFloat("ChibiPositionX"));
-			Assert.Equal(-0.5f, PlayerPrefs.GetFloat("ChibiPositionY"));
+			s.Do("press Horizontal -1", "wait 1", "press Vertical 1", "wait 1");
+			Assert.Equal(RoomTypes.Shop, LevelManager.CurrentRoomType);
+			Assert.Equal(-0.25f, PlayerPrefs.GetFloat("ChibiPositionX"));
+			Assert.Equal(0.5f, PlayerPrefs.GetFloat("ChibiPositionY"));
 		}
 	}
 
@@ -103,7 +105,7 @@ public class WorldTests
 	[Fact]
 	public void J9_TheStairLeadsToTheNextWorldsRoom()
 	{
-		using (Session s = Map(0.75f, -0.5f, "1_7_B_BOSS"))
+		using (Session s = Map(0.75f, -0.5f, "1_9_B_BOSS"))
 		{
 			s.Do("press Horizontal 1", "wait 2");
 			Assert.Equal("World_002", s.Scene);
@@ -145,8 +147,73 @@ public class WorldTests
 			Assert.Contains("RankB (0.14, -0.12) sprite=rank_B", screen);
 			Assert.DoesNotContain("RankS (0.25", screen);
 			Assert.Contains("Door D_1_1 (-0.5, 0) sprite=cellars_door_0 color=(0.84, 0.84, 0.84, 1)", screen);
-			Assert.Equal("D_1_1", PlayerPrefs.GetString("World_001_Unlocked_Doors"));
+			Assert.Equal("D_1_1,D_1_T", PlayerPrefs.GetString("World_001_Unlocked_Doors"));
 			Assert.False(GameObject.Find("Door D_1_1").GetComponent<DoorController>().locked);
+		}
+	}
+
+	[Fact]
+	public void J1_Room4_1PlaysTheForgeSong()
+	{
+		using (Session s = Map(-0.75f, 0f, world: 4))
+		{
+			s.Do("press Jump/Confirm", "frames 2", "press Jump/Confirm", "wait 1");
+			Assert.Equal("Forge_Regular_A", LevelManager.CurrentRoomScheme);
+			Assert.Equal("04.Forge", GameObject.FindWithTag("bgm").GetComponent<AudioSource>().clip.name);
+		}
+	}
+
+	[Fact]
+	public void J14_TheTutorialRoomShowsItsSignPlaysItsNumberedDialoguesAndADeathSkipsThoseSeen()
+	{
+		using (Session s = Map(-0.75f, 0.5f))
+		{
+			s.Do("press Jump/Confirm", "frames 2", "press Jump/Confirm", "wait 1");
+			string seen = "";
+			for (int i = 0; i < 40 && !seen.Contains("I look before I leap"); i++) seen += RoomTests.Play(s, 0.5f);
+			Assert.Contains("Tutorial_Sign (", seen);
+			Assert.Contains("I jump over the low ones", seen);
+			Assert.Contains("I stay on the ground", seen);
+			Assert.True(GameObject.FindWithTag("item_slot").GetComponent<EquipSlot>().Disabled);
+			for (int f = 0; f < 500 && PlayerPrefs.GetInt("TotalDeaths") == 0; f++) s.Do(s.Screen().Contains("DialogueArrow") ? "press Jump/Confirm" : "frames 5");
+			seen = RoomTests.Play(s, 8f);
+			Assert.Contains("Low ones, jump; high ones, stay.", seen);
+			Assert.DoesNotContain("I jump over the low ones", seen);
+			Assert.DoesNotContain("Under the high ones", seen);
+			Assert.Equal(24f - 6.1f - 6.11f, Hourglass.max_time, 3);
+		}
+	}
+
+	[Fact]
+	public void J31_RankingEveryRoomOfWorld2AsItsAchievementReadsThemUnlocksIt()
+	{
+		using (Session s = Map(-0.75f, 0f, world: 2, dev: true))
+		{
+			bool done;
+			foreach (string step in new[] { "Vertical -1", "Horizontal 1", "Vertical 1", "Vertical 1", "Horizontal 1", "Vertical -1", "Vertical -1", null })
+			{
+				SteamUserStats.GetAchievement("ACH_KING_COURT", out done);
+				Assert.False(done);
+				s.Do("press Use/SwitchTab", "wait 0.3", "press Use/SwitchTab", "wait 0.3", "press Use/SwitchTab", "wait 0.3", step == null ? "" : "press " + step, "wait 1");
+			}
+			SteamUserStats.GetAchievement("ACH_KING_COURT", out done);
+			Assert.True(done);
+		}
+	}
+
+	[Fact]
+	public void J30_TheDevKeysWrapToWorld5ThenWorld4AndContinueGoesBackThere()
+	{
+		using (Session s = Map(-0.25f, 0f, dev: true))
+		{
+			s.Do("key PageDown", "wait 1.5");
+			Assert.Equal("World_005", s.Scene);
+			s.Do("key PageDown", "wait 1.5");
+			Assert.Equal("World_004", s.Scene);
+			Assert.Equal("4_1", LevelManager.CurrentRoomID);
+			s.Do("press Exit", "wait 0.5", "press Jump/Confirm", "wait 1.5", "press Jump/Confirm", "wait 2");
+			Assert.Equal("World_004", s.Scene);
+			Assert.Contains("ChibiBraveLord (-0.75, 0)", s.Screen());
 		}
 	}
 }
