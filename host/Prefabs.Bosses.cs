@@ -18,7 +18,7 @@ namespace Host
 			Engine.Prefabs["Prefabs/Furnace"] = Furnace;
 			Engine.Prefabs["Prefabs/Mascarone"] = Mascarone;
 			Engine.Prefabs["Prefabs/BossMascarone_DangerZones"] = DangerZones;
-			Engine.Prefabs["Prefabs/FlameArea"] = () => { GameObject f = Obj("FlameArea", tag: "flame_area"); Box(f, 0.1f, 0.1f, true); Add<FlameAreaCollision>(f); return f; };
+			Engine.Prefabs["Prefabs/FlameArea"] = () => { GameObject f = Obj("FlameArea", tag: "flame_area"); Add<CircleCollider2D>(f, c => { c.radius = 0.05f; c.isTrigger = true; }); Add<FlameAreaCollision>(f); return f; };
 		}
 
 		static Transform Reward { get { return Engine.Prefab("Prefabs/Bullet").transform; } }

@@ -17,7 +17,8 @@ namespace Host
 		static readonly string[] Emitters = { "Blood Spray", "Blood Splash", "Gibs", "Coal Embers", "Glint Sparks", "Gem Glittering", "Leaves",
 			"Maple Leaves", "Burning Mini Smoke", "Burning Flames", "Burning Smoke", "Juice Splash", "FruitGibs Normal", "FruitGibs Seeds90",
 			"FruitGibs Seeds45", "FruitGibs Heavy", "Damaging Flames", "Lava Particles", "Slime Splash", "Water Splash", "Herbicide Gas",
-			"Power Drink", "Swift Drink", "Splat Remove", "Mega Dust", "Side Dust", "Rock Debris", "Fireball Flames" };
+			"Power Drink", "Swift Drink", "Splat Remove", "Mega Dust", "Side Dust", "Rock Debris", "Fireball Flames", "Magic Arrow Sparks",
+			"Magic Sphere Sparks", "Homing Prism Sparks", "Death Ray Hit Sparks", "Death Ray Leftovers", "Death Ray Sparks", "Curse Bolt Slow Sparks" };
 
 		public static void Register()
 		{
@@ -30,6 +31,7 @@ namespace Host
 			Engine.Prefabs["Prefabs/Trap"] = Trap;
 			Engine.Prefabs["Prefabs/Bullet"] = Bullet;
 			ItemPrefabs.Register();
+			BulletPrefabs.Register();
 			Engine.Prefabs["Prefabs/SmokePuff"] = SmokePuff;
 			Engine.Prefabs["Prefabs/ActionCounter"] = ActionCounter;
 			Engine.Prefabs["Prefabs/CoalPile"] = CoalPile;
@@ -203,30 +205,34 @@ namespace Host
 			{
 				c.Bullets = Enum.GetValues(typeof(BulletTypes)).Cast<BulletTypes>().Select(t => Asset("Prefabs/Bullets/Internal/" + t).transform).ToArray();
 				c.BossRewards = new[] { c.Bullets[(int)BulletTypes.Coin], c.Bullets[(int)BulletTypes.Gem] };
-				c.WaterSplashEmitter = Asset("Prefabs/Emitters/Water Splash"); c.water_sound = Sound("water");
+				c.WaterSplashEmitter = Asset("Prefabs/Emitters/Water Splash"); c.water_sound = Sound("water"); c.DeathRay = BulletPrefabs.DeathRay();
 			});
 			return b;
 		}
 
 		/// <summary>
-		/// The visible part of a shot (tag bullet, or reward for key, coin and gem) with its hit box child.
+		/// The visible part of a shot (tag bullet, or reward for key, coin and gem, or spike for thorns) with its hit box child.
 		/// Arrows break and bounce away; pick-ups and heavy fruit fall and rest on a block (pick-ups are taken on touch).
+		/// Thorns stay out in front of their trap: harmless in pre_start, out from start (EffectFromAnim) until "end".
 		/// </summary>
 		static GameObject Internal(BulletTypes type)
 		{
 			bool reward = type == BulletTypes.LevelKey || type == BulletTypes.Coin || type == BulletTypes.Gem, rests = reward || type == BulletTypes.FruitHeavy;
+			bool spike = type == BulletTypes.Thorns;
 			float speed = type == BulletTypes.ArrowSlow ? 60f : type == BulletTypes.ArrowFast ? 150f : reward ? 50f : 100f;
-			GameObject b = Obj(type.ToString(), tag: reward ? "reward" : "bullet");
+			GameObject b = Obj(type.ToString(), tag: reward ? "reward" : spike ? "spike" : "bullet");
 			Show(b, type.ToString().ToLower());
-			Animator(b).State("load", 0.3f, null, true).State("moving", 0.2f, null, true).State("go", 0.2f, null, true)
+			if (spike) Animator(b).State("pre_start", 0.3f, "start").State("start", 0.1f, "out", false, Ev(0f, "EffectFromAnim")).State("out", 0.2f, null, true).State("end", 0.2f);
+			else Animator(b).State("load", 0.3f, null, true).State("moving", 0.2f, null, true).State("go", 0.2f, null, true)
 				.State("break", 0.3f, "broken", false, Ev(0f, "OnStartBreak"), Ev(0.3f, "OnEndBreak")).State("broken", 0.1f, null, true);
 			if (rests) Add<BoxCollider2D>(b, c => { c.size = new Vector2(0.08f, 0.08f); c.enabled = false; });
-			GameObject hit = Obj("HitBox", b);
-			Box(hit, rests ? 0.1f : 0.08f, rests ? 0.1f : 0.03f, true);
+			GameObject hit = Obj("HitBox", b, spike ? -0.06f : 0f);
+			Box(hit, rests ? 0.1f : 0.08f, rests ? 0.1f : spike ? 0.08f : 0.03f, true);
 			Add<BulletCollision>(hit);
 			Add<BulletInternal>(b, i =>
 			{
-				i.BulletType = type; i.Speed = speed; i.ShootDelay = reward ? 0f : 0.3f; i.Breaks = !rests; i.BounceBreaks = !rests;
+				i.BulletType = type; i.Speed = speed; i.ShootDelay = reward ? 0f : 0.3f; i.Breaks = !rests && !spike; i.BounceBreaks = !rests && !spike; i.Spike = spike;
+				i.Magic = type >= BulletTypes.MagicArrow && type <= BulletTypes.HomingPrism;
 				i.Rests = rests; i.GravityAffected = rests; i.load_sound = Sound("load"); i.shot_sound = Sound("shot"); i.hit_sound = Sound("hit");
 				i.custom_sound = Sound(reward ? "pickup" : "custom");
 			});

@@ -1,0 +1,94 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class BulletTests
+{
+	/// <summary>A saved game in developer mode on the map, one room pointed at a design (as a room's data would), entered on rank B.</summary>
+	static Session Room(float x, float y, string id, string scheme, string type, string pattern)
+	{
+		Session s = new Session("Title", _ =>
+		{
+			PlayerPrefs.SetInt("DevMode", 1);
+			PlayerPrefs.SetInt("CurrentWorld", 1);
+			PlayerPrefs.SetFloat("ChibiPositionX", x);
+			PlayerPrefs.SetFloat("ChibiPositionY", y);
+			PlayerPrefs.SetInt("TipsRead", 1);
+		});
+		s.Do("wait 1", "press Jump/Confirm", "wait 2");
+		RoomController room = GameObject.Find("Room " + id).GetComponent<RoomController>();
+		room.RoomData = new TextAsset("<room><id>" + id + "</id><scheme>" + scheme + "</scheme><type>" + type + "</type><easy><time>60</time><random>false</random><pattern name=\"P\">"
+			+ pattern + "</pattern></easy></room>");
+		room.LoadRoomData();
+		s.Do("press Jump/Confirm", "frames 2", "press Jump/Confirm", "wait 2.5", "press Cancel", "wait 1");
+		Assert.Equal("Generic_Room", s.Scene);
+		return s;
+	}
+
+	/// <summary>Runs a pattern typed in the editor (F2, text, Escape, F3) for some seconds; what the screen showed.</summary>
+	static string Run(Session s, string pattern, float seconds)
+	{
+		s.Do("key F2", "frames 1", "type " + pattern, "frames 1", "key Escape", "key F3");
+		string seen = "";
+		for (int f = 0; f < seconds / 0.1f; f++) { seen += s.Screen(); s.Do("frames 5"); }
+		return seen + s.Screen();
+	}
+
+	[Fact]
+	public void J14_EveryBulletTypeFromThePatternEditorFliesAndLeavesNothingBehind()
+	{
+		// Shots from the upper traps fly over the standing hero (a death would start the pattern again); the homing prism turns to him last.
+		int[] order = Enumerable.Range(0, 20).Where(t => t < 3 || t > 5).Concat(new[] { 3, 4, 5, 20 }).ToArray();
+		string pattern = "[All] " + string.Join(" ", order.Select((t, i) => (3 + i % 2) + ":" + t + (t == 13 ? " - rs" : "") + " -"));
+		using (Session s = Room(-0.25f, 0f, "1_2", "Garden_Regular_B", "regular", "-"))
+		{
+			string seen = Run(s, pattern, 16f);
+			s.Do("key F3", "wait 5");
+			foreach (string part in order.Select(t => ((BulletTypes)t).ToString()).Concat(new[] { "SeedNormal", "MagicSphereZap", "FlameHead", "DeathRayPart" }))
+				Assert.Contains(part + "(Clone)", seen);
+			Assert.Empty(Engine.Errors);
+			Assert.Empty(new[] { "bullet", "spike", "flame_area" }.SelectMany(GameObject.FindGameObjectsWithTag));
+			Assert.NotNull(GameObject.FindWithTag("Player"));
+		}
+	}
+
+	[Fact]
+	public void J14_ASpikeStaysOutAtItsTrapKillsTheHeroWhoWalksIntoItAndRsRetractsIt()
+	{
+		using (Session s = Room(-0.25f, 0f, "1_2", "Castle_Regular_A", "regular", "-"))
+		{
+			Run(s, "[S] 1:13 - - - - rs -", 1f);
+			Assert.Equal(-0.56f, GameObject.FindWithTag("spike").transform.position.x, 3);
+			s.Do("wait 1.5");
+			Assert.Null(GameObject.FindWithTag("spike"));
+			Assert.NotNull(GameObject.FindWithTag("Player"));
+			for (int f = 0; f < 100 && GameObject.FindWithTag("spike") == null; f++) s.Do("frames 5");
+			s.Do("wait 0.5", "axis Horizontal -1", "wait 1", "axis Horizontal 0");
+			GameObject spike = GameObject.FindWithTag("spike");
+			Assert.Equal(1, LevelManager.DeathsInLevel);
+			Assert.Equal(-0.56f, spike.transform.position.x, 3);
+			s.Do("wait 2");
+			Assert.True(spike == null);
+			Assert.NotNull(GameObject.FindWithTag("Player"));
+			Assert.Empty(Engine.Errors);
+		}
+	}
+
+	[Fact]
+	public void J15_TheKeyPlacedByAPassageDesignGivesTheKeyAndRankBAndItsPlatformOpensAndCloses()
+	{
+		using (Session s = Room(0.25f, -0.5f, "1_6", "Castle_Passage_Key_Nx", "passage", "[Gate] 5 - - - cp - - - - - - - - - -"))
+		{
+			Bullet_Trap platform = GameObject.Find("Trap_01_05").GetComponent<Bullet_Trap>();
+			for (int f = 0; f < 100 && !platform.PlatformIsOpen(); f++) s.Do("frames 5");
+			Assert.False(platform.Platform.GetComponent<Collider2D>().enabled);
+			for (int f = 0; f < 100 && platform.PlatformIsOpen(); f++) s.Do("frames 5");
+			Assert.True(platform.Platform.GetComponent<Collider2D>().enabled);
+			s.Do("axis Horizontal 1", "wait 1.5", "axis Horizontal 0", "wait 3");
+			Assert.Equal("World_001", s.Scene);
+			Assert.Equal(1, PlayerPrefs.GetInt("Keys"));
+			Assert.Contains("1_6_B_PASSAGE", PlayerPrefs.GetString("World_001_Unlocked_Ranks"));
+			Assert.Empty(Engine.Errors);
+		}
+	}
+}
