@@ -124,9 +124,9 @@ namespace Host
 		}
 
 		/// <summary>
-		/// A system menu (SystemMenuController) with its items under a container child, as the items
-		/// look up their controller two levels up; its animator sends SetAnimationRunning/SetOpened on
-		/// "open" and SetClosed on "close".
+		/// A system menu (SystemMenuController) with its items under a container child and its framed
+		/// panel (NineSlice_Rectangle) under a frame, as both look up their controller two levels up;
+		/// its animator sends SetAnimationRunning/SetOpened on "open" and SetClosed on "close".
 		/// </summary>
 		public static SystemMenuController Menu(string name, string tag, SystemMenuTypes type, params string[] items)
 		{
@@ -138,6 +138,15 @@ namespace Host
 				.State("opened", 0.1f, loop: true)
 				.State("close", 0.2f, "closed", false, Ev(0.2f, "SetClosed"));
 			GameObject container = Obj("Items", menu);
+			GameObject frame = Obj("Frame", menu, 0f, 0.4f - 0.075f * Math.Max(items.Length - 1, 0));
+			frame.transform.localPosition += new Vector3(0f, 0f, 0.01f);
+			Sprite[] parts = new[] { "top_left", "top", "top_right", "right", "bottom_right", "bottom", "bottom_left", "left", "inside" }.Select(p => Art("panel_" + p)).ToArray();
+			Add<NineSlice_Rectangle>(Obj("Panel", frame), n =>
+			{
+				n.BGType = BGTypes.SystemMenu; n.Width = 300; n.Height = 120 + 45 * items.Length;
+				n.TopLeft_Sprite = parts[0]; n.Top_Sprite = parts[1]; n.TopRight_Sprite = parts[2]; n.Right_Sprite = parts[3]; n.BottomRight_Sprite = parts[4];
+				n.Bottom_Sprite = parts[5]; n.BottomLeft_Sprite = parts[6]; n.Left_Sprite = parts[7]; n.Inside_Sprite = parts[8];
+			});
 			GameObject[] objects = new GameObject[items.Length];
 			for (int i = 0; i < items.Length; i++)
 			{

@@ -39,10 +39,19 @@ namespace Host
 			Show(icon, "equip_icon");
 			GameObject p0 = Obj("Position_00", slot, 0.04f, -0.05f), p1 = Obj("Position_01", slot, 0.01f, -0.05f);
 			Show(p0, "digit"); Show(p1, "digit");
+			// The count badge and equip mark sit in the slot's corners, by the sizes of their art (NumPositionFix).
+			Sprite box = slot.GetComponent<SpriteRenderer>().sprite;
+			box.rect = new Rect(0, 0, 14, 14);
+			icon.GetComponent<SpriteRenderer>().sprite.rect = new Rect(0, 0, 5, 5);
+			Sprite[] font = Font("slot_font");
+			foreach (Sprite d in font.Concat(new[] { p0, p1 }.Select(p => p.GetComponent<SpriteRenderer>().sprite))) d.rect = new Rect(0, 0, 4, 6);
+			Add<NumPositionFix>(icon, n => { n.IconType = SlotIconType.EquipIcon; n.ContainerSpriteSample = box; });
+			Add<NumPositionFix>(p0, n => { n.IconType = SlotIconType.SecondDigit; n.ContainerSpriteSample = box; });
+			Add<NumPositionFix>(p1, n => { n.IconType = SlotIconType.FirstDigit; n.ContainerSpriteSample = box; });
 			Add<InventorySlot>(slot, s =>
 			{
 				s.EquipIcon = icon; s.Position_00 = p0; s.Position_01 = p1;
-				s.FontSprites = Font("slot_font"); s.ItemSprites = Arts("item", 16); s.HatSprites = Arts("hat", 17);
+				s.FontSprites = font; s.ItemSprites = Arts("item", 16); s.HatSprites = Arts("hat", 17);
 				s.BonusSprites = Arts("bonus", 2); s.HatPositionFixes = new Vector2[17];
 			});
 			return slot;

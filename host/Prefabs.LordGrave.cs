@@ -26,19 +26,35 @@ namespace Host
 			return g.transform;
 		}
 
-		/// <summary>A one-shot effect (puff, summon circle) that fades out and removes itself.</summary>
+		/// <summary>
+		/// A one-shot effect that fades out and removes itself: the puff, or a summon circle whose pentacle
+		/// parts (hidden) throw fading copies of their sprite (SummonPentaclePartEffect).
+		/// </summary>
 		static GameObject Effect(string name, float opacity)
 		{
 			GameObject e = Obj(name);
 			Show(e, name.ToLower());
-			if (opacity > 0f) Add<SummonEffect>(e, s => s.MaxOpacity = opacity);
+			if (opacity > 0f)
+			{
+				Add<SummonEffect>(e, s => s.MaxOpacity = opacity);
+				GameObject copy = Obj("Pentacle_Ghost");
+				Show(copy, null);
+				Add<SummonEffect>(copy);
+				foreach (string part in new[] { "Pentacle_Circle", "Pentacle_Star" })
+				{
+					GameObject p = Obj(part, e);
+					Show(p, part.ToLower(), new Color(1f, 1f, 1f, 0f));
+					Add<SummonPentaclePartEffect>(p, s => { s.Ghost_Effect = copy.transform; s.Opacity = opacity * 0.5f; });
+				}
+			}
 			else { Animator(e).State("puff", 0.4f, null, false, Ev(0.4f, "OnAnimationEnd")); Add<MagicEffect>(e); }
 			return e;
 		}
 
 		/// <summary>
 		/// Lord Grave (tag LordGrave): hidden until he spawns ("start" into "float"); "end" hides him
-		/// through OnDisappeared; the room's patterns cast his spells.
+		/// through OnDisappeared; in his fight the room's patterns cast his spells (TrapPatternControlled):
+		/// lgs0 ghost blocks, lgs1 bows, lgs2 fish bones, lgs3 skulls.
 		/// </summary>
 		static GameObject LordGrave()
 		{

@@ -1,5 +1,6 @@
 // The curse's furniture: the aura effect the meter and the cursed message throw, the message's blankets,
-// and a map room's curse overlay (CurseRoom child with its CurseEye eyes) with the room's curse clips.
+// and a map room's curse overlay (CurseRoom child with its CurseEye eyes, whose pupils follow the mouse)
+// with the room's curse clips.
 using System.Linq;
 using UnityEngine;
 using static Host.Build;
@@ -38,7 +39,8 @@ namespace Host
 		}
 
 		/// <summary>
-		/// A room's CurseRoom child (scale 0 until the room turns) with three eyes, and the room's curse
+		/// A room's CurseRoom child (scale 0 until the room turns) with three eyes (each pupil follows the
+		/// mouse, EyeFollowMouse, and glances about when it rests), and the room's curse
 		/// clips: activate (EnterCurseRoom, then RandomEyeOpen), hold, start_disable and disable.
 		/// </summary>
 		public static GameObject Room(GameObject room)
@@ -49,10 +51,16 @@ namespace Host
 			foreach (float x in new[] { -0.1f, 0f, 0.1f })
 			{
 				GameObject eye = Obj("CurseEye", curse, x, 0.03f);
+				// On the camera's plane, as the pupil aims at the mouse's world point there.
+				eye.transform.localPosition = new Vector3(x, 0.03f, -10f);
 				Show(eye, "curse_eye");
 				Animator(eye).State("closed", 0.1f, null, true).State("start", 0.3f, "hold")
 					.State("hold", 4f, null, true, Ev(0f, "RandomEyeAction")).State("blink", 0.3f, "hold").State("leer", 0.6f, "hold");
-				Add<CurseEye>(eye, c => c.EyeSprites = new Sprite[0]);
+				CurseEye lashes = Add<CurseEye>(eye, c => c.EyeSprites = new Sprite[0]);
+				GameObject pupil = Obj("Pupil", eye, 0f, 0f);
+				pupil.transform.localPosition = new Vector3(0f, 0f, -0.1f);
+				Show(pupil, "curse_eye_pupil");
+				Add<EyeFollowMouse>(eye, f => { f.Pupil = pupil; f.Lashes = lashes; f.eyeRadius = 0.02f; });
 			}
 			System.Action<Animator> show = a => curse.transform.localScale = Vector3.one;
 			room.GetComponent<Animator>().controller

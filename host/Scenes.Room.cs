@@ -14,6 +14,7 @@ namespace Host
 		{
 			Scene("Generic_Room", GenericRoom);
 			RoomPrefabs.Register();
+			DecorPrefabs.Register();
 			BossPrefabs.Register();
 			SirenPrefabs.Register(); LordGravePrefabs.Register();
 		}

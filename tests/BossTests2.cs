@@ -7,10 +7,11 @@ using Xunit;
 public class BossTests2
 {
 	/// <summary>A saved game continued from Title onto the room at (x, y) of a world, entered on rank B.</summary>
-	static Session Enter(float x, float y, string ranks = "", int world = 2)
+	static Session Enter(float x, float y, string ranks = "", int world = 2, bool dev = false)
 	{
 		Session s = new Session("Title", _ =>
 		{
+			if (dev) PlayerPrefs.SetInt("DevMode", 1);
 			PlayerPrefs.SetFloat("ChibiPositionX", x);
 			PlayerPrefs.SetFloat("ChibiPositionY", y);
 			PlayerPrefs.SetInt("CurrentWorld", world);
@@ -149,6 +150,21 @@ public class BossTests2
 			jumped = charge;
 		}
 		s.Do("axis Horizontal 0");
+	}
+
+	[Fact]
+	public void J27_APatternsLgs3CastsSpookySkullsThatRattleAndBurnAfterTheSummonsGhosts()
+	{
+		using (Session s = Enter(0.25f, -0.5f, dev: true))
+		{
+			s.Do("wait 1.5", "press Cancel", "wait 3", "key F1", "key F2", "type lgs3", "key Escape", "key F3");
+			string seen = "";
+			for (int f = 0; f < 150 && !seen.Contains("Spooky Flames"); f++) seen += s.Do("frames 5", "screen");
+			for (int f = 0; f < 4; f++) seen += s.Do("frames 5", "screen");
+			Assert.Contains("Pentacle_Ghost(Clone)", seen);
+			Assert.Contains("SpookySkull(Clone)", seen);
+			Assert.Contains("sprite=spooky_skull_1", seen);
+		}
 	}
 
 	[Fact]

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -54,6 +55,11 @@ public class CurseTests
 			Assert.Equal("World_001", s.Scene);
 			s.Do("wait 3");
 			Assert.Contains("CurseEye", s.Screen());
+			EyeFollowMouse eye = Object.FindObjectsOfType<EyeFollowMouse>().First(e => e.transform.lossyScale.x > 0f);
+			Vector3 above = Camera.main.WorldToScreenPoint(eye.transform.position + new Vector3(0f, 0.1f, 0f));
+			s.Do("mouse " + (int)above.x + " " + (int)above.y, "wait 1");
+			Vector3 look = eye.Pupil.transform.position - eye.transform.position;
+			Assert.True(Mathf.Abs(look.x) < 0.004f && Mathf.Abs(look.y - eye.eyeRadius) < 0.001f);
 			Assert.Contains("LevelNumberSign (0, 0.85) sprite=sign_curse", s.Screen());
 			s.Do("press Jump/Confirm", "frames 2");
 			Assert.Contains("Curse Menu (-0.25, 0.2)", s.Screen());
@@ -61,6 +67,7 @@ public class CurseTests
 			Assert.Equal("Curse_Room", LevelManager.CurrentRoomScheme);
 			s.Do("wait 2");
 			Assert.Contains("Eyes in the walls", s.Screen());
+			Assert.Contains("RoomTentacle_L (-0.4, -0.3) sprite=tentacle_", s.Screen());
 			string seen = "";
 			for (int i = 0; i < 20 && s.Scene == "Generic_Room"; i++) seen += RoomTests.Play(s, 1f);
 			Assert.Contains("The eyes shut", seen);

@@ -189,6 +189,8 @@ public class DevTests
 			Assert.Contains("Container (-0.91, 0.58) sprite=loot_menu_top", screen);
 			Assert.Contains("Map Controls (0.69, -0.57) sprite=map_controls", screen);
 			Assert.Equal(0.75f, GameObject.Find("LevelNumberSign").transform.localScale.x, 3);
+			s.Do("press Exit", "wait 0.5");
+			Assert.Contains("panel_top_left (-0.46, 0.64) sprite=panel_top_left", s.Screen());
 		}
 		using (Session s = Room())
 		{

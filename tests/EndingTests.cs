@@ -67,6 +67,10 @@ public class EndingTests
 			Assert.Contains("A hidden hall", seen);
 			Assert.Contains("Head (1, -0.63) sprite=actor_1_head", seen);
 			s.Do("axis Horizontal 1", "wait 4");
+			string lab = s.Screen();
+			Assert.Contains("WarpBG (", lab);
+			Assert.DoesNotContain("sprite=warp_bg color=(0.15, 0.18, 0.2", lab);
+			Assert.Equal(Camera.main.transform.position.x, GameObject.Find("Distortion").transform.position.x, 3);
 			Assert.Equal(Camera.main.transform.position.x + 0.6f, GameObject.FindWithTag("LordGrave").transform.position.x, 3);
 			Assert.Equal("06.Curse", GameObject.FindWithTag("bgm").GetComponent<AudioSource>().clip.name);
 			s.Do("axis Horizontal 0");

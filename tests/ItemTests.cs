@@ -41,6 +41,7 @@ public class ItemTests
 		{
 			s.Do("press Inventory", "wait 0.5");
 			Assert.Contains("Inventory Slot(Clone) (-0.3, 0.15) sprite=item_3", s.Screen());
+			Assert.Contains("Position_00 (-0.25, 0.11) sprite=slot_font_2", s.Screen());
 			s.Do("press Horizontal 1", "wait 0.3", "press Jump/Confirm", "wait 0.3", "press Jump/Confirm", "wait 0.3");
 			Assert.Equal(6, PlayerPrefs.GetInt("EquippedItem"));
 			Assert.Contains("Thumbnail (0.55, 0.85) sprite=item_6", s.Screen());
@@ -73,6 +74,7 @@ public class ItemTests
 			s.Do("wait 1.2", "press Use/SwitchTab", "wait 0.2");
 			Assert.True(Camera.main.GetComponent<Grayscale>().enabled);
 			Assert.True(MainSetup.FrozenTime);
+			Assert.False(GameObject.Find("TorchFlame").GetComponent<Animator>().enabled);
 			Assert.Equal(1, PlayerPrefs.GetInt("ZA_WARUDO"));
 			Assert.Equal("1:8:1", PlayerPrefs.GetString("Items"));
 			Assert.Contains("Position_00 (-1.25, 0.8) sprite=slot_font_1", s.Screen());

@@ -89,6 +89,16 @@ public class RoomTests
 			s.Do("wait 1.5", "press Cancel", "wait 1.5");
 			Assert.Contains("BraveLord(Clone) (0, -0.4) sprite=bravelord", s.Screen());
 			Assert.Equal(1, TrapController.currentArea);
+			screen = s.Screen();
+			Assert.Contains("TorchFlame (-0.32, -0.2) sprite=torchflame_lit", screen);
+			Assert.Contains("Plates_01 (0, 0) sprite=plates_", screen);
+			Vector3 banner = GameObject.Find("Banner").transform.localPosition;
+			Assert.Equal(-0.225f, banner.x, 4);
+			Assert.Equal(0.105f, banner.y, 4);
+			SpriteRenderer core = Object.FindObjectsOfType<TorchFlicker>().First(t => t.transform.position.x < 0f).CoreLight.GetComponent<SpriteRenderer>();
+			Assert.True(core.color.a > 0.5f);
+			s.Do("axis Horizontal -1", "wait 0.4", "axis Horizontal 0");
+			Assert.True(core.color.a < 0.5f);
 		}
 	}
 

@@ -62,6 +62,26 @@ public class WorldTests
 	}
 
 	[Fact]
+	public void J5_TheNarrationComesUpOnTheOpeningsLastPageGoesOnWithConfirmAndLeavesForTheWorld()
+	{
+		using (Session s = new Session("Title"))
+		{
+			s.Do("wait 1", "press Jump/Confirm", "wait 1");
+			Assert.Equal("Start_Intro", s.Scene);
+			for (int f = 0; f < 300 && GameObject.Find("IntroText") == null; f++)
+				if (s.Do("frames 5", "screen").Contains("DialogueArrow")) s.Do("wait 0.8", "press Jump/Confirm");
+			s.Do("wait 1");
+			Assert.Contains("IntroText (0, 0) text=\"The lord took his lantern and went down into the cellars.\"", s.Screen());
+			Assert.Contains("DialogueArrow", s.Screen());
+			s.Do("press Jump/Confirm", "wait 0.5");
+			Assert.Contains("IntroText (0, 0) text=\"Somewhere below, the keys were waiting.\"", s.Screen());
+			// A click goes on at once; the world comes before the opening's own exit would (1.1 s).
+			s.Do("click 479 299", "wait 0.4");
+			Assert.Equal("World_001", s.Scene);
+		}
+	}
+
+	[Fact]
 	public void J7_WalkingThroughOpenDoorsLoadsEachRoomAndSavesThePosition()
 	{
 		using (Session s = Map(-0.25f, 0f))

@@ -125,6 +125,9 @@ namespace UnityEngine
 		{
 			Component c = (Component)Activator.CreateInstance(type);
 			c.gameObjectValue = this;
+			// As Unity does, a box added beside a sprite takes the sprite's size.
+			SpriteRenderer art = c is BoxCollider2D ? GetComponent<SpriteRenderer>() : null;
+			if (art != null && art.sprite != null) ((BoxCollider2D)c).size = art.sprite.bounds.size;
 			components.Add(c);
 			Engine.ComponentAdded(c);
 			return c;
