@@ -10,7 +10,6 @@ public class BossTests
 	{
 		Session s = new Session("Title", _ =>
 		{
-			UnityEngine.Random.InitState(3);
 			PlayerPrefs.SetFloat("ChibiPositionX", x);
 			PlayerPrefs.SetFloat("ChibiPositionY", y);
 			PlayerPrefs.SetInt("CurrentWorld", world);
@@ -20,6 +19,8 @@ public class BossTests
 		s.Do("wait 1", "press Jump/Confirm", "wait 2", "press Jump/Confirm", "frames 2", "press Jump/Confirm", "wait 2");
 		Assert.Equal("Generic_Room", s.Scene);
 		Assert.Equal(RoomTypes.Boss, LevelManager.CurrentRoomType);
+		// The room's blocks seed Random with string hashes, which .NET varies from process to process.
+		UnityEngine.Random.InitState(3);
 		s.Do("press Cancel", "wait 0.5");
 		return s;
 	}
