@@ -219,7 +219,7 @@ namespace Host
 		{
 			bool reward = type == BulletTypes.LevelKey || type == BulletTypes.Coin || type == BulletTypes.Gem, rests = reward || type == BulletTypes.FruitHeavy;
 			bool spike = type == BulletTypes.Thorns;
-			float speed = type == BulletTypes.ArrowSlow ? 60f : type == BulletTypes.ArrowFast ? 150f : reward ? 50f : 100f;
+			float speed = type == BulletTypes.ArrowSlow || type == BulletTypes.CurseBoltSlow ? 60f : type == BulletTypes.ArrowFast ? 150f : reward ? 50f : 100f;
 			GameObject b = Obj(type.ToString(), tag: reward ? "reward" : spike ? "spike" : "bullet");
 			Show(b, type.ToString().ToLower());
 			if (spike) Animator(b).State("pre_start", 0.3f, "start").State("start", 0.1f, "out", false, Ev(0f, "EffectFromAnim")).State("out", 0.2f, null, true).State("end", 0.2f);

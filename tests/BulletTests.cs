@@ -4,23 +4,18 @@ using Xunit;
 
 public class BulletTests
 {
-	/// <summary>A saved game in developer mode on the map, one room pointed at a design (as a room's data would), entered on rank B.</summary>
-	static Session Room(float x, float y, string id, string scheme, string type, string pattern)
+	/// <summary>A saved game on a world (in developer mode if asked) continued from Title onto the room at (x, y) of its map, entered on rank B.</summary>
+	static Session Room(int world, float x, float y, bool dev = true)
 	{
 		Session s = new Session("Title", _ =>
 		{
-			PlayerPrefs.SetInt("DevMode", 1);
-			PlayerPrefs.SetInt("CurrentWorld", 1);
+			if (dev) PlayerPrefs.SetInt("DevMode", 1);
+			PlayerPrefs.SetInt("CurrentWorld", world);
 			PlayerPrefs.SetFloat("ChibiPositionX", x);
 			PlayerPrefs.SetFloat("ChibiPositionY", y);
 			PlayerPrefs.SetInt("TipsRead", 1);
 		});
-		s.Do("wait 1", "press Jump/Confirm", "wait 2");
-		RoomController room = GameObject.Find("Room " + id).GetComponent<RoomController>();
-		room.RoomData = new TextAsset("<room><id>" + id + "</id><scheme>" + scheme + "</scheme><type>" + type + "</type><easy><time>60</time><random>false</random><pattern name=\"P\">"
-			+ pattern + "</pattern></easy></room>");
-		room.LoadRoomData();
-		s.Do("press Jump/Confirm", "frames 2", "press Jump/Confirm", "wait 2.5", "press Cancel", "wait 1");
+		s.Do("wait 1", "press Jump/Confirm", "wait 2", "press Jump/Confirm", "frames 2", "press Jump/Confirm", "wait 1");
 		Assert.Equal("Generic_Room", s.Scene);
 		return s;
 	}
@@ -40,8 +35,9 @@ public class BulletTests
 		// Shots from the upper traps fly over the standing hero (a death would start the pattern again); the homing prism turns to him last.
 		int[] order = Enumerable.Range(0, 20).Where(t => t < 3 || t > 5).Concat(new[] { 3, 4, 5, 20 }).ToArray();
 		string pattern = "[All] " + string.Join(" ", order.Select((t, i) => (3 + i % 2) + ":" + t + (t == 13 ? " - rs" : "") + " -"));
-		using (Session s = Room(-0.25f, 0f, "1_2", "Garden_Regular_B", "regular", "-"))
+		using (Session s = Room(3, -0.75f, -0.5f))
 		{
+			Assert.Equal("Garden_Regular_B", LevelManager.CurrentRoomScheme); // room 3_2: shots that fly up meet its ceiling
 			string seen = Run(s, pattern, 16f);
 			s.Do("key F3", "wait 5");
 			foreach (string part in order.Select(t => ((BulletTypes)t).ToString()).Concat(new[] { "SeedNormal", "MagicSphereZap", "FlameHead", "DeathRayPart" }))
@@ -55,10 +51,10 @@ public class BulletTests
 	[Fact]
 	public void J14_ASpikeStaysOutAtItsTrapKillsTheHeroWhoWalksIntoItAndRsRetractsIt()
 	{
-		using (Session s = Room(-0.25f, 0f, "1_2", "Castle_Regular_A", "regular", "-"))
+		using (Session s = Room(3, -0.75f, -0.5f))
 		{
 			Run(s, "[S] 1:13 - - - - rs -", 1f);
-			Assert.Equal(-0.56f, GameObject.FindWithTag("spike").transform.position.x, 3);
+			Assert.Equal(-0.72f, GameObject.FindWithTag("spike").transform.position.x, 3);
 			s.Do("wait 1.5");
 			Assert.Null(GameObject.FindWithTag("spike"));
 			Assert.NotNull(GameObject.FindWithTag("Player"));
@@ -66,7 +62,7 @@ public class BulletTests
 			s.Do("wait 0.5", "axis Horizontal -1", "wait 1", "axis Horizontal 0");
 			GameObject spike = GameObject.FindWithTag("spike");
 			Assert.Equal(1, LevelManager.DeathsInLevel);
-			Assert.Equal(-0.56f, spike.transform.position.x, 3);
+			Assert.Equal(-0.72f, spike.transform.position.x, 3);
 			s.Do("wait 2");
 			Assert.True(spike == null);
 			Assert.NotNull(GameObject.FindWithTag("Player"));
@@ -75,19 +71,23 @@ public class BulletTests
 	}
 
 	[Fact]
-	public void J15_TheKeyPlacedByAPassageDesignGivesTheKeyAndRankBAndItsPlatformOpensAndCloses()
+	public void J15_ThePassageKeyGivesTheKeyAndRankBWhileItsPlatformOpensAndCloses()
 	{
-		using (Session s = Room(0.25f, -0.5f, "1_6", "Castle_Passage_Key_Nx", "passage", "[Gate] 5 - - - cp - - - - - - - - - -"))
+		using (Session s = Room(2, 0.25f, 0f, false))
 		{
+			Assert.Equal("Castle_Passage_Key_Nx", LevelManager.CurrentRoomScheme); // room 2_7
 			Bullet_Trap platform = GameObject.Find("Trap_01_05").GetComponent<Bullet_Trap>();
-			for (int f = 0; f < 100 && !platform.PlatformIsOpen(); f++) s.Do("frames 5");
+			for (int f = 0; f < 50 && !platform.PlatformIsOpen(); f++) RoomTests.Play(s, 0.1f);
 			Assert.False(platform.Platform.GetComponent<Collider2D>().enabled);
-			for (int f = 0; f < 100 && platform.PlatformIsOpen(); f++) s.Do("frames 5");
+			for (int f = 0; f < 50 && platform.PlatformIsOpen(); f++) RoomTests.Play(s, 0.1f);
 			Assert.True(platform.Platform.GetComponent<Collider2D>().enabled);
-			s.Do("axis Horizontal 1", "wait 1.5", "axis Horizontal 0", "wait 3");
-			Assert.Equal("World_001", s.Scene);
+			s.Do("axis Horizontal 1");
+			RoomTests.Play(s, 1.5f);
+			s.Do("axis Horizontal 0", "wait 3");
+			Assert.Equal("World_002", s.Scene);
 			Assert.Equal(1, PlayerPrefs.GetInt("Keys"));
-			Assert.Contains("1_6_B_PASSAGE", PlayerPrefs.GetString("World_001_Unlocked_Ranks"));
+			Assert.Equal("2_7_B_PASSAGE", PlayerPrefs.GetString("World_002_Unlocked_Ranks"));
+			Assert.Equal(0, PlayerPrefs.GetInt("TotalDeaths"));
 			Assert.Empty(Engine.Errors);
 		}
 	}

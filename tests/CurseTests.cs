@@ -84,7 +84,7 @@ public class CurseTests
 			s.Do("press Horizontal 1", "wait 3");
 			Assert.Equal(RoomTypes.Curse, LevelManager.CurrentRoomType);
 			s.Do("press Jump/Confirm", "frames 2", "press Cancel", "frames 2");
-			Assert.Equal("[Blink] 3 4 - - - 1:1 - - - 2:1 - - -", LevelManager.CurrentPatterns[0]);
+			Assert.Equal("[Blink] 3:6 4:6 - - - 1:7 - - - 2:7 - - -", LevelManager.CurrentPatterns[0]);
 			Assert.Equal("1_2_Regular", PlayerPrefs.GetString("CurseRoom"));
 			Assert.Contains("CurseEye (-0.25, 0.03)", s.Screen());
 			s.Do("press Vertical 1", "wait 1");

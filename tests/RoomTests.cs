@@ -39,7 +39,7 @@ public class RoomTests
 			if (hero != null && GameObject.FindGameObjectsWithTag("bullet").Any(b =>
 			{
 				float dx = b.transform.position.x - hero.transform.position.x;
-				return Mathf.Abs(dx) < 0.3f && dx * b.transform.parent.GetComponent<Rigidbody2D>().velocity.x < 0f && b.transform.position.y < hero.transform.position.y + 0.2f;
+				return Mathf.Abs(dx) < 0.3f && dx * (b.transform.parent ?? b.transform).GetComponent<Rigidbody2D>().velocity.x < 0f && b.transform.position.y < hero.transform.position.y + 0.2f;
 			})) s.Do("press Jump/Confirm");
 			s.Do("frames 2");
 		}
