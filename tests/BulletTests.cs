@@ -91,4 +91,22 @@ public class BulletTests
 			Assert.Empty(Engine.Errors);
 		}
 	}
+
+	[Theory]
+	[InlineData(3)]
+	[InlineData(4)]
+	public void J15_AGardenOrForgePassageRespawnsTheHeroAfterADeathAndEndsOnItsKey(int world)
+	{
+		using (Session s = Room(world, 0.25f, 0f, false))
+		{
+			Assert.Contains("_Passage_Nx", LevelManager.CurrentRoomScheme); // a side-scrolling camera, whose damp time lets the hero respawn
+			for (int f = 0; f < 200 && PlayerPrefs.GetInt("TotalDeaths") == 0; f++) s.Do("frames 5");
+			for (int f = 0; f < 30 && GameObject.FindWithTag("reward") == null; f++) RoomTests.Play(s, 0.2f);
+			RoomTests.Collect(s, 2f);
+			s.Do("wait 3");
+			Assert.Equal("World_00" + world, s.Scene);
+			Assert.Equal(world + "_7_B_PASSAGE", PlayerPrefs.GetString("World_00" + world + "_Unlocked_Ranks"));
+			Assert.Empty(Engine.Errors);
+		}
+	}
 }
