@@ -24,7 +24,7 @@ namespace Host
 	static partial class Overworld
 	{
 		/// <summary>
-		/// The cellars and the castle: the intro and the tutorial (both 1_1, regular 1_1 to 1_7 as the
+		/// The cellars: the intro and the tutorial (both 1_1, regular 1_1 to 1_7 as the
 		/// world's achievement reads them), the shop 1_8 and the boss 1_9 whose win opens the stair to 2_1.
 		/// </summary>
 		public static void World001()
@@ -32,24 +32,24 @@ namespace Host
 			Map();
 			RoomController intro = Room("1_1", RoomTypes.Intro, Tilesets.Cellars, -0.75f, 0f, data: "1_1_Intro");
 			Room("1_1", RoomTypes.Regular, Tilesets.Cellars, -0.75f, 0.5f);
-			Room("1_2", RoomTypes.Regular, Tilesets.Castle, -0.25f, 0f, 1);
-			Room("1_3", RoomTypes.Regular, Tilesets.Castle, 0.25f, 0f);
-			Room("1_4", RoomTypes.Regular, Tilesets.Castle, 0.75f, 0f);
-			Room("1_5", RoomTypes.Regular, Tilesets.Castle, 0.75f, 0.5f);
-			Room("1_6", RoomTypes.Regular, Tilesets.Castle, 0.25f, 0.5f);
-			Room("1_7", RoomTypes.Regular, Tilesets.Castle, 0.25f, -0.5f);
-			Room("1_8", RoomTypes.Shop, Tilesets.Castle, -0.25f, 0.5f);
-			RoomController boss = Room("1_9", RoomTypes.Boss, Tilesets.Castle, 0.75f, -0.5f);
+			Room("1_2", RoomTypes.Regular, Tilesets.Cellars, -0.25f, 0f, 1);
+			Room("1_3", RoomTypes.Regular, Tilesets.Cellars, 0.25f, 0f);
+			Room("1_4", RoomTypes.Regular, Tilesets.Cellars, 0.75f, 0f);
+			Room("1_5", RoomTypes.Regular, Tilesets.Cellars, 0.75f, 0.5f);
+			Room("1_6", RoomTypes.Regular, Tilesets.Cellars, 0.25f, 0.5f);
+			Room("1_7", RoomTypes.Regular, Tilesets.Cellars, 0.25f, -0.5f);
+			Room("1_8", RoomTypes.Shop, Tilesets.Cellars, -0.25f, 0.5f);
+			RoomController boss = Room("1_9", RoomTypes.Boss, Tilesets.Cellars, 0.75f, -0.5f);
 			intro.AutoOpenDoors = new[] { Door("D_1_1", -0.5f, 0f, Tilesets.Cellars, true, true), Door("D_1_T", -0.75f, 0.25f, Tilesets.Cellars, true, true) };
-			Door("D_1_2", 0f, 0f, Tilesets.Castle);
-			Door("D_1_3", 0.5f, 0f, Tilesets.Castle, true);
-			Door("D_1_4", 0.75f, 0.25f, Tilesets.Castle);
-			Door("D_1_5", 0.5f, 0.5f, Tilesets.Castle);
-			Door("D_1_6", 0f, 0.5f, Tilesets.Castle);
-			Door("D_1_7", 0.25f, -0.25f, Tilesets.Castle, true);
-			Door("D_1_8", -0.25f, 0.25f, Tilesets.Castle);
-			Door("D_1_9", 0.5f, -0.5f, Tilesets.Castle);
-			boss.AutoOpenDoors = new[] { Stair("S_1_9", 0.98f, -0.5f, Tilesets.Castle, false, "2_1", true) };
+			Door("D_1_2", 0f, 0f, Tilesets.Cellars);
+			Door("D_1_3", 0.5f, 0f, Tilesets.Cellars, true);
+			Door("D_1_4", 0.75f, 0.25f, Tilesets.Cellars);
+			Door("D_1_5", 0.5f, 0.5f, Tilesets.Cellars);
+			Door("D_1_6", 0f, 0.5f, Tilesets.Cellars);
+			Door("D_1_7", 0.25f, -0.25f, Tilesets.Cellars, true);
+			Door("D_1_8", -0.25f, 0.25f, Tilesets.Cellars);
+			Door("D_1_9", 0.5f, -0.5f, Tilesets.Cellars);
+			boss.AutoOpenDoors = new[] { Stair("S_1_9", 0.98f, -0.5f, Tilesets.Cellars, false, "2_1", true) };
 			Chibi(-0.75f, 0f);
 		}
 

@@ -81,10 +81,10 @@ public class RoomTests
 			string screen = s.Screen();
 			Assert.Equal(18, GameObject.FindGameObjectsWithTag("block").Length);
 			Assert.Contains("Lava Block(Clone) (0.64, 0.32) sprite=lava_", screen);
-			Assert.Contains("Block(Clone) (0, -0.48) sprite=castle_block_", screen);
-			Assert.Contains("BackWall(Clone) (-0.16, -0.32) sprite=castle_wall_", screen);
-			Assert.Contains("Trap_01_01 (-0.56, -0.32) sprite=trap_arrow", screen);
-			Assert.Contains("Trap_01_04 (0.56, -0.16) sprite=trap_arrow", screen);
+			Assert.Contains("Block(Clone) (0, -0.48) sprite=cellars_block_", screen);
+			Assert.Contains("BackWall(Clone) (-0.16, -0.32) sprite=cellars_wall_", screen);
+			Assert.Contains("Trap_01_01 (-0.56, -0.32) sprite=trap_cellars", screen);
+			Assert.Contains("Trap_01_04 (0.56, -0.16) sprite=trap_cellars", screen);
 			Assert.Equal(1, GameObject.Find("Area(Clone)").GetComponent<AreaSwitcher>().Area);
 			s.Do("wait 1.5", "press Cancel", "wait 1.5");
 			Assert.Contains("BraveLord(Clone) (0, -0.4) sprite=bravelord", s.Screen());

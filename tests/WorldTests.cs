@@ -90,7 +90,7 @@ public class WorldTests
 		{
 			s.Do("press Horizontal 1", "wait 1");
 			Assert.Equal("1_3", LevelManager.CurrentRoomID);
-			Assert.Equal("Castle_Regular_B", LevelManager.CurrentRoomScheme);
+			Assert.Equal("Cellars_Regular_B", LevelManager.CurrentRoomScheme);
 			Assert.Contains("LevelNumberSign (0, 0.85) sprite=roman_3", s.Screen());
 			Assert.Contains("Light (0.15, 0.15)", s.Screen());
 			s.Do("press Horizontal -1", "wait 1", "press Vertical 1", "wait 1");
@@ -146,7 +146,7 @@ public class WorldTests
 			s.Do("press Horizontal -1", "frames 2", "press Jump/Confirm", "wait 1");
 			Assert.Equal("Generic_Room", s.Scene);
 			Assert.Equal("B", LevelManager.CurrentRoomSelectedRank);
-			Assert.Equal("Castle_Regular_A", LevelManager.CurrentRoomScheme);
+			Assert.Equal("Cellars_Regular_A", LevelManager.CurrentRoomScheme);
 			Assert.Equal(new[] { "[First+Steps] 1 - 2 - d1 - 3 -", "[Both+Sides] 1 . 4 - 2:1 . 3:1 - 4:4" }, LevelManager.CurrentPatterns);
 			Assert.Equal(6f, LevelManager.CurrentRoomTime);
 			Assert.Contains("How welcoming", LevelManager.CurrentRoomStartDiag);
@@ -161,9 +161,9 @@ public class WorldTests
 		using (Session s = Map(-0.25f, 0f, "1_1_B_INTRO,1_2_B_REGULAR,1_2_S_REGULAR,1_2_G_REGULAR,1_3_B_REGULAR"))
 		{
 			string screen = s.Screen();
-			Assert.Contains("Room 1_2 (-0.25, 0) sprite=castle_room_0 color=(0.84, 0.84, 0.84, 1)", screen);
+			Assert.Contains("Room 1_2 (-0.25, 0) sprite=cellars_room_0 color=(0.84, 0.84, 0.84, 1)", screen);
 			Assert.Contains("RankG (-0.14, -0.12) sprite=rank_G", screen);
-			Assert.Contains("Room 1_3 (0.25, 0) sprite=castle_room_0 color=(0.57, 0.57, 0.57, 1)", screen);
+			Assert.Contains("Room 1_3 (0.25, 0) sprite=cellars_room_0 color=(0.57, 0.57, 0.57, 1)", screen);
 			Assert.Contains("RankB (0.14, -0.12) sprite=rank_B", screen);
 			Assert.DoesNotContain("RankS (0.25", screen);
 			Assert.Contains("Door D_1_1 (-0.5, 0) sprite=cellars_door_0 color=(0.84, 0.84, 0.84, 1)", screen);
@@ -172,14 +172,18 @@ public class WorldTests
 		}
 	}
 
-	[Fact]
-	public void J1_Room4_1PlaysTheForgeSong()
+	/// <summary>Room 4_1 plays the Forge song; world 1's and world 5's regular rooms their own world's song and tiles.</summary>
+	[Theory]
+	[InlineData(4, -0.75f, "04.Forge", "forge_block_")]
+	[InlineData(1, -0.25f, "01.Cellars", "cellars_block_")]
+	[InlineData(5, -0.75f, "05.Palace", "palace_block_")]
+	public void J1_ARoomPlaysItsWorldsSong(int world, float x, string song, string block)
 	{
-		using (Session s = Map(-0.75f, 0f, world: 4))
+		using (Session s = Map(x, 0f, world: world))
 		{
 			s.Do("press Jump/Confirm", "frames 2", "press Jump/Confirm", "wait 1");
-			Assert.Equal("Forge_Regular_A", LevelManager.CurrentRoomScheme);
-			Assert.Equal("04.Forge", GameObject.FindWithTag("bgm").GetComponent<AudioSource>().clip.name);
+			Assert.Equal(song, GameObject.FindWithTag("bgm").GetComponent<AudioSource>().clip.name);
+			Assert.Contains("Block(Clone) (0, -0.48) sprite=" + block, s.Screen());
 		}
 	}
 
