@@ -1,7 +1,7 @@
 // The room designs' <torches> and <decorations>: wall torches and a swinging lantern (TorchFlicker), a
 // garden torch with real lights (DynamicTorchFlicker), plates and cobwebs seeded per room and position,
 // a background group snapped to pixels (PosFixDecoBG), the curse room's tentacle, the lab's warp
-// backgrounds (WarpBG) and its distortion (SimpleDistortionEffect).
+// backgrounds (WarpBG) and its distortion (SimpleDistortionEffect); the tutorial's opening card (TutorialIntro).
 using UnityEngine;
 using static Host.Build;
 
@@ -21,6 +21,7 @@ namespace Host
 			Engine.Prefabs["Prefabs/Distortion"] = () => { GameObject d = Obj("Distortion"); Show(d, "distortion", new Color(1f, 1f, 1f, 0.3f)); Add<SimpleDistortionEffect>(d); return d; };
 			Engine.Prefabs["Prefabs/Palace_WarpBG"] = () => Warp("Palace_WarpBG", new Color32(39, 47, 50, 255), 1f);
 			Engine.Prefabs["Prefabs/Curse_WarpBG"] = () => Warp("Curse_WarpBG", new Color32(11, 0, 20, 255), -1f);
+			Engine.Prefabs["Prefabs/TutorialIntro"] = TutorialIntro;
 		}
 
 		/// <summary>A sprite whose Animator shows "name" or "name_lit" by the Lit parameter the torch scripts set.</summary>
@@ -98,6 +99,17 @@ namespace Host
 			Animator(t).State("wave", 0.4f, "wave_back", false, a => a.GetComponent<SpriteRenderer>().sprite = Art("tentacle_0"))
 				.State("wave_back", 0.4f, "wave", false, a => a.GetComponent<SpriteRenderer>().sprite = Art("tentacle_1"));
 			Add<RoomTentacle>(t);
+			return t;
+		}
+
+		/// <summary>The card over the tutorial room (untagged, so the sign's fades leave it alone): shown until Confirm plays "fadeout", which ends in SelfDestruct.</summary>
+		static GameObject TutorialIntro()
+		{
+			GameObject t = Obj("TutorialIntro");
+			Show(t, "tutorial_intro");
+			Animator(t).State("shown", 0.1f, null, true)
+				.State("fadeout", 0.5f, null, false, a => a.GetComponent<SpriteRenderer>().color = new Color(1f, 1f, 1f, 0.5f), Ev(0.5f, "SelfDestruct"));
+			Add<TutorialIntro>(t);
 			return t;
 		}
 

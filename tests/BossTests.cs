@@ -16,13 +16,24 @@ public class BossTests
 			PlayerPrefs.SetInt("TipsRead", 1);
 			PlayerPrefs.Save();
 		});
-		s.Do("wait 1", "press Jump/Confirm", "wait 2", "press Jump/Confirm", "frames 2", "press Jump/Confirm", "wait 2");
+		s.Do("wait 1", "press Jump/Confirm", "wait 2", "press Jump/Confirm", "frames 2", "press Jump/Confirm");
+		Seed(s);
+		s.Do("wait 2");
 		Assert.Equal("Generic_Room", s.Scene);
 		Assert.Equal(RoomTypes.Boss, LevelManager.CurrentRoomType);
-		// The room's blocks seed Random with string hashes, which .NET varies from process to process.
-		UnityEngine.Random.InitState(3);
 		s.Do("press Cancel", "wait 0.5");
 		return s;
+	}
+
+	/// <summary>
+	/// Seeds Random in the room being entered as soon as its blocks have started: they seed it from string
+	/// hashes, which .NET varies from process to process, and the boss draws from it from the first frames.
+	/// </summary>
+	internal static void Seed(Session s)
+	{
+		for (int f = 0; f < 100 && s.Scene != "Generic_Room"; f++) s.Do("frames 1");
+		s.Do("frames 1");
+		UnityEngine.Random.InitState(3);
 	}
 
 	static GameObject Hero { get { return GameObject.FindWithTag("Player"); } }
@@ -51,7 +62,10 @@ public class BossTests
 	/// <summary>Picks up the rewards, reads the ending and is back on the map with the rank and the loot saved.</summary>
 	static void Leave(Session s, string world, string rank)
 	{
-		RoomTests.Collect(s, 12f);
+		RoomTests.Collect(s, 8f);
+		// A reward that fell on the hero before it could be taken is picked up on walking off and back.
+		s.Do("axis Horizontal " + (Hero.transform.position.x < 0f ? 1 : -1), "wait 0.5");
+		RoomTests.Collect(s, 4f);
 		Fight(s, 6f, x => null, () => s.Scene != "Generic_Room");
 		Assert.Equal(world, s.Scene);
 		Assert.Contains(rank, PlayerPrefs.GetString(world + "_Unlocked_Ranks"));

@@ -7,11 +7,10 @@ using Xunit;
 public class BossTests2
 {
 	/// <summary>A saved game continued from Title onto the room at (x, y) of a world, entered on rank B.</summary>
-	static Session Enter(float x, float y, string ranks = "", int world = 1, bool dev = false)
+	static Session Enter(float x, float y, string ranks = "", int world = 1)
 	{
 		Session s = new Session("Title", _ =>
 		{
-			if (dev) PlayerPrefs.SetInt("DevMode", 1);
 			PlayerPrefs.SetFloat("ChibiPositionX", x);
 			PlayerPrefs.SetFloat("ChibiPositionY", y);
 			PlayerPrefs.SetInt("CurrentWorld", world);
@@ -19,7 +18,9 @@ public class BossTests2
 			PlayerPrefs.SetString("World_00" + world + "_Unlocked_Ranks", ranks);
 			PlayerPrefs.Save();
 		});
-		s.Do("wait 1", "press Jump/Confirm", "wait 2", "press Jump/Confirm", "frames 2", "press Jump/Confirm", "wait 1");
+		s.Do("wait 1", "press Jump/Confirm", "wait 2", "press Jump/Confirm", "frames 2", "press Jump/Confirm");
+		BossTests.Seed(s);
+		s.Do("wait 1");
 		Assert.Equal("Generic_Room", s.Scene);
 		return s;
 	}
@@ -89,12 +90,15 @@ public class BossTests2
 			Assert.Equal("3_9_B_BOSS", PlayerPrefs.GetString("World_003_Unlocked_Ranks"));
 			for (int f = 0; f < 40; f++) Walk(s, -1f);
 			s.Do("axis Horizontal 0");
-			int dropped = 0;
-			for (int i = 0; i < 30; i++) { s.Do("frames 10"); dropped = Mathf.Max(dropped, GameObject.FindGameObjectsWithTag("reward").Length); }
-			Assert.Equal(18, dropped);
+			// Every reward, though some fall in the water before the last ones drop.
+			HashSet<GameObject> dropped = new HashSet<GameObject>();
+			for (int i = 0; i < 150; i++) { s.Do("frames 2"); dropped.UnionWith(GameObject.FindGameObjectsWithTag("reward")); }
+			Assert.Equal(18, dropped.Count);
 			int landed = GameObject.FindGameObjectsWithTag("reward").Length;
 			RoomTests.Collect(s, 8f);
-			RoomTests.Play(s, 3f);
+			// The ending waits till no bullet is left: a fruit that fell after the win is pushed into the water.
+			FightSiren(s, 5f, () => GameObject.FindGameObjectsWithTag("bullet").Length == 0);
+			for (int i = 0; i < 8 && s.Scene == "Generic_Room"; i++) RoomTests.Play(s, 1f);
 			Assert.Equal("World_003", s.Scene);
 			Assert.Equal(landed, PlayerPrefs.GetInt("Coins") + PlayerPrefs.GetInt("Gems"));
 		}
@@ -116,55 +120,59 @@ public class BossTests2
 	}
 
 	/// <summary>
-	/// Plays Lord Grave's vault as a player would: runs to and fro over both levers, keeping out of the
-	/// way of bows about to shoot and of fish bones about to leap or coming down, and jumping the ghost
-	/// blocks that charge along the floor.
+	/// Plays Lord Grave's vault as a player would: runs to and fro over both levers, to the one that is off
+	/// first, and jumps the ghost blocks that charge along the floor. Each step it foresees where the bows'
+	/// columns, the fish bones (swimming up, then leaping) and the skulls (summoned, then bouncing at 45
+	/// degrees) will be over two seconds, and takes the plan (wait or not, jump or not, then walk to a spot
+	/// and stay) that meets the fewest, the soonest weighing most; among the safe ones, no jump, no wait,
+	/// the spot nearest the goal.
 	/// </summary>
-	static void FightLordGrave(Session s, float seconds, System.Func<bool> done, bool jumps = true)
+	static void FightLordGrave(Session s, float seconds, System.Func<bool> done)
 	{
-		float goal = 0.5f;
+		float goal = 0.48f;
 		bool jumped = false;
 		for (int f = 0; f < seconds / 0.04f && !done(); f++)
 		{
 			GameObject hero = Hero;
 			if (hero == null) { Walk(s, 0f); continue; }
-			float x = hero.transform.position.x;
+			float x = hero.transform.position.x, y = hero.transform.position.y, vy = hero.GetComponent<Rigidbody2D>().velocity.y;
 			if (Mathf.Abs(x - goal) < 0.04f) goal = -goal;
-			List<float> danger = new List<float>();
+			PalaceLever off = Object.FindObjectsOfType<PalaceLever>().FirstOrDefault(l => !l.IsOn);
+			if (off != null && Mathf.Abs(x - off.transform.position.x) > 0.06f) goal = off.transform.position.x;
+			List<Vector3> danger = new List<Vector3>();
 			foreach (Transform t in Object.FindObjectsOfType<Transform>())
 			{
-				Vector3 p = t.position;
-				if (t.name.StartsWith("SpookyBow") || t.name.StartsWith("Summon_Effect(") || t.name.StartsWith("SpookyArrow")) danger.Add(p.x);
-				if (!t.name.StartsWith("SpookyFishbone")) continue;
-				Vector2 v = t.tag == "piranha" ? new Vector2(p.x < 0f ? 1f : -1f, 1.6f) : t.GetComponent<Rigidbody2D>().velocity;
-				for (float k = 0f; k < 0.5f; k += 0.03f)
-					if (Mathf.Abs(p.y + v.y * k - 1.47f * k * k + 0.41f) < 0.19f) danger.Add(p.x + v.x * k);
+				string n = t.name;
+				bool column = n.StartsWith("SpookyBow") || n.StartsWith("Summon_Effect(") || n.StartsWith("SpookyArrow"), fish = n.StartsWith("SpookyFishbone"), skull = n.StartsWith("SpookySkull") || n.StartsWith("Summon_Effect_Small");
+				if (!column && !fish && !skull) continue;
+				Vector2 p = t.position, q = p, v = column ? Vector2.zero : fish && t.tag == "piranha" ? new Vector2(p.x < 0f ? 1f : -1f, 1.6f) : t.GetComponent<Rigidbody2D>() ? t.GetComponent<Rigidbody2D>().velocity : Vector2.zero;
+				float hold = !skull ? 0f : n.StartsWith("Summon") ? 0.6f : Mathf.Abs(v.x) < 0.5f ? 0.3f : 0f;
+				if (skull) v = new Vector2(v.x != 0f ? Mathf.Sign(v.x) : p.x < 0f ? 1f : -1f, v.y > 0f ? 1f : -1f) * 0.6f;
+				for (float k = 0.03f; k < 2f; k += 0.03f)
+				{
+					if (k > hold) q += v * 0.03f;
+					if (fish) v.y -= 2.94f * 0.03f;
+					if (skull && Mathf.Abs(q.x) > 0.68f) v.x = -v.x;
+					if (skull && Mathf.Abs(q.y) > 0.44f) v.y = -v.y;
+					danger.Add(new Vector3(k, q.x, column ? float.NaN : q.y));
+					if (fish && t.tag == "piranha") danger.Add(new Vector3(k, p.x, p.y));
+				}
 			}
-			System.Func<float, bool> safe = px => danger.All(d => Mathf.Abs(px - d) > 0.1f);
-			float target = goal;
-			for (float px = x; Mathf.Abs(px - x) < 0.3f; px += Mathf.Sign(goal - x) * 0.02f)
-				if (!safe(px)) { target = Enumerable.Range(-25, 51).Select(i => i * 0.02f).Where(safe).OrderBy(c => Mathf.Abs(c - x)).DefaultIfEmpty(x).First(); break; }
+			// A plan (wait, spot, jump) meets a danger (when, x, y or NaN for a whole column) that comes near the hero's box.
+			System.Func<Vector3, Vector3, bool> hit = (plan, d) =>
+			{
+				float run = 0.8f * Mathf.Max(d.x - plan.x, 0f), up = plan.z > 0f && y < -0.47f && vy <= 0f ? 1.9f : vy;
+				return Mathf.Abs(x + Mathf.Clamp(plan.y - x, -run, run) - d.y) < 0.1f && (float.IsNaN(d.z) || Mathf.Abs(d.z - Mathf.Max(y + up * d.x - 2.45f * d.x * d.x, -0.48f) - 0.08f) < 0.16f);
+			};
+			Vector3 best = (from wj in new[] { Vector2.zero, new Vector2(0.2f, 0f), new Vector2(0.4f, 0f), new Vector2(0f, 1f) } from c in Enumerable.Range(-16, 33).Select(i => i * 0.04f)
+				let plan = new Vector3(wj.x, c, wj.y) orderby danger.Where(d => hit(plan, d)).Sum(d => 2.1f - d.x), plan.z, plan.x, Mathf.Abs(c - goal) select plan).First();
+			float target = best.x > 0f ? x : best.y;
 			bool charge = Object.FindObjectsOfType<SpookyMascarinoController>().Any(m => m.transform.position.y < -0.3f && Mathf.Abs(m.transform.position.x) > 0.75f);
 			s.Do("axis Horizontal " + (Mathf.Abs(target - x) < 0.02f ? 0f : Mathf.Sign(target - x)));
-			s.Do(charge && !jumped && jumps ? "press Jump/Confirm" : "frames 2");
+			s.Do(charge && !jumped || best.z > 0f ? "press Jump/Confirm" : "frames 2");
 			jumped = charge;
 		}
 		s.Do("axis Horizontal 0");
-	}
-
-	[Fact]
-	public void J27_APatternsLgs3CastsSpookySkullsThatRattleAndBurnAfterTheSummonsGhosts()
-	{
-		using (Session s = Enter(0.25f, -0.5f, world: 5, dev: true))
-		{
-			s.Do("wait 1.5", "press Cancel", "wait 3", "key F1", "key F2", "type lgs3", "key Escape", "key F3");
-			string seen = "";
-			for (int f = 0; f < 150 && !seen.Contains("Spooky Flames"); f++) seen += s.Do("frames 5", "screen");
-			for (int f = 0; f < 4; f++) seen += s.Do("frames 5", "screen");
-			Assert.Contains("Pentacle_Ghost(Clone)", seen);
-			Assert.Contains("SpookySkull(Clone)", seen);
-			Assert.Contains("sprite=spooky_skull_1", seen);
-		}
 	}
 
 	[Fact]
@@ -175,19 +183,23 @@ public class BossTests2
 			string seen = Read(s, 2);
 			Assert.Contains("Lord Grave(Clone) (0.56, 0.24) sprite=lord_grave", seen);
 			Assert.Contains("royal_skull_open", seen);
-			bool bows = false, ghosts = false;
+			Palace_Vault vault = Object.FindObjectOfType<Palace_Vault>();
+			bool bows = false, ghosts = false, skulls = false, pentacles = false;
 			FightLordGrave(s, 40f, () =>
 			{
 				bows |= Object.FindObjectOfType<SpookyBowController>() != null;
 				ghosts |= Object.FindObjectOfType<SpookyMascarinoController>() != null;
-				return LevelManager.DeathsInLevel > 0;
-			}, false);
-			Assert.True(bows && ghosts);
-			Palace_Vault vault = Object.FindObjectOfType<Palace_Vault>();
+				skulls |= Object.FindObjectsOfType<Fireball_Controller>().Any(b => b.GetComponent<SpriteRenderer>().sprite.name == "spooky_skull_1");
+				pentacles |= GameObject.Find("Pentacle_Ghost(Clone)") != null;
+				return bows && ghosts && skulls && pentacles && vault.KnobAngle < -30f;
+			});
+			Assert.True(bows && ghosts && skulls && pentacles);
+			// Standing still, the hero is hit by the next spell: the knob winds back.
+			for (int f = 0; f < 1500 && LevelManager.DeathsInLevel == 0; f++) s.Do("frames 1");
 			Assert.True(vault.KnobAngle < -30f);
 			s.Do("wait 1.5");
 			Assert.Equal(0f, vault.KnobAngle);
-			FightLordGrave(s, 70f, () => MainSetup.BossBeaten);
+			FightLordGrave(s, 80f, () => MainSetup.BossBeaten);
 			Assert.True(MainSetup.BossBeaten);
 			s.Do("wait 1.5");
 			for (int f = 0; f < 100 && PlayerPrefs.GetString("World_005_Unlocked_Ranks") == ""; f++) Walk(s, (f < 25 ? -0.3f : 0f) - Hero.transform.position.x);

@@ -193,8 +193,10 @@ public class WorldTests
 		using (Session s = Map(-0.75f, 0.5f))
 		{
 			s.Do("press Jump/Confirm", "frames 2", "press Jump/Confirm", "wait 1");
+			Assert.Contains("TutorialIntro (0, 0) sprite=tutorial_intro\n", s.Screen());
 			string seen = "";
 			for (int i = 0; i < 40 && !seen.Contains("I look before I leap"); i++) seen += RoomTests.Play(s, 0.5f);
+			Assert.DoesNotContain("TutorialIntro", s.Screen());
 			Assert.Contains("Tutorial_Sign (", seen);
 			Assert.Contains("I jump over the low ones", seen);
 			Assert.Contains("I stay on the ground", seen);

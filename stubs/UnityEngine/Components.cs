@@ -124,7 +124,8 @@ namespace UnityEngine
 			return new AnimationState { length = UnknownStateLength };
 		}
 
-		public void Play(string stateName) { Play(stateName, -1, 0f); }
+		/// <summary>As Unity's Play without a time: the state already playing (or ended) goes on, it does not restart.</summary>
+		public void Play(string stateName) { if (stateName != state) Play(stateName, -1, 0f); }
 
 		public void Play(string stateName, int layer, float normalizedTime)
 		{
@@ -169,7 +170,7 @@ namespace UnityEngine
 					if (state != current || destroyed) return;
 				}
 			if (stateTime < clip.length) return;
-			if (clip.next != null) { Play(clip.next); return; }
+			if (clip.next != null) { Play(clip.next, -1, 0f); return; }
 			if (clip.loop && clip.length > 0f)
 			{
 				stateTime -= clip.length;
