@@ -28,7 +28,7 @@ public class TutorialIntro : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Nothing here calls this; it is left for the fadeout animation or other code to invoke.
+	/// Called by the event at the end of the "fadeout" animation.
 	/// </summary>
 	private void SelfDestruct()
 	{
