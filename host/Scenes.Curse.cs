@@ -50,14 +50,14 @@ namespace Host
 			curse.transform.localScale = Vector3.zero;
 			foreach (float x in new[] { -0.1f, 0f, 0.1f })
 			{
-				GameObject eye = Obj("CurseEye", curse, x, 0.03f);
+				GameObject eye = Obj("CurseEye", curse);
 				// On the camera's plane, as the pupil aims at the mouse's world point there.
 				eye.transform.localPosition = new Vector3(x, 0.03f, -10f);
 				Show(eye, "curse_eye");
 				Animator(eye).State("closed", 0.1f, null, true).State("start", 0.3f, "hold")
 					.State("hold", 4f, null, true, Ev(0f, "RandomEyeAction")).State("blink", 0.3f, "hold").State("leer", 0.6f, "hold");
 				CurseEye lashes = Add<CurseEye>(eye, c => c.EyeSprites = new Sprite[0]);
-				GameObject pupil = Obj("Pupil", eye, 0f, 0f);
+				GameObject pupil = Obj("Pupil", eye);
 				pupil.transform.localPosition = new Vector3(0f, 0f, -0.1f);
 				Show(pupil, "curse_eye_pupil");
 				Add<EyeFollowMouse>(eye, f => { f.Pupil = pupil; f.Lashes = lashes; f.eyeRadius = 0.02f; });
