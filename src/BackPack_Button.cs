@@ -66,6 +66,10 @@ public class BackPack_Button : MonoBehaviour {
 
     void OnMouseDown ()
 	{
+		// Start allows a scene with no inventory; the click then does nothing.
+		if( Inventory == null )
+			return;
+
 		if( !Inventory.Opened )
 		{
 			Inventory.Open();

@@ -96,7 +96,7 @@ public class DevConsole : MonoBehaviour {
 						}
 					}else if(console_input == "upp"){ // UNITS-PER-PIXEL RESOLUTION
 						console_text = "UNITS_PER_PIXEL: <color=cyan>"+Mathf.Round((1f/CamerasInit.UnitsPerPixel))+"</color>";
-					}else if(Regex.IsMatch(console_input, @"upp (\d+)")){
+					}else if(Regex.IsMatch(console_input, @"^upp (\d+)$")){
 						float number_input = float.Parse( console_input.Split(' ')[1] );
 
 						CamerasInit.UpdateCurrentUnitsPerPixel(number_input);
@@ -117,9 +117,9 @@ public class DevConsole : MonoBehaviour {
 								curse_comp.GetComponent<CurseController>().RemoveCurse();
 							}
 
-							// FindWithTag returns null when no Player exists, and GetComponent is
-							// called on it before the null check.
-							ChibiBraveLordController plyr = GameObject.FindWithTag("Player").GetComponent<ChibiBraveLordController>();
+							// FindWithTag returns null when no Player exists.
+							GameObject plyr_obj = GameObject.FindWithTag("Player");
+							ChibiBraveLordController plyr = plyr_obj != null ? plyr_obj.GetComponent<ChibiBraveLordController>() : null;
 							if(plyr != null){
 								plyr.CheckCurseRoom(true);
 								plyr.InspectRoom(true,true,false);
@@ -173,10 +173,9 @@ public class DevConsole : MonoBehaviour {
 				console_input = string.Empty;
 			}
 
-			// Toggling the key while open closes the console and skips drawing the field this
-			// frame.
+			// The key while open clears the console and skips drawing the field this frame; Update
+			// closes it when the key is released.
 			if(e.type == EventType.KeyDown && e.keyCode == ConsoleButton){
-				console_enabled = !console_enabled;
 				console_input = string.Empty;
 				console_text = string.Empty;
 				return;

@@ -227,9 +227,9 @@ public class DialogueController : MonoBehaviour
 
             TimeSpan timeSpan = TimeSpan.FromSeconds(LevelManager.PlayedTime);
 
-            if(timeSpan.Hours > 0)
+            if(timeSpan.TotalHours >= 1)
             {
-                EndingText = EndingText.Replace("{playtime}", string.Format("{0} HOUR" + (timeSpan.Hours > 1 ? "S" : string.Empty) + "\n{1} MINUTE" + (timeSpan.Minutes > 1 ? "S" : string.Empty) + " AND {2} SECOND" + (timeSpan.Seconds > 1 ? "S" : string.Empty), timeSpan.Hours, timeSpan.Minutes, timeSpan.Seconds));
+                EndingText = EndingText.Replace("{playtime}", string.Format("{0} HOUR" + (timeSpan.TotalHours >= 2 ? "S" : string.Empty) + "\n{1} MINUTE" + (timeSpan.Minutes > 1 ? "S" : string.Empty) + " AND {2} SECOND" + (timeSpan.Seconds > 1 ? "S" : string.Empty), (int)timeSpan.TotalHours, timeSpan.Minutes, timeSpan.Seconds));
             }
             else if(timeSpan.Hours <= 0 && timeSpan.Minutes > 0)
             {
@@ -587,8 +587,16 @@ public class DialogueController : MonoBehaviour
 
     private void ExitActors()
     {
-        Actors[LeftActor].transform.Find("Character").GetComponent<Animator>().Play("exit");
-        Actors[RightActor].transform.Find("Character").GetComponent<Animator>().Play("exit");
+        if (LeftActor != -1)
+        {
+            Actors[LeftActor].transform.Find("Character").GetComponent<Animator>().Play("exit");
+        }
+
+        if (RightActor != -1)
+        {
+            Actors[RightActor].transform.Find("Character").GetComponent<Animator>().Play("exit");
+        }
+
         LeftActor = -1;
         RightActor = -1;
     }

@@ -98,6 +98,7 @@ public class GUISetup : MonoBehaviour
         TextEditor editor = GUIUtility.GetStateObject(typeof(TextEditor), GUIUtility.keyboardControl) as TextEditor;
         editor.cursorIndex = editor_pattern.Length;
         editor.selectIndex = editor_pattern.Length;
+        caret_position = editor_pattern.Length;
     }
 
     private static void CaretTo(int i)

@@ -261,8 +261,9 @@ public class InventoryDialog : MonoBehaviour
 			transform.Find ("Container").gameObject.GetComponent<SpriteRenderer>().sprite = ShortSprite;
 		}
 
-		// Hats have no drop option, so move the cursor from drop to move.
-		if ((!Inventory.ItemsTabSelected) && (CurrentSelection == 3))
+		// Hats, and items while drop is disabled, have no drop option, so move the cursor from
+		// drop to move.
+		if ((!Inventory.ItemsTabSelected || Inventory.DisableDropButton) && (CurrentSelection == 3))
 			Select(2);
 
 		// Check for info, move, or drop, since any of these option is

@@ -164,8 +164,6 @@ public class InventoryInfoPanel : MonoBehaviour
 
     public void Close()
     {
-        // Starting a fade-out here does not cancel a running fade-in; both repeat until they reach
-        // their own limit.
         TextFadeOut(NameGUI);
         TextFadeOut(DescGUI);
 
@@ -175,6 +173,8 @@ public class InventoryInfoPanel : MonoBehaviour
 
     private void TextFadeIn(GUIText gui)
     {
+        // A fade-out still running from a close is stopped, or it would hide the label again.
+        CancelInvoke(gui == NameGUI ? "CoNameFadeOut" : "CoDescFadeOut");
         gui.gameObject.SetActive(true);
         // The fade starts from full transparency each time.
         gui.color = new Color(gui.color.r, gui.color.g, gui.color.b, 0); // 0 alpha
@@ -218,6 +218,9 @@ public class InventoryInfoPanel : MonoBehaviour
 
     private void TextFadeOut(GUIText gui)
     {
+        // A fade-in still running from an open is stopped, so the two do not cancel each other
+        // out.
+        CancelInvoke(gui == NameGUI ? "CoNameFadeIn" : "CoDescFadeIn");
         if(gui == NameGUI)
             InvokeRepeating("CoNameFadeOut",0.05f,0.001f);
         else if(gui == DescGUI)

@@ -22,7 +22,7 @@ public class MenuBottom : MonoBehaviour
 		{
 			// Mirrors the right-side position, assuming the camera is centred on x = 0.
 			transform.position = new Vector3(
-				((GetComponent<Renderer>().bounds.size.x / 2) - ToWorldPointX(Screen.width + (int)side_margin)),
+				((GetComponent<Renderer>().bounds.size.x / 2) - ToWorldPointX(Screen.width - (int)side_margin)),
 				transform.position.y, transform.position.z);
 		}
 

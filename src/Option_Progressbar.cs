@@ -49,7 +49,7 @@ public class Option_Progressbar : MonoBehaviour {
          Vector2 MousePoint = UICameraHighest.ScreenToWorldPoint(Input.mousePosition);
          // A zero-length ray straight down is used as a point test; only a hit on this object's
          // own collider drags the fill.
-         RaycastHit2D hit = Physics2D.Raycast (MousePoint, -Vector2.up);            
+         RaycastHit2D hit = Physics2D.Raycast (MousePoint, -Vector2.up, 0f);            
 
          if (hit && hit.collider != null && hit.collider.gameObject == gameObject) {
             FillByMousePosition();

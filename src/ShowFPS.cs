@@ -20,7 +20,8 @@ public class ShowFPS : MonoBehaviour {
         timeleft -= Time.deltaTime;
         // Adds timeScale/deltaTime per frame, so the shown figure is the mean of per-frame rates
         // scaled by time scale; at timeScale 0 frames add nothing.
-        accum += Time.timeScale / Time.deltaTime;
+        if (Time.deltaTime > 0f)
+            accum += Time.timeScale / Time.deltaTime;
         ++frames;
 
         // Interval ended - update GUI text and start new interval

@@ -384,6 +384,7 @@ public class SystemMenuController : MonoBehaviour {
 				}
 				LevelManager.PlaySoundAt(menu_sel_sound, transform.position, 1.1f, .3f);
 				RefreshSelection();
+				HorizontalPressed = true;
 				HoldHorizontalInput = HoldDelay;
 			} else if (inputH == 0 && HorizontalPressed == true) {
 				HoldHorizontalInput = 0;

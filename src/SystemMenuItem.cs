@@ -86,7 +86,7 @@ public class SystemMenuItem : MonoBehaviour {
 		}
 	}
 	public void SwitchValuePrev() {
-		if (MenuType == MenuTypes.Option_Values) {
+		if (MenuType == MenuTypes.Option_Values && !Disabled) {
 		if (Value == 0) { 	Value = ValueSprites.Length - 1; } else { 	Value--; }
 		LevelManager.PlaySoundAt(base.transform.parent.transform.parent.gameObject.GetComponent<SystemMenuController>().menu_sel_sound, base.transform.position, 1.1f);
 	RefreshValueSprite ();

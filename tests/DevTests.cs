@@ -68,9 +68,10 @@ public class DevTests
 		string[] screens = RunDev("wait 6", "press Jump/Confirm", "wait 2", "key BackQuote", "screen",
 			"type curse", "key Return", "screen", "type mira", "key Return", "type godisgod", "key Return", "screen",
 			"type upp", "key Return", "screen", "type aunlock 2", "key Return", "screen", "type warp", "key Return", "screen",
-			"key UpArrow", "screen", "key Escape", "screen", "key Return", "screen", "type upp 400", "key Return", "wait 1", "screen", "prefs")
+			"key UpArrow", "screen", "key Escape", "screen", "key Return", "screen", "type upp 400", "key Return", "wait 1", "screen", "prefs",
+			"key BackQuote", "key BackQuote", "screen")
 			.Split(new[] { "scene " }, StringSplitOptions.RemoveEmptyEntries);
-		Assert.Equal(10, screens.Length);
+		Assert.Equal(11, screens.Length);
 		Assert.Contains("gui: <color=cyan>DEVELOPER CONSOLE</color>", screens[0]);
 		Assert.Contains("gui: PERMISSION DENIED", screens[1]);
 		Assert.Contains("gui: GOD_MODE: <color=green>ON</color>", screens[2]);
@@ -83,6 +84,7 @@ public class DevTests
 		Assert.DoesNotContain("gui:", screens[9]);
 		Assert.Contains("\nDevMode = 1\n", screens[9]);
 		Assert.Contains("\nGodMode = 1\n", screens[9]);
+		Assert.DoesNotContain("gui:", screens[10]);
 		using (Session s = Map())
 		{
 			s.Do("key BackQuote");
@@ -146,6 +148,14 @@ public class DevTests
 		{
 			s.Do("key PageUp", "wait 1.5");
 			Assert.Equal("World_002", s.Scene);
+		}
+		using (Session s = Room())
+		{
+			s.Do("key F1", "key F2", "type 1 - 2 -", "frames 1");
+			// The caret put back behind the first trap, as a click in the text does; then RUN and a trap clicked.
+			((TextEditor)GUIUtility.GetStateObject(typeof(TextEditor), GUIUtility.keyboardControl)).cursorIndex = 1;
+			s.Do("frames 1", "key Escape", "key F3", "click " + Px(GameObject.Find("Trap_01_04")));
+			Assert.Equal("1 - 2 - 4", GUISetup.editor_pattern);
 		}
 	}
 

@@ -63,6 +63,17 @@ public class ItemTests
 			Assert.Contains("Inventory Slot(Clone) (0.03, 0.15) sprite=hat_0", screen);
 			Assert.Contains("Thumbnail (-1.3, 0.85) sprite=item_6", screen);
 		}
+		using (Session s = Map(-0.25f, 0f, ("Items", "1:3:2")))
+		{
+			GUIText name = Object.FindObjectOfType<InventoryInfoPanel>().NameGUI;
+			// Info closed while its text still fades in: the text fades out and goes.
+			s.Do("press Inventory", "wait 0.5", "press Jump/Confirm", "wait 0.3", "press Vertical -1", "wait 0.3", "press Jump/Confirm", "wait 0.15", "press Cancel", "wait 1");
+			Assert.False(name.gameObject.activeSelf);
+			// Info opened again while its text still fades out: the text fades in and stays.
+			s.Do("press Jump/Confirm", "wait 0.3", "press Jump/Confirm", "wait 0.6", "press Cancel", "frames 4", "press Jump/Confirm", "frames 2", "press Jump/Confirm", "wait 1");
+			Assert.True(name.gameObject.activeSelf);
+			Assert.Equal(1f, name.color.a);
+		}
 	}
 
 	[Fact]

@@ -5,7 +5,7 @@ using Xunit;
 public class RoomTests
 {
 	/// <summary>A saved game continued from Title onto room 1_2 of World_001, entered on the chosen rank.</summary>
-	internal static Session Enter(string ranks = "", int tipsRead = 1)
+	internal static Session Enter(string ranks = "", int tipsRead = 1, System.Action<Session> onMap = null)
 	{
 		Session s = new Session("Title", _ =>
 		{
@@ -19,6 +19,7 @@ public class RoomTests
 		s.Do("wait 1", "press Jump/Confirm", "wait 2");
 		Assert.Equal("World_001", s.Scene);
 		if (tipsRead == 0) return s;
+		if (onMap != null) onMap(s);
 		s.Do("press Jump/Confirm", "frames 2", "press Jump/Confirm", "wait 1");
 		Assert.Equal("Generic_Room", s.Scene);
 		return s;
@@ -186,6 +187,24 @@ public class RoomTests
 			Assert.True(DialogueController.OP_Manual_Skipped);
 			Assert.Equal("", PlayerPrefs.GetString("World_001_Read_OPs"));
 		}
+		// A test room whose opening lets its one actor go with the plain {exit}.
+		string home = System.Environment.GetEnvironmentVariable("HOME"), dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-home-" + System.Guid.NewGuid().ToString("N"));
+		System.IO.Directory.CreateDirectory(System.IO.Path.Combine(dir, "Desktop"));
+		System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "Desktop", "test_room.xml"), "<room><scheme>Castle_Regular_B</scheme><type>test</type><easy><time>20</time>" +
+			"<random>false</random><pattern name=\"Run\">1 -</pattern></easy></room><dialogues><easy><opening>{enterL_00}{left}Alone.{exit}{hold}</opening></easy></dialogues>");
+		System.Environment.SetEnvironmentVariable("HOME", dir);
+		try
+		{
+			using (Session s = Enter(onMap: m => { GameObject.Find("Room 1_2").GetComponent<RoomController>().ToggleTestRoom(true); m.Do("wait 0.5"); }))
+			{
+				s.Do("wait 3");
+				Assert.Contains("DialogueArrow", s.Screen());
+				s.Do("press Jump/Confirm", "wait 0.5");
+				Assert.DoesNotContain("DialogueText", s.Screen());
+				Assert.Empty(Engine.Errors);
+			}
+		}
+		finally { System.Environment.SetEnvironmentVariable("HOME", home); System.IO.Directory.Delete(dir, true); }
 	}
 
 	[Fact]
