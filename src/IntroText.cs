@@ -62,8 +62,9 @@ public class IntroText : MonoBehaviour {
 	
 	// Update is called once per frame
 	void Update () {
-		// Mouse clicks, like the jump key, wait for a running fade to end.
-		if ((Input.GetMouseButtonDown(0) || Input.GetMouseButtonDown(1)) && !Running) {
+		// Mouse clicks skip even while a fade runs, unlike the jump key, which waits for Running
+		// to clear.
+		if (Input.GetMouseButtonDown(0) || Input.GetMouseButtonDown(1)) {
 			NextSentence();
 		}
 		
