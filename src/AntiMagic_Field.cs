@@ -45,14 +45,15 @@ public class AntiMagic_Field : MonoBehaviour {
         if( MainSetup.FrozenTime && CurrentRenderer.sprite != null )
             CurrentRenderer.sprite = null;
 
-        // Setting ResetRuntimeAnimator starts a fresh coroutine back at Idle; the coroutine
-        // already running is not stopped and keeps looping.
+        // Setting ResetRuntimeAnimator stops the running coroutine and starts a fresh one back at
+        // Idle.
         if( !RuntimeAnimatorEnabled || ResetRuntimeAnimator )
         {
             RuntimeAnimatorEnabled = true;
             ResetRuntimeAnimator = false;
             CurrentAction = Action.Idle;
 
+            StopAllCoroutines();
             StartCoroutine(RuntimeAnimator());
         }
     }

@@ -482,9 +482,11 @@ public class BossArcherController : MonoBehaviour {
         RestoreBodyColor();
         RestoreFrameGearsColor();
 
-        // Waits for the idle state. A weapon caught mid-summon or mid-rest is dropped limply so it
-        // does not hang on the broken body.
+        // Waits for the idle state, running the Animator again once time is no longer frozen. A
+        // weapon caught mid-summon or mid-rest is dropped limply so it does not hang on the broken
+        // body.
         while (!Anim.GetCurrentAnimatorStateInfo(0).IsName("idle")) {
+            if (!MainSetup.FrozenTime) Anim.enabled = true;
             if (Anim.GetCurrentAnimatorStateInfo(0).IsName("summon_weapon")
                 || Anim.GetCurrentAnimatorStateInfo(0).IsName("rest_weapon")) {
                 Anim.Play("idle");
@@ -663,8 +665,8 @@ public class BossArcherController : MonoBehaviour {
     }
 
     void Update() {
-        // The Animator pauses while time is frozen. It does not restart after destruction, because
-        // the broken sprites replace animation.
+        // The Animator pauses while time is frozen. It does not restart here after destruction,
+        // because the broken sprites replace animation; the break restarts it to reach idle.
         if (MainSetup.FrozenTime && Anim.enabled) {
             Anim.enabled = false;
         } else if (!MainSetup.FrozenTime && !Anim.enabled && !Destroyed && Summoned) {

@@ -87,7 +87,7 @@ public class BossArcher_Weapon_Collision : MonoBehaviour {
 		}
 
 		// kill
-		if (other.tag == "player_hitbox" && !TrapController.BenchmarkMode && !LevelManager.GodMode && !Weapon.Plunged && !Weapon.Frozen) {
+		if (other.tag == "player_hitbox" && !trigger_exit && !TrapController.BenchmarkMode && !LevelManager.GodMode && !Weapon.Plunged && !Weapon.Frozen) {
 			
 			BraveLord = other.transform.root.gameObject.GetComponent<BraveLordController>();
 			
@@ -115,12 +115,11 @@ public class BossArcher_Weapon_Collision : MonoBehaviour {
 
 		// kill invoke
 		if (other.tag == "player_hitbox") {
-			// The counter lets only one player_hitbox entry pass until the matching exit brings it
-			// back to 0, preventing repeat kills while overlapping.
-			if (collisions >= 1)
+			// Every player_hitbox entry is counted, and only the first passes until the exits bring
+			// the count back to 0, preventing repeat kills while overlapping.
+			collisions += 1;
+			if (collisions > 1)
 				return;
-			else
-				collisions += 1;
 		}
 
 

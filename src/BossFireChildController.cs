@@ -204,10 +204,9 @@ public class BossFireChildController : MonoBehaviour
         }
         try
         {
-            // The int Range upper bound is exclusive, so the last candidate is never picked. With
-            // zero or one candidate the index is out of range and the catch sends the creature to
-            // the origin.
-            int rnd_sel = UnityEngine.Random.Range(0, valids.Count - 1);
+            // The int Range upper bound is exclusive, so any candidate may be picked. With no
+            // candidate the index is out of range and the catch sends the creature to the origin.
+            int rnd_sel = UnityEngine.Random.Range(0, valids.Count);
             TargetPosition = valids[rnd_sel];
         }
         catch (Exception)
@@ -313,9 +312,8 @@ public class BossFireChildController : MonoBehaviour
 
     public void UnSpawn(bool fast = false, bool unspawn_on_start = false, bool water_collision = false)
     {        
-        // No despawn while standing on either start tile; the mirrored tile is always skipped, the
-        // original only when unspawn_on_start is false.
-        if ((transform.position == StartPosition && unspawn_on_start == false) || transform.position == new Vector3(StartPosition.x * -1, StartPosition.y, StartPosition.z))
+        // No despawn while standing on either start tile, unless unspawn_on_start is true.
+        if ((transform.position == StartPosition || transform.position == new Vector3(StartPosition.x * -1, StartPosition.y, StartPosition.z)) && unspawn_on_start == false)
         {
             return;
         }       

@@ -1638,10 +1638,9 @@ public class BraveLordController : MonoBehaviour
 				transform.position = original_position;
 				shake_intensity = 0f;
                 bravelord_rigidbody.interpolation = RigidbodyInterpolation2D.Interpolate;
-                // CancelInvoke with no argument stops every pending Invoke on this component. That
-                // includes MidairCounter, JumpSensorCooldown, TeleportKeyComboTimeout and
-                // HornsStuckCooldown.
-                CancelInvoke();
+                // Only the shake stops; MidairCounter, JumpSensorCooldown, TeleportKeyComboTimeout
+                // and HornsStuckCooldown stay pending.
+                CancelInvoke("DoShaking");
 			}
 		}
 	}
@@ -1659,9 +1658,8 @@ public class BraveLordController : MonoBehaviour
 				transform.eulerAngles = original_position;
 				shake_intensity = 0f;
                 bravelord_rigidbody.interpolation = RigidbodyInterpolation2D.Interpolate;
-                // Same as the positional shake: every pending Invoke on this component is
-                // cancelled here.
-                CancelInvoke();
+                // Same as the positional shake: only this shake stops.
+                CancelInvoke("DoRotationShaking");
 			}
 		}
 	}

@@ -670,7 +670,7 @@ public class BraveLordEffects : MonoBehaviour {
 		if(IsBurning) {
 			BraveLord.BurningDeath = true;
 			BraveLord.Kill(false);
-			yield return null;
+			yield break;
 		}
 
 		IsBurning = true;

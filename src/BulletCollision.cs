@@ -63,7 +63,7 @@ public class BulletCollision : MonoBehaviour
 		// instead of breaking on it.
 		if(other.tag == "block" && !trigger_exit && Bullet.distance_traveled < Bullet.sensible_distance){
 			Block BLK = other.gameObject.GetComponent<Block>();
-			if(BLK.TileType == BlockTileset.GardenBushH || BLK.TileType == BlockTileset.GardenBushV){
+			if(BLK != null && (BLK.TileType == BlockTileset.GardenBushH || BLK.TileType == BlockTileset.GardenBushV)){
 				
 				try
 				{
@@ -377,15 +377,15 @@ public class BulletCollision : MonoBehaviour
 	}
 	
 	void OnTriggerEnter2D(Collider2D other){
-		// Only the first player_hitbox entry is handled until an exit brings the count back to
-		// zero, so overlapping hitbox colliders cannot run HitEvent twice for one touch.
-		if(other.tag == "player_hitbox"){if(collisions >= 1){ return; } else {collisions++;}}
+		// Every player_hitbox entry counts, but only the first is handled until the exits bring the
+		// count back to zero, so overlapping hitbox colliders cannot run HitEvent twice for a touch.
+		if(other.tag == "player_hitbox"){collisions++; if(collisions > 1){ return; }}
 		
 		HitEvent(other, false);
 	}
 	
 	void OnTriggerExit2D(Collider2D other){
-		// Every hitbox exit decrements, matching the single increment on entry; the exit still
+		// Every hitbox exit decrements, matching the increment of its entry; the exit still
 		// reaches HitEvent with trigger_exit set.
 		if(other.tag == "player_hitbox"){ collisions--; }
 		HitEvent(other, true);

@@ -233,6 +233,10 @@ public class BulletController : MonoBehaviour
         float prism_x_velocity = 0;
         float prism_y_velocity = 0;
         for(float i = 0f; i < steps; i++) {
+            // The turn holds while traps are paused, so the frozen body keeps still.
+            while (Frozen) {
+                yield return null;
+            }
             prism_current_angle -= step;
             prism_x_velocity = Mathf.Sin(prism_current_angle) * prism_base_magnitude;
             prism_y_velocity = Mathf.Cos(prism_current_angle) * prism_base_magnitude;
@@ -271,7 +275,7 @@ public class BulletController : MonoBehaviour
 
                     if (foundCollider && bullet_position.y > collider_position.y + collision_margin) {
             
-                        if (bullet_position.x >= collider_position.x - collision_size.x || bullet_position.x <= collider_position.x + collision_size.x) {
+                        if (bullet_position.x >= collider_position.x - collision_size.x && bullet_position.x <= collider_position.x + collision_size.x) {
 
                             // In the Archer scene, a boss reward that would rest above y 0.275 is
                             // nudged up and toward x = 0 instead of stopping.

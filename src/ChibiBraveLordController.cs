@@ -674,8 +674,8 @@ public class ChibiBraveLordController : MonoBehaviour
         yield return new WaitForSeconds(0.5f);
         Curse.RemoveCurse();
         CheckCurseRoom(true);
-        InspectRoom(true, true);
         PlayerPrefs.DeleteKey("CurseRemove");
+        InspectRoom(true, true);
         yield return new WaitForSeconds(0.2f);
         LockInput = false;
     }

@@ -38,14 +38,15 @@ public class DeadlyWaterCollision : MonoBehaviour
 		//If not Boss fight
 		if (!MainSetup.BossBeaten)
 		{
-			//Kill
+			//Kill (a full health bar takes the first, the second kills unless the first did)
 			if (BraveLord.HealthBar.activeSelf)
 			{
 				yield return new WaitForSeconds(0.05f);
 				BraveLord.Kill(Random.Range(0, 2) == 0 ? true : false);
 			}
 			yield return new WaitForSeconds(0.3f);
-			BraveLord.Kill(Random.Range(0, 2) == 0 ? true : false);
+			if (!BraveLord.Dying)
+				BraveLord.Kill(Random.Range(0, 2) == 0 ? true : false);
 		}
 		else
 		{

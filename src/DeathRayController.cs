@@ -25,6 +25,7 @@ public class DeathRayController : MonoBehaviour {
 		Ending = false;
 
 		TargetPosition = transform.position;
+		SetHitPosition();
 		// Right needs no turn; any other direction leaves the rotation unchanged and
 		// SetNextTargetPosition never moves, so the recursion would not end on a free spot.
 		if(RayDirection == Vector2.left){
@@ -38,8 +39,7 @@ public class DeathRayController : MonoBehaviour {
 		GetValidPositions();
 		ExtendRay();
 
-		// HitPosition stays at its default if the very first step is blocked, so the sparks then
-		// appear at the origin.
+		// HitPosition stays at the ray's own end if the very first step is blocked.
 		Particles2D spark_particles = ((GameObject)Instantiate(Resources.Load("Prefabs/Emitters/Death Ray Hit Sparks",typeof(GameObject)),HitPosition,Quaternion.identity)).GetComponent<Particles2D>();
 		spark_particles.radius = RayDirection == Vector2.up || RayDirection == Vector2.down ? 0.1f : 0.04f;
 		spark_particles.radius_y = RayDirection == Vector2.up || RayDirection == Vector2.down ? 0.04f : 0.1f;

@@ -98,12 +98,11 @@ public class FreeBulletCollision : MonoBehaviour
         // avoid duplicate collisions on player_hitbox
         if (other.tag == "player_hitbox")
         {
-            // Only the first overlapping hitbox collider counts; the exit handler decrements the
-            // count.
-            if (collisions >= 1)
-                return;
-
+            // Every overlapping hitbox collider is counted but only the first acts; the exit
+            // handler decrements the count.
             collisions++;
+            if (collisions > 1)
+                return;
         }
 
         HitEvent(other, false);

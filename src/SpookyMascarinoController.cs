@@ -390,9 +390,8 @@ public class SpookyMascarinoController : MonoBehaviour
             {
                 transform.position = original_position;
                 shake_intensity = 0;
-                // CancelInvoke with no name also stops both aura repeats. These only restart when
-                // the object is recreated.
-                CancelInvoke();
+                // Only the shake stops; both aura repeats go on.
+                CancelInvoke("DoShaking");
             }
         }
     }

@@ -6,7 +6,7 @@ using Xunit;
 public class BossTests
 {
 	/// <summary>A saved game continued from Title onto the boss room at (x, y), entered through its boss menu, the opening skipped.</summary>
-	static Session Enter(int world, float x, float y)
+	static Session Enter(int world, float x, float y, params (string key, object value)[] prefs)
 	{
 		Session s = new Session("Title", _ =>
 		{
@@ -14,6 +14,8 @@ public class BossTests
 			PlayerPrefs.SetFloat("ChibiPositionY", y);
 			PlayerPrefs.SetInt("CurrentWorld", world);
 			PlayerPrefs.SetInt("TipsRead", 1);
+			foreach (var p in prefs)
+				if (p.value is int) PlayerPrefs.SetInt(p.key, (int)p.value); else PlayerPrefs.SetString(p.key, (string)p.value);
 			PlayerPrefs.Save();
 		});
 		s.Do("wait 1", "press Jump/Confirm", "wait 2", "press Jump/Confirm", "frames 2", "press Jump/Confirm");
@@ -74,6 +76,19 @@ public class BossTests
 		Assert.Empty(Engine.Errors);
 	}
 
+	/// <summary>Keeps out from under the archer while it holds a loaded weapon over the hero: steps 0.35 away, then stays.</summary>
+	static Func<float, float?> Dodge()
+	{
+		float? away = null;
+		return x =>
+		{
+			BossArcherController archer = UnityEngine.Object.FindObjectOfType<BossArcherController>();
+			if (away == null && archer.LoadedWeapons.Any(w => w.activeSelf) && Mathf.Abs(archer.transform.position.x - x) < 0.08f) away = x + (x < 0f ? 0.35f : -0.35f);
+			else if (away != null && Mathf.Abs(away.Value - x) < 0.02f) away = null;
+			return away;
+		};
+	}
+
 	[Fact]
 	public void J23_TheArcherComesWithLordGraveDropsItsWeaponsHealsWhenTheHeroDiesAndBreaksUnderTheArrows()
 	{
@@ -87,18 +102,24 @@ public class BossTests
 			Assert.Contains("sprite=archer_body color=(0.65, 0.45", seen);
 			seen = Fight(s, 1.5f, x => null);
 			Assert.Contains("sprite=archer_body color=(0.65, 0.65, 0.65, 1)", seen);
-			float? away = null;
-			seen = Fight(s, 30f, x =>
-			{
-				BossArcherController archer = UnityEngine.Object.FindObjectOfType<BossArcherController>();
-				if (away == null && archer.LoadedWeapons.Any(w => w.activeSelf) && Mathf.Abs(archer.transform.position.x - x) < 0.08f) away = x + (x < 0f ? 0.35f : -0.35f);
-				else if (away != null && Mathf.Abs(away.Value - x) < 0.02f) away = null;
-				return away;
-			}, () => MainSetup.BossBeaten);
+			seen = Fight(s, 30f, Dodge(), () => MainSetup.BossBeaten);
 			Assert.True(MainSetup.BossBeaten);
 			seen = Fight(s, 8f, x => null);
 			Assert.Contains("sprite=archer_broken_3", seen);
 			Leave(s, "World_001", "1_9_B_BOSS");
+		}
+	}
+
+	[Fact]
+	public void J23_TheArcherStillBreaksWhenTimeIsFrozenRightAfterTheKillingHit()
+	{
+		using (Session s = Enter(1, 0.75f, -0.5f, ("Items", "1:8:1"), ("EquippedItem", 8)))
+		{
+			Fight(s, 60f, Dodge(), () => MainSetup.BossBeaten);
+			Assert.True(MainSetup.BossBeaten);
+			s.Do("press Use/SwitchTab", "wait 0.2");
+			Assert.True(MainSetup.FrozenTime);
+			Assert.Contains("sprite=archer_broken_3", Fight(s, 12f, x => null));
 		}
 	}
 

@@ -184,16 +184,19 @@ public class BossTests2
 			Assert.Contains("Lord Grave(Clone) (0.56, 0.24) sprite=lord_grave", seen);
 			Assert.Contains("royal_skull_open", seen);
 			Palace_Vault vault = Object.FindObjectOfType<Palace_Vault>();
-			bool bows = false, ghosts = false, skulls = false, pentacles = false;
+			bool bows = false, ghosts = false, skulls = false, pentacles = false, auras = false;
 			FightLordGrave(s, 40f, () =>
 			{
 				bows |= Object.FindObjectOfType<SpookyBowController>() != null;
 				ghosts |= Object.FindObjectOfType<SpookyMascarinoController>() != null;
 				skulls |= Object.FindObjectsOfType<Fireball_Controller>().Any(b => b.GetComponent<SpriteRenderer>().sprite.name == "spooky_skull_1");
 				pentacles |= GameObject.Find("Pentacle_Ghost(Clone)") != null;
-				return bows && ghosts && skulls && pentacles && vault.KnobAngle < -30f;
+				// A ghost halfway through its charge (its solid box off) still draws its aura.
+				auras |= Object.FindObjectsOfType<SpookyMascarinoController>().Any(m => !m.GetComponent<Collider2D>().enabled && Mathf.Abs(m.transform.position.x) < 0.5f
+					&& m.transform.Cast<Transform>().Any(k => k.name.StartsWith("Ghost_Effect")));
+				return bows && ghosts && skulls && pentacles && auras && vault.KnobAngle < -30f;
 			});
-			Assert.True(bows && ghosts && skulls && pentacles);
+			Assert.True(bows && ghosts && skulls && pentacles && auras);
 			// Standing still, the hero is hit by the next spell: the knob winds back.
 			for (int f = 0; f < 1500 && LevelManager.DeathsInLevel == 0; f++) s.Do("frames 1");
 			Assert.True(vault.KnobAngle < -30f);
