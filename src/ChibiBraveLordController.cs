@@ -667,13 +667,14 @@ public class ChibiBraveLordController : MonoBehaviour
     private void CleanseCurse() { StartCoroutine(CoCleanseCurse()); }
     private IEnumerator CoCleanseCurse()
     {
-        // Input stays locked for the full 0.7 s so no menu or move runs mid-cleanse. The pref is
-        // deleted so the cleanse happens once.
+        // Input stays locked for the full cleanse, about 0.85 s, so no menu or move runs
+        // mid-cleanse. The pref is deleted before the room is read again, so the cleanse happens
+        // once, and the room is read once it has turned back.
         LockInput = true;
         CurseController Curse = GameObject.FindWithTag("curse").GetComponent<CurseController>();
         yield return new WaitForSeconds(0.5f);
         Curse.RemoveCurse();
-        CheckCurseRoom(true);
+        yield return StartCoroutine(CoCheckCurseRoom(true));
         PlayerPrefs.DeleteKey("CurseRemove");
         InspectRoom(true, true);
         yield return new WaitForSeconds(0.2f);
