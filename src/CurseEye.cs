@@ -77,9 +77,8 @@ public class CurseEye : MonoBehaviour
 	
 	public void SetOutlinedEyeSprite()
 	{
-		if (IsSmallEye && EyeSprites.Length > 0)
+		if (IsSmallEye && EyeSprites.Length > 1)
 		{
-			// EyeSprites needs two entries here, since the check only makes sure there is one.
 			transform.parent.GetComponent<SpriteRenderer>().sprite = EyeSprites[1];
 		}
 	}

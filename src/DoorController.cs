@@ -123,13 +123,13 @@ public class DoorController : EditorUpdater
                 // A negative X scale mirrors stairs that lead west; the panel gets a small offset
                 // to line up after the flip.
                 transform.localScale = new Vector3(-1f, transform.localScale.y, transform.localScale.z);
-                Panel.transform.localScale = new Vector3(-1f, transform.localScale.y, transform.localScale.z);
+                Panel.transform.localScale = new Vector3(-1f, Panel.transform.localScale.y, Panel.transform.localScale.z);
                 Panel.transform.localPosition = new Vector3(-0.01f, Panel.transform.localPosition.y, Panel.transform.localPosition.z);
             }
             else
             {
                 transform.localScale = new Vector3(1f, transform.localScale.y, transform.localScale.z);
-                Panel.transform.localScale = new Vector3(1f, transform.localScale.y, transform.localScale.z);
+                Panel.transform.localScale = new Vector3(1f, Panel.transform.localScale.y, Panel.transform.localScale.z);
                 Panel.transform.localPosition = Vector3.zero;
             }
 
@@ -170,7 +170,7 @@ public class DoorController : EditorUpdater
     {
         if (shake_intensity == 0f)
         {
-            original_position = transform.position;
+            original_position = Panel.transform.position;
             shake_intensity = intensity;
             shake_decay = decay;
             InvokeRepeating("DoShaking", 0.001f, .01f);

@@ -34,7 +34,8 @@ public class DynamicTorchFlicker : MonoBehaviour
     void Update()
     {
 
-        if (TrapController.currentArea != AreaToLight && IsLit)
+        // A light still fading in when the player leaves fades out too.
+        if (TrapController.currentArea != AreaToLight && CoreLight.activeSelf)
         {
             // Steps are per frame, so the fade speed depends on frame rate.
             SpotLight.GetComponent<Light>().intensity -= 0.2f;

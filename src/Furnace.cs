@@ -218,7 +218,7 @@ public class Furnace : MonoBehaviour
     // spawn smoke depending of temperature
     void Smoke_Burst()
     {
-        GameObject Smoke = Instantiate(Resources.Load("Prefabs/Emitters/Burning Smoke", typeof(GameObject)), Vector3.zero, Quaternion.identity) as GameObject;
+        GameObject Smoke = Instantiate(Resources.Load("Prefabs/Emitters/Burning Smoke", typeof(GameObject)), transform.position, Quaternion.identity) as GameObject;
         Particles2D Emitter = Smoke.GetComponent<Particles2D>();
         Emitter.transform.position = new Vector3(Emitter.transform.position.x, Emitter.transform.position.y + 0.02f, Emitter.transform.position.z);
         // At 100 degrees this gives a rate of 50 and at most 20 particles, both halved while the

@@ -22,10 +22,10 @@ public class FurnacePressurePlate : MonoBehaviour
     void Update()
     {
         // ensure we're unpressed if we're away
-        if (Pressed)
+        if (Pressed && !MainSetup.FrozenTime)
         {
             // The plate releases if the player is gone or their hitbox is turned off, for example
-            // on death.
+            // on death; while time is frozen it waits, so only one release starts.
             if (brave_lord == null || !brave_lord.Hitbox.activeSelf)
                 ActionUnpressed();
         }

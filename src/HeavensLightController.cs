@@ -25,7 +25,7 @@ public class HeavensLightController : MonoBehaviour {
         // Pixels per world unit of the ray sprite, used to get its size in pixels.
         float factor = ss.rect.width / ss.bounds.size.x;
         // If CamerasInit.UnitsPerUnity == 1/100 and UnitsPerPixel is 1/150 then UnitsPerInch is 1,5 so actual_screen / 1,5 == 1920/1440 on 24 inches screens, 940/718.5 on 11 inches, etc.
-        int UnitsPerInch = (int)(Mathf.Round(1f / CamerasInit.UnitsPerPixel) / 100);
+        float UnitsPerInch = Mathf.Round(1f / CamerasInit.UnitsPerPixel) / 100f;
 
         Vector2 size = new Vector2((int)(ss.bounds.size.x * factor), (int)(ss.bounds.size.y * factor));
         // Scales the beam to screen height; "xN" scenes are tall, so the beam is tripled.

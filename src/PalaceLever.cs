@@ -41,8 +41,8 @@ public class PalaceLever : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 		// If the toucher's hitbox disappears, the timed switch-off is dropped and the lever
-		// switches off at once.
-		if (IsOn){
+		// switches off as soon as time runs, so only one off sequence starts.
+		if (IsOn && !MainSetup.FrozenTime){
 			if ((brave_lord==null)||(!brave_lord.Hitbox.activeSelf)){
 				CancelInvoke("ActionOff");
 				ActionOff();
@@ -86,6 +86,8 @@ public class PalaceLever : MonoBehaviour {
 		// Clearing the hero means the next touch must register the hero again.
 		brave_lord = null;
 		IsOn=false;
+		// A pending move to the background is dropped, so an off lever is not drawn behind the hero.
+		CancelInvoke("ToBG");
 		lever_renderer.sprite=SpriteOff;
 		lever_renderer.color=ColorOff;
 		if (!Unlocked){

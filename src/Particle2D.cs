@@ -159,7 +159,7 @@ public class Particle2D : MonoBehaviour {
 					Vector3 pos=transform.position;
 					Vector3 b=other.transform.position;
 					if ((pos.y > b.y + extent.y)){
-						if ((pos.x>=b.x-extent.x)||(pos.x<=b.x+extent.x)){
+						if ((pos.x>=b.x-extent.x)&&(pos.x<=b.x+extent.x)){
 							Current_Rigidbody.simulated=false;
 							foreach (Collider2D col in GetComponents<Collider2D>()){
 								Destroy(col);
@@ -209,6 +209,8 @@ public class Particle2D : MonoBehaviour {
 		// With a delay of 0.2 and a variation of 0.4, the fade starts at a random time between 0.2
 		// and 0.6 seconds.
 		delay=(LifeVariation>0f)? Random.Range(delay, delay+LifeVariation): delay;
+		// A later call replaces a pending fade, so fades never stack.
+		CancelInvoke("CoDisappear");
 		InvokeRepeating("CoDisappear",delay,0.015f);
 	}
 	

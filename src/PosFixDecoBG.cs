@@ -6,8 +6,9 @@ public class PosFixDecoBG : EditorUpdater {
 
 	// Use this for initialization
 	public override void Init () {
-		// A fresh snapshot is taken when none exists, so the first pass moves nothing.
-		if(LastChildPosition.Length == 0)
+		// A fresh snapshot is taken when none exists or the number of children changed, so that
+		// pass moves nothing.
+		if(LastChildPosition.Length != transform.childCount)
 			GetStartingChildPositions();
 		float new_pos_x = 0;
 		float new_pos_y = 0;
@@ -23,8 +24,8 @@ public class PosFixDecoBG : EditorUpdater {
 				new_pos_x = int.Parse( (new_pos_x / correct_x).ToString("f0") ) * correct_x + half;
 				new_pos_y = int.Parse( (new_pos_y / correct_x).ToString("f0") ) * correct_x + half;
 				child.transform.localPosition = new Vector3(new_pos_x, new_pos_y, child.transform.localPosition.z);
-				// Resnapshots after each move so a snapped child is not processed again.
-				GetStartingChildPositions();
+				// Records the snapped position so a snapped child is not processed again.
+				LastChildPosition[c] = child.transform.localPosition;
 			}
 			c++;
 		}

@@ -349,7 +349,8 @@ public class RoomController : EditorUpdater
         {
             // The player is looked up before the reload; the call after the wait checks for null,
             // so a scene with no player is handled.
-            ChibiBraveLordController ChibiBraveLord = GameObject.FindWithTag("Player").GetComponent<ChibiBraveLordController>();
+            GameObject Player = GameObject.FindWithTag("Player");
+            ChibiBraveLordController ChibiBraveLord = Player != null ? Player.GetComponent<ChibiBraveLordController>() : null;
 
             if (key_pressed)
             {
@@ -657,7 +658,7 @@ public class RoomController : EditorUpdater
                         {
                             if (reader.tagName == "time" && reader.isOpeningTag)
                             {
-                                EasyTime = float.Parse(reader.content);
+                                EasyTime = float.Parse(reader.content, System.Globalization.CultureInfo.InvariantCulture);
                             }
                             if (reader.tagName == "random" && reader.isOpeningTag)
                             {
@@ -689,7 +690,7 @@ public class RoomController : EditorUpdater
                         {
                             if (reader.tagName == "time" && reader.isOpeningTag)
                             {
-                                MediumTime = float.Parse(reader.content);
+                                MediumTime = float.Parse(reader.content, System.Globalization.CultureInfo.InvariantCulture);
                             }
                             if (reader.tagName == "random" && reader.isOpeningTag)
                             {
@@ -717,7 +718,7 @@ public class RoomController : EditorUpdater
                         {
                             if (reader.tagName == "time" && reader.isOpeningTag)
                             {
-                                HardTime = float.Parse(reader.content);
+                                HardTime = float.Parse(reader.content, System.Globalization.CultureInfo.InvariantCulture);
                             }
                             if (reader.tagName == "random" && reader.isOpeningTag)
                             {

@@ -114,9 +114,9 @@ public class TorchFlicker : MonoBehaviour
 			if (!this.PhysicsHalted)
 			{
 				this.UnlockMovingPartsKinematics();
-				// Each physics step subtracts 3.33, so 25 reaches 0 after eight steps (25 - 8 ×
-				// 3.33 = -1.64); the idle-reset check below only runs once the cooldown is exactly
-				// 0, which is not reached from 25.
+				// Each physics step subtracts 3.33, so 25 drops to 0 or below after eight steps (25 -
+				// 8 × 3.33 = -1.64); the idle-reset check below runs once the cooldown is no longer
+				// above 0.
 				this.TimeFreezeCooldown = 25f;
 			}
 			this.Frozen = false;
@@ -125,7 +125,7 @@ public class TorchFlicker : MonoBehaviour
 		{
 			return;
 		}
-		if (this.TimeFreezeCooldown == 0f && base.name == "lantern" && base.transform.parent.GetComponent<Rigidbody2D>() != null && !base.transform.parent.GetComponent<Rigidbody2D>().isKinematic && !this.Shaking)
+		if (this.TimeFreezeCooldown <= 0f && base.name == "lantern" && base.transform.parent.GetComponent<Rigidbody2D>() != null && !base.transform.parent.GetComponent<Rigidbody2D>().isKinematic && !this.Shaking)
 		{
 			Rigidbody2D component = base.transform.parent.GetComponent<Rigidbody2D>();
 			float num = Mathf.Abs(component.velocity.magnitude);
@@ -140,11 +140,12 @@ public class TorchFlicker : MonoBehaviour
 		{
 			this.TimeFreezeCooldown -= 3.33f;
 		}
-		// The fade-out branch only returns while IsLit is set; an unlit light falls through to the
-		// checks below, which do nothing while it stays covered.
+		// The fade-out branch only returns while IsLit is set, or while a light is still showing
+		// once the lit conditions end; an unlit light falls through to the checks below, which do
+		// nothing while it stays covered.
 		if (!this.LitConditionsMet() || this.Covered)
 		{
-			if (this.IsLit)
+			if (this.IsLit || (!this.LitConditionsMet() && this.CoreLight.activeSelf))
 			{
 				// While covered the light counts as unlit once core alpha reaches 0.5, so it fades
 				// in again as soon as the cover ends instead of waiting to reach zero.
@@ -182,6 +183,8 @@ public class TorchFlicker : MonoBehaviour
 				if (this.CoreLight.GetComponent<SpriteRenderer>().color.a <= 0f)
 				{
 					this.IsLit = false;
+					// The flicker starts again from offset 0 when the light is lit again.
+					this.FlickerStarted = false;
 					this.CoreLight.SetActive(false);
 					this.SpotLight01.SetActive(false);
 					if (this.SpotLight02 != null)

@@ -643,10 +643,9 @@ public class TrapController : MonoBehaviour {
                 PlayerPrefs.SetInt("CurseEncounter", PlayerPrefs.GetInt("CurseEncounter") + 1);
                 string curse_room_cleared = PlayerPrefs.GetInt("CurseSeed").ToString();
                 string curse_rooms_cleared_str = PlayerPrefs.GetString("CurseRoomsCleared");
-                // Cleared seeds are kept as a ';' joined string; the Contains check keeps a seed
-                // from being added twice, though a seed that is a substring of one already there
-                // is also counted as added.
-                if (!curse_rooms_cleared_str.Contains(curse_room_cleared)) {
+                // Cleared seeds are kept as a ';' joined string; a seed already in the list is not
+                // added twice.
+                if (!curse_rooms_cleared_str.Split(';').Contains(curse_room_cleared)) {
                     if (curse_rooms_cleared_str.Length > 0) {
                         PlayerPrefs.SetString("CurseRoomsCleared", curse_rooms_cleared_str + ";" + curse_room_cleared);
                     } else {

@@ -115,6 +115,9 @@ public class BossTests
 				return inside ? 0.64f : 0.72f;
 			};
 			Fight(s, 30f, stoke, () => furnace.Temperature == 25);
+			s.Do("frames 1");
+			Vector3 smoke = GameObject.Find("Burning Smoke(Clone)").transform.position;
+			Assert.Equal(furnace.transform.position.y + 0.02f, smoke.y, 3);
 			Assert.Equal(4, UnityEngine.Object.FindObjectOfType<BossFireChildController>().Health);
 			string seen = Fight(s, 30f, x => GameObject.FindGameObjectsWithTag("bullet").Where(b => b.name.StartsWith("Fireball")).Select(b => (float?)b.transform.position.x).FirstOrDefault() ?? 0.3f,
 				() => PlayerPrefs.GetInt("TotalDeaths") > 0);

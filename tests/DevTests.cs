@@ -149,6 +149,28 @@ public class DevTests
 		}
 	}
 
+	[Fact]
+	public void J30_TheTestRoomsTimeReadsAlikeWhereTheSystemWritesDecimalsWithAComma()
+	{
+		string home = Environment.GetEnvironmentVariable("HOME"), dir = Path.Combine(Path.GetTempPath(), "game-home-" + Guid.NewGuid().ToString("N"));
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		using (Session s = Map())
+		{
+			Directory.CreateDirectory(Path.Combine(dir, "Desktop"));
+			File.WriteAllText(Path.Combine(dir, "Desktop", "test_room.xml"), (Resources.Load("Test_Room_Template") as TextAsset).text.Replace("<time>20</time>", "<time>7.5</time>"));
+			Environment.SetEnvironmentVariable("HOME", dir);
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{
+				RoomController room = GameObject.Find("Room 1_2").GetComponent<RoomController>();
+				room.ToggleTestRoom(true);
+				s.Do("wait 0.5");
+				Assert.Equal(7.5f, room.EasyTime);
+			}
+			finally { System.Globalization.CultureInfo.CurrentCulture = culture; Environment.SetEnvironmentVariable("HOME", home); Directory.Delete(dir, true); }
+		}
+	}
+
 	static bool Achieved(string id) { bool a; SteamUserStats.GetAchievement(id, out a); return a; }
 
 	[Fact]

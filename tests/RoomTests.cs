@@ -95,6 +95,17 @@ public class RoomTests
 			Vector3 banner = GameObject.Find("Banner").transform.localPosition;
 			Assert.Equal(-0.225f, banner.x, 4);
 			Assert.Equal(0.105f, banner.y, 4);
+			Vector3 window = GameObject.Find("Window").transform.localPosition;
+			Assert.Equal(0.185f, window.x, 4);
+			Assert.Equal(0.105f, window.y, 4);
+			PosFixDecoBG deco = Object.FindObjectOfType<PosFixDecoBG>();
+			Transform lamp = new GameObject("Lamp").transform;
+			lamp.parent = deco.transform;
+			deco.Init();
+			lamp.localPosition = new Vector3(0.0312f, 0.0047f, 0f);
+			deco.Init();
+			Assert.Equal(0.035f, lamp.localPosition.x, 4);
+			Assert.Equal(0.005f, lamp.localPosition.y, 4);
 			SpriteRenderer core = Object.FindObjectsOfType<TorchFlicker>().First(t => t.transform.position.x < 0f).CoreLight.GetComponent<SpriteRenderer>();
 			Assert.True(core.color.a > 0.5f);
 			s.Do("axis Horizontal -1", "wait 0.4", "axis Horizontal 0");
