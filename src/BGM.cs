@@ -360,6 +360,8 @@ public class BGM : MonoBehaviour {
             {
                 Curse_BGM = www.GetAudioClip(false, false);
             }
+            // The clips are loaded whole (not streamed), so the download can go now.
+            www.Dispose();
         }
     }
 }

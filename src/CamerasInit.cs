@@ -291,8 +291,7 @@ public class CamerasInit : MonoBehaviour
         if (UnitsPerPixel == UnitsPerPixel_XL) return 700;
         if (UnitsPerPixel == UnitsPerPixel_XXL) return 1000;
 
-		// A custom scale is turned back into pixels per unit through its text form, which throws
-		// unless that form is a whole number.
-		return int.Parse((1/UnitsPerPixel).ToString());
+		// A custom scale is turned back into pixels per unit, rounded to the nearest whole number.
+		return Mathf.RoundToInt(1/UnitsPerPixel);
 	}
 }

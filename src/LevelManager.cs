@@ -256,7 +256,7 @@ public class LevelManager : MonoBehaviour
 
 		foreach(string CutScene in Unlocked_Reads)
 		{
-			if(!CutScene.Contains((OPs ? "OP_" : "ED_") + CurrentRoomID))
+			if(!CutScene.StartsWith((OPs ? "OP_" : "ED_") + CurrentRoomID + "_"))
 			{
 				NewCollection.Add(CutScene);
 			}
@@ -296,7 +296,7 @@ public class LevelManager : MonoBehaviour
 		string ValueToSave = CurrentRoomID + "_" + BeatenRank + "_" + CurrentRoomType.ToString().ToUpper();
 
 		// Verify if it has been already saved :D
-		if(Previous_Unlocked_Ranks.Contains(ValueToSave))
+		if(Previous_Unlocked_Ranks.Split(","[0]).Contains(ValueToSave))
 			return;
 
 		List<string> Unlocked_Ranks = new List<string>();

@@ -130,10 +130,12 @@ public class SmoothCameraFollow : MonoBehaviour
 				// if adjusting vertically, but no real movement for a sec, then AKA bravelord is standing on platform and adjusting, stop following
 				if (this.transform.position.y == PreviousY) {
 					TimesScrollingIdled ++;
+				} else {
+					TimesScrollingIdled = 0;
 				}
 
-				// More than 15 frames without vertical motion, counted cumulatively, stops
-				// following until the gap exceeds the range again.
+				// More than 15 frames in a row without vertical motion stops following until the
+				// gap exceeds the range again.
 				if (TimesScrollingIdled > 15 ) {
 					TimesScrollingIdled = 0;
 					Following = false;

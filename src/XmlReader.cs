@@ -43,21 +43,20 @@ public class XmlReader
 		{
 			' '
 		})[0];
+		// Each tag has only its own attributes.
+		this.attributes.Clear();
 		if (this.tagFull.Contains(" "))
 		{
-			// Attributes are cleared only for tags that contain a space, so a tag without
-			// attributes keeps the previous tag's list.
-			this.attributes.Clear();
-			// The greedy (.+) spans to the last quote, so several attributes become one match;
-			// splitting on '=' then keeps only the first two pieces.
-			MatchCollection matchCollection = Regex.Matches(this.tagFull, "(\\S+)=\"(.+)\"");
+			// Each quoted value ends at its own closing quote, and only the first '=' of a match
+			// splits the name from the value.
+			MatchCollection matchCollection = Regex.Matches(this.tagFull, "(\\S+)=\"([^\"]*)\"");
 			foreach (object obj in matchCollection)
 			{
 				Match match = (Match)obj;
 				string[] array = match.ToString().Split(new char[]
 				{
 					'='
-				});
+				}, 2);
 				this.attributes.Add(new string[]
 				{
 					array[0],
@@ -73,13 +72,18 @@ public class XmlReader
 		}
 		else
 		{
-			this.isOpeningTag = true;
+			// A self-closing tag such as <x/> holds no content, so it reads as a closing tag.
+			this.isOpeningTag = !this.tagFull.EndsWith("/");
+			this.tagName = this.tagName.TrimEnd('/');
 		}
 		if (this.isOpeningTag)
 		{
 			int startIndex = this.xmlString.IndexOf("<", this.index);
-			// The content runs up to the next '<'. If no '<' follows, IndexOf returns -1 and
-			// Substring throws.
+			// The content runs up to the next '<', or to the end of the text when none follows.
+			if (startIndex == -1)
+			{
+				startIndex = this.xmlString.Length;
+			}
 			this.content = this.xmlString.Substring(this.index + 1, startIndex - this.index - 1);
 			this.content = this.content.Trim();
 		}

@@ -194,6 +194,10 @@ public class DevTests
 			Assert.Equal(0.75f, GameObject.Find("LevelNumberSign").transform.localScale.x, 3);
 			s.Do("press Exit", "wait 0.5");
 			Assert.Contains("panel_top_left (-0.46, 0.64) sprite=panel_top_left", s.Screen());
+			// 1/(1/480f) is not a whole float; the sign still scales to (480 - 100) / 480.
+			DevConsole.console_enabled = DevConsole.force_focus = true;
+			s.Do("frames 1", "type upp 480", "key Return", "wait 1");
+			Assert.Equal(0.792f, GameObject.Find("LevelNumberSign").transform.localScale.x, 3);
 		}
 		using (Session s = Room())
 		{

@@ -32,15 +32,16 @@ public class XmlReaderTests
 	}
 
 	[Fact]
-	public void AttributesStayFromTheLastTagThatHadASpace()
+	public void EachTagHasOnlyItsOwnAttributes()
 	{
-		XmlReader r = new XmlReader("<pattern name=\"First Wave\">1 - 2</pattern><pattern>3</pattern><x/>");
+		XmlReader r = new XmlReader("<pattern name=\"First Wave\" speed=\"2\">1 - 2</pattern><pattern>3</pattern><x/>");
 		r.Read();
 		Assert.Equal("First Wave", r.FindAttribute("name"));
+		Assert.Equal("2", r.FindAttribute("speed"));
 		Assert.Equal("1 - 2", r.content);
 		r.Read();
 		r.Read();
-		Assert.Equal("First Wave", r.FindAttribute("name"));
+		Assert.Null(r.FindAttribute("name"));
 		Assert.Null(r.FindAttribute("other"));
 	}
 
@@ -50,6 +51,12 @@ public class XmlReaderTests
 		XmlReader r = new XmlReader("<a>x</a>");
 		Assert.True(r.Read());
 		Assert.True(r.Read());
+		Assert.False(r.Read());
+		r = new XmlReader("<a>x</a><b> y");
+		r.Read();
+		r.Read();
+		Assert.True(r.Read());
+		Assert.Equal("y", r.content);
 		Assert.False(r.Read());
 	}
 }

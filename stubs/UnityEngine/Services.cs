@@ -388,6 +388,7 @@ namespace UnityEngine
 		public string error { get { return File.Exists(path) ? null : "not found: " + path; } }
 		public AudioClip GetAudioClip(bool threeD, bool stream) { return new AudioClip { name = Path.GetFileNameWithoutExtension(path) }; }
 		public AudioClip GetAudioClip(bool threeD) { return GetAudioClip(threeD, false); }
+		public void Dispose() { }
 	}
 }
 
