@@ -101,7 +101,6 @@ public class DevTests
 	[Fact]
 	public void J30_DeveloperModeToolsOnTheMapTheTestRoomAndInARoom()
 	{
-		string home = Environment.GetEnvironmentVariable("HOME"), dir = Path.Combine(Path.GetTempPath(), "game-home-" + Guid.NewGuid().ToString("N"));
 		using (Session s = Map("Items\ts\t0:3:5\nEquippedItem\ti\t3\n"))
 		{
 			s.Do("press Use/SwitchTab", "wait 0.3", "press Use/SwitchTab", "wait 0.3");
@@ -110,15 +109,12 @@ public class DevTests
 			Assert.Equal("D_1_3", PlayerPrefs.GetString("World_001_Unlocked_Doors"));
 			s.Do("key T", "wait 0.5");
 			Assert.False(PlayerPrefs.HasKey("TestRoom"));
-			Directory.CreateDirectory(Path.Combine(dir, "Desktop"));
-			Environment.SetEnvironmentVariable("HOME", dir);
-			try
+			Session.OnDesktop(null, desktop =>
 			{
 				GameObject.Find("Room 1_2").GetComponent<RoomController>().ToggleTestRoom(true);
 				s.Do("wait 0.5", "press Jump/Confirm", "frames 2", "press Jump/Confirm", "wait 2.5", "press Cancel", "wait 1");
-				Assert.True(File.Exists(Path.Combine(dir, "Desktop", "test_room.xml")));
-			}
-			finally { Environment.SetEnvironmentVariable("HOME", home); Directory.Delete(dir, true); }
+				Assert.True(File.Exists(Path.Combine(desktop, "test_room.xml")));
+			});
 			Assert.Equal("Generic_Room", s.Scene);
 			Assert.True(LevelManager.CurrentRoomTestRoomEnabled);
 			Assert.Equal("Castle_Regular_B", LevelManager.CurrentRoomScheme);
@@ -162,23 +158,20 @@ public class DevTests
 	[Fact]
 	public void J30_TheTestRoomsTimeReadsAlikeWhereTheSystemWritesDecimalsWithAComma()
 	{
-		string home = Environment.GetEnvironmentVariable("HOME"), dir = Path.Combine(Path.GetTempPath(), "game-home-" + Guid.NewGuid().ToString("N"));
 		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
 		using (Session s = Map())
-		{
-			Directory.CreateDirectory(Path.Combine(dir, "Desktop"));
-			File.WriteAllText(Path.Combine(dir, "Desktop", "test_room.xml"), (Resources.Load("Test_Room_Template") as TextAsset).text.Replace("<time>20</time>", "<time>7.5</time>"));
-			Environment.SetEnvironmentVariable("HOME", dir);
-			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-			try
+			Session.OnDesktop((Resources.Load("Test_Room_Template") as TextAsset).text.Replace("<time>20</time>", "<time>7.5</time>"), _ =>
 			{
-				RoomController room = GameObject.Find("Room 1_2").GetComponent<RoomController>();
-				room.ToggleTestRoom(true);
-				s.Do("wait 0.5");
-				Assert.Equal(7.5f, room.EasyTime);
-			}
-			finally { System.Globalization.CultureInfo.CurrentCulture = culture; Environment.SetEnvironmentVariable("HOME", home); Directory.Delete(dir, true); }
-		}
+				System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+				try
+				{
+					RoomController room = GameObject.Find("Room 1_2").GetComponent<RoomController>();
+					room.ToggleTestRoom(true);
+					s.Do("wait 0.5");
+					Assert.Equal(7.5f, room.EasyTime);
+				}
+				finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+			});
 	}
 
 	static bool Achieved(string id) { bool a; SteamUserStats.GetAchievement(id, out a); return a; }

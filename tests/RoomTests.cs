@@ -199,12 +199,8 @@ public class RoomTests
 			Assert.Equal("", PlayerPrefs.GetString("World_001_Read_OPs"));
 		}
 		// A test room whose opening lets its one actor go with the plain {exit}.
-		string home = System.Environment.GetEnvironmentVariable("HOME"), dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-home-" + System.Guid.NewGuid().ToString("N"));
-		System.IO.Directory.CreateDirectory(System.IO.Path.Combine(dir, "Desktop"));
-		System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "Desktop", "test_room.xml"), "<room><scheme>Castle_Regular_B</scheme><type>test</type><easy><time>20</time>" +
-			"<random>false</random><pattern name=\"Run\">1 -</pattern></easy></room><dialogues><easy><opening>{enterL_00}{left}Alone.{exit}{hold}</opening></easy></dialogues>");
-		System.Environment.SetEnvironmentVariable("HOME", dir);
-		try
+		Session.OnDesktop("<room><scheme>Castle_Regular_B</scheme><type>test</type><easy><time>20</time>" +
+			"<random>false</random><pattern name=\"Run\">1 -</pattern></easy></room><dialogues><easy><opening>{enterL_00}{left}Alone.{exit}{hold}</opening></easy></dialogues>", _ =>
 		{
 			using (Session s = Enter(onMap: m => { GameObject.Find("Room 1_2").GetComponent<RoomController>().ToggleTestRoom(true); m.Do("wait 0.5"); }))
 			{
@@ -214,8 +210,7 @@ public class RoomTests
 				Assert.DoesNotContain("DialogueText", s.Screen());
 				Assert.Empty(Engine.Errors);
 			}
-		}
-		finally { System.Environment.SetEnvironmentVariable("HOME", home); System.IO.Directory.Delete(dir, true); }
+		});
 	}
 
 	[Fact]

@@ -29,6 +29,18 @@ public sealed class Session : IDisposable
 
 	public string Scene { get { return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name; } }
 
+	/// <summary>Runs body with HOME on a fresh folder, its Desktop holding test_room.xml when a text is given; HOME is put back after.</summary>
+	public static void OnDesktop(string testRoom, Action<string> body)
+	{
+		string home = Environment.GetEnvironmentVariable("HOME"), dir = Path.Combine(Path.GetTempPath(), "game-home-" + Guid.NewGuid().ToString("N"));
+		string desktop = Path.Combine(dir, "Desktop");
+		Directory.CreateDirectory(desktop);
+		if (testRoom != null) File.WriteAllText(Path.Combine(desktop, "test_room.xml"), testRoom);
+		Environment.SetEnvironmentVariable("HOME", dir);
+		try { body(desktop); }
+		finally { Environment.SetEnvironmentVariable("HOME", home); Directory.Delete(dir, true); }
+	}
+
 	public void Dispose()
 	{
 		try { Directory.Delete(dir, true); } catch (IOException) { }
