@@ -213,9 +213,8 @@ public class DialogueController : MonoBehaviour
             LevelManager.CurrentRoomEndDiag = string.Empty;
 
             TextAsset ta = Resources.Load("GameStart_Dialogue") as TextAsset;
-            string opText = ta.text;
 
-            RunTextAndEnd(opText, 0.5f);
+            RunTextAndEnd(ta.text, 0.5f);
         }
         else if(LevelManager.SceneNameContains("Ending_Intro"))
         {
@@ -372,7 +371,7 @@ public class DialogueController : MonoBehaviour
 
     private IEnumerator CoInitDiag()
     {
-        while (GUISetup.editor_enabled)
+        if (GUISetup.editor_enabled)
         {
             yield break;
         }
@@ -663,7 +662,7 @@ public class DialogueController : MonoBehaviour
                 yield break;
             }
 
-            if (currentPosition < this.CurrentText.Length)
+            if (currentPosition < CurrentText.Length)
             {
                 if (newlines >= 3)
                 {
@@ -1234,13 +1233,13 @@ public class DialogueController : MonoBehaviour
         if(GUISetup.editor_enabled && !EditorHeightFix)
         {
             DialogueGUIText.pixelOffset = new Vector2(DialogueGUIText.pixelOffset.x, (height - 1) + 135);
-            this.transform.position = new Vector3(this.transform.position.x, 135 * CamerasInit.UnitsPerPixel, this.transform.position.z);
+            transform.position = new Vector3(transform.position.x, 135 * CamerasInit.UnitsPerPixel, transform.position.z);
             EditorHeightFix = true;
         }
         else if(!GUISetup.editor_enabled && EditorHeightFix)
         {
             DialogueGUIText.pixelOffset = new Vector2(DialogueGUIText.pixelOffset.x, height - 1);
-            this.transform.position = new Vector3(this.transform.position.x, 0, this.transform.position.z);
+            transform.position = new Vector3(transform.position.x, 0, transform.position.z);
             EditorHeightFix = false;
         }
     }
