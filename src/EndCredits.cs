@@ -28,7 +28,7 @@ public class EndCredits : MonoBehaviour
         CreditsComponent.text = CreditsComponent.text.Replace("{total_deaths}", LevelManager.TotalDeaths.ToString());
 
         // Adjust font size acordingly to screen resolution
-        CreditsComponent.fontSize = (int)(12 * ((float)CamerasInit.GetUPP() / 100f - 1f));
+        CreditsComponent.fontSize = (int)(12 * (CamerasInit.GetUPP() / 100f - 1f));
         
         if (PlayerPrefs.HasKey("Option_WindowSize"))
         {
@@ -45,8 +45,8 @@ public class EndCredits : MonoBehaviour
         }
 
         // Set scroll limits
-        StartPosition = -CreditsComponent.preferredHeight + Screen.height / 2 + ((float)CreditsComponent.fontSize - CreditsComponent.lineSpacing) / 2;
-        EndPosition = Screen.height / 2 - ((float)CreditsComponent.fontSize - CreditsComponent.lineSpacing) / 2;
+        StartPosition = -CreditsComponent.preferredHeight + Screen.height / 2 + (CreditsComponent.fontSize - CreditsComponent.lineSpacing) / 2;
+        EndPosition = Screen.height / 2 - (CreditsComponent.fontSize - CreditsComponent.lineSpacing) / 2;
 
         m_RectTransform.anchoredPosition = new Vector3(0, StartPosition, 0);
         yield return new WaitForSeconds(ScrollPause);
