@@ -62,7 +62,7 @@ public class CursedMessage : MonoBehaviour
 	{
 		// Each effect is parented to the message and gets its layer, sorting layer and one lower
 		// sorting order, so it draws just behind the message.
-		Transform effect = Instantiate(CurseEffect, Vector3.zero, Quaternion.identity) as Transform;
+		Transform effect = Instantiate(CurseEffect, Vector3.zero, Quaternion.identity);
 		effect.transform.parent = transform;
 		effect.transform.localPosition = new Vector3(Random.Range(-0.175f, 0.175f), Random.Range(-0.065f, 0.065f), -0.04f);
 		effect.GetComponent<Renderer>().sortingLayerID = GetComponent<Renderer>().sortingLayerID;

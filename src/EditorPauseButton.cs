@@ -10,8 +10,7 @@ public class EditorPauseButton : MonoBehaviour
 
     void OnMouseDown()
     {
-        string pattern_input = PatternCharacter.ToString();
-        GUISetup.InsertPatternText(pattern_input);
+        GUISetup.InsertPatternText(PatternCharacter.ToString());
     }
 
     void Update()
