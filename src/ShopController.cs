@@ -666,41 +666,41 @@ public class ShopController : EditorUpdater
 
 	void LoadDescs()
 	{
-		ItemInfos pd = LevelManager.FindItemInfoByID(ProductA, ProductA_IsHat);
-		ItemInfos pe = LevelManager.FindItemInfoByID(ProductB, ProductB_IsHat);
-		ItemInfos pf = LevelManager.FindItemInfoByID(ProductC, ProductC_IsHat);
+		ItemInfos info_a = LevelManager.FindItemInfoByID(ProductA, ProductA_IsHat);
+		ItemInfos info_b = LevelManager.FindItemInfoByID(ProductB, ProductB_IsHat);
+		ItemInfos info_c = LevelManager.FindItemInfoByID(ProductC, ProductC_IsHat);
 
-		ItemInfos pg = LevelManager.FindItemInfoByID(ProductD, ProductD_IsHat);
-		ItemInfos ph = LevelManager.FindItemInfoByID(ProductE, ProductE_IsHat);
-		ItemInfos pi = LevelManager.FindItemInfoByID(ProductF, ProductF_IsHat);
+		ItemInfos info_d = LevelManager.FindItemInfoByID(ProductD, ProductD_IsHat);
+		ItemInfos info_e = LevelManager.FindItemInfoByID(ProductE, ProductE_IsHat);
+		ItemInfos info_f = LevelManager.FindItemInfoByID(ProductF, ProductF_IsHat);
 
 		// The amount suffix appears only above 1. Example: an amount of 3 adds " (x3)".
-		string quantity_desc_pd = ProductA_Amount > 1 ? " (x" + ProductA_Amount.ToString() + ")" : string.Empty;
-		string quantity_desc_pe = ProductB_Amount > 1 ? " (x" + ProductB_Amount.ToString() + ")" : string.Empty;
-		string quantity_desc_pf = ProductC_Amount > 1 ? " (x" + ProductC_Amount.ToString() + ")" : string.Empty;
+		string quantity_desc_a = ProductA_Amount > 1 ? " (x" + ProductA_Amount.ToString() + ")" : string.Empty;
+		string quantity_desc_b = ProductB_Amount > 1 ? " (x" + ProductB_Amount.ToString() + ")" : string.Empty;
+		string quantity_desc_c = ProductC_Amount > 1 ? " (x" + ProductC_Amount.ToString() + ")" : string.Empty;
 
-		string quantity_desc_pg = ProductD_Amount > 1 ? " (x" + ProductD_Amount.ToString() + ")" : string.Empty;
-		string quantity_desc_ph = ProductE_Amount > 1 ? " (x" + ProductE_Amount.ToString() + ")" : string.Empty;
-		string quantity_desc_pi = ProductF_Amount > 1 ? " (x" + ProductF_Amount.ToString() + ")" : string.Empty;
+		string quantity_desc_d = ProductD_Amount > 1 ? " (x" + ProductD_Amount.ToString() + ")" : string.Empty;
+		string quantity_desc_e = ProductE_Amount > 1 ? " (x" + ProductE_Amount.ToString() + ")" : string.Empty;
+		string quantity_desc_f = ProductF_Amount > 1 ? " (x" + ProductF_Amount.ToString() + ")" : string.Empty;
 
 		// A product with no matching item info keeps its previous description.
-		if(pd != null) {
-			ProductA_Desc = "{color=#baad45}" + pd.Name.Replace("\n", " ") + quantity_desc_pd + "{/color}" + VerbosePrice(ProductA_Price) + "\n" + pd.ShopDescription.ToUpper();
+		if(info_a != null) {
+			ProductA_Desc = "{color=#baad45}" + info_a.Name.Replace("\n", " ") + quantity_desc_a + "{/color}" + VerbosePrice(ProductA_Price) + "\n" + info_a.ShopDescription.ToUpper();
 		}
-		if(pe != null) {
-			ProductB_Desc = "{color=#baad45}" + pe.Name.Replace("\n", " ") + quantity_desc_pe + "{/color}" + VerbosePrice(ProductB_Price) + "\n" + pe.ShopDescription.ToUpper();
+		if(info_b != null) {
+			ProductB_Desc = "{color=#baad45}" + info_b.Name.Replace("\n", " ") + quantity_desc_b + "{/color}" + VerbosePrice(ProductB_Price) + "\n" + info_b.ShopDescription.ToUpper();
 		}
-		if(pf != null) {
-			ProductC_Desc = "{color=#baad45}" + pf.Name.Replace("\n", " ") + quantity_desc_pf + "{/color}" + VerbosePrice(ProductC_Price) + "\n" + pf.ShopDescription.ToUpper();
+		if(info_c != null) {
+			ProductC_Desc = "{color=#baad45}" + info_c.Name.Replace("\n", " ") + quantity_desc_c + "{/color}" + VerbosePrice(ProductC_Price) + "\n" + info_c.ShopDescription.ToUpper();
 		}
-		if(pg != null) {
-			ProductD_Desc = "{color=#baad45}" + pg.Name.Replace("\n", " ") + quantity_desc_pg + "{/color}" + VerbosePrice(ProductD_Price) + "\n" + pg.ShopDescription.ToUpper();
+		if(info_d != null) {
+			ProductD_Desc = "{color=#baad45}" + info_d.Name.Replace("\n", " ") + quantity_desc_d + "{/color}" + VerbosePrice(ProductD_Price) + "\n" + info_d.ShopDescription.ToUpper();
 		}
-		if(ph != null) {
-			ProductE_Desc = "{color=#baad45}" + ph.Name.Replace("\n", " ") + quantity_desc_ph + "{/color}" + VerbosePrice(ProductE_Price) + "\n" + ph.ShopDescription.ToUpper();
+		if(info_e != null) {
+			ProductE_Desc = "{color=#baad45}" + info_e.Name.Replace("\n", " ") + quantity_desc_e + "{/color}" + VerbosePrice(ProductE_Price) + "\n" + info_e.ShopDescription.ToUpper();
 		}
-		if(pi != null) {
-			ProductF_Desc = "{color=#baad45}" + pi.Name.Replace("\n", " ") + quantity_desc_pi + "{/color}" + VerbosePrice(ProductF_Price) + "\n" + pi.ShopDescription.ToUpper();
+		if(info_f != null) {
+			ProductF_Desc = "{color=#baad45}" + info_f.Name.Replace("\n", " ") + quantity_desc_f + "{/color}" + VerbosePrice(ProductF_Price) + "\n" + info_f.ShopDescription.ToUpper();
 		}
 	}
 
@@ -750,7 +750,7 @@ public class ShopController : EditorUpdater
 		string price_up = price.ToUpper();
 		if(price_up.Contains("C")) {
 			int coin_cost = int.Parse(price_up.Replace("C", string.Empty));
-			coin_cost = discounted ? (int)(coin_cost / 2) : coin_cost * 2;
+			coin_cost = discounted ? coin_cost / 2 : coin_cost * 2;
 			if(coin_cost < 1) {
 				coin_cost = 1;
 			}
