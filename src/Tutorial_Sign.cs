@@ -11,7 +11,7 @@ public class Tutorial_Sign : MonoBehaviour
 		{
 			UnityEngine.Object.Destroy(base.gameObject);
 		}
-		float num = 1f;
+		float scale = 1f;
 		float x = -0.775f;
 		float y = 0.05f;
 		// Each known screen scale gets its own position and scale; any other scale keeps the
@@ -20,27 +20,27 @@ public class Tutorial_Sign : MonoBehaviour
 		{
 			x = -0.955f;
 			y = 0.15f;
-			num = 0.666f;
+			scale = 0.666f;
 		}
 		else if (CamerasInit.UnitsPerPixel == CamerasInit.UnitsPerPixel_Medium)
 		{
-			num = 0.5f;
+			scale = 0.5f;
 		}
 		else if (CamerasInit.UnitsPerPixel == CamerasInit.UnitsPerPixel_Large)
 		{
 			x = -0.845f;
 			y = 0.13f;
-			num = 0.6f;
+			scale = 0.6f;
 		}
 		else if (CamerasInit.UnitsPerPixel == CamerasInit.UnitsPerPixel_XL)
 		{
-			num = 0.5f;
+			scale = 0.5f;
 		}
 		else if (CamerasInit.UnitsPerPixel == CamerasInit.UnitsPerPixel_XXL)
 		{
-			num = 0.5f;
+			scale = 0.5f;
 		}
 		base.transform.position = new Vector3(x, y, 1f);
-		base.transform.localScale = new Vector3(num, num, num);
+		base.transform.localScale = new Vector3(scale, scale, scale);
 	}
 }

@@ -26,7 +26,7 @@ public class WeeksLater : MonoBehaviour
 		base.StartCoroutine(this.FadeOut());
 		// A missing "bgm" object leaves BackgroundMusic null; PlaySong and StopSong then do
 		// nothing.
-		this.BackgroundMusic = ((!GameObject.FindWithTag("bgm")) ? null : GameObject.FindWithTag("bgm").GetComponent<BGM>());
+		this.BackgroundMusic = (GameObject.FindWithTag("bgm") ? GameObject.FindWithTag("bgm").GetComponent<BGM>() : null);
 		this.StopSong();
 	}
 
@@ -65,7 +65,6 @@ public class WeeksLater : MonoBehaviour
 		{
 			UnityEngine.Object.Destroy(base.gameObject);
 		}
-		yield break;
 	}
 
 	public Texture2D fadeTexture;
