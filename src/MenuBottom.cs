@@ -6,11 +6,11 @@ public class MenuBottom : MonoBehaviour
 
 	void Start()
 	{
-		float CameraPixelWidth = CamerasInit.Multiplier;
+		float multiplier = CamerasInit.Multiplier;
 
 		// Margins are in unscaled pixels, multiplied so they keep their look at any screen scale.
-		float side_margin = 33 * CameraPixelWidth;
-		float bottom_margin = 23 * CameraPixelWidth;
+		float side_margin = 33 * multiplier;
+		float bottom_margin = 23 * multiplier;
 
 		if(!isLeft)
 		{

@@ -70,7 +70,7 @@ public class SystemMenuItem : MonoBehaviour {
 				// Cycles through ValueSprites and wraps to 0, so Value always stays a valid sprite
 				// index.
 				if (Value == ValueSprites.Length - 1) { Value = 0; } else { Value++; }
-				LevelManager.PlaySoundAt(base.transform.parent.transform.parent.gameObject.GetComponent<SystemMenuController>().menu_sel_sound, base.transform.position, 1.1f);
+				LevelManager.PlaySoundAt(transform.parent.transform.parent.gameObject.GetComponent<SystemMenuController>().menu_sel_sound, transform.position, 1.1f);
 				RefreshValueSprite();
 				// Refreshes the Apply and window-size states against the stored prefs after each
 				// change.
@@ -88,7 +88,7 @@ public class SystemMenuItem : MonoBehaviour {
 	public void SwitchValuePrev() {
 		if (MenuType == MenuTypes.Option_Values && !Disabled) {
 		if (Value == 0) { 	Value = ValueSprites.Length - 1; } else { 	Value--; }
-		LevelManager.PlaySoundAt(base.transform.parent.transform.parent.gameObject.GetComponent<SystemMenuController>().menu_sel_sound, base.transform.position, 1.1f);
+		LevelManager.PlaySoundAt(transform.parent.transform.parent.gameObject.GetComponent<SystemMenuController>().menu_sel_sound, transform.position, 1.1f);
 	RefreshValueSprite ();
 		SetValues();
 	} else if (MenuType == MenuTypes.Option_Perc) {
