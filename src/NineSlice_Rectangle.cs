@@ -115,7 +115,7 @@ public class NineSlice_Rectangle : MonoBehaviour {
    }
    
    /// <summary>
-   /// Not called from the shown code; UIGen places the corners instead.
+   /// Not called; UIGen places the corners instead.
    /// </summary>
    void UICornerGen (Sprite part_sprite, float x, float y) {
       GameObject Part = new GameObject(part_sprite.ToString());

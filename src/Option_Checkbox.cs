@@ -25,7 +25,7 @@ public class Option_Checkbox : MonoBehaviour {
       Checked = !Checked;
       RefreshSprite();
       
-      // Only the SkipDiagsHold type saves its state; other types just toggle the sprite.
+      // Only the SkipDiags type saves its state; other types just toggle the sprite.
       switch(Type) {
          case OptionTypes.SkipDiags :
             PlayerPrefs.SetInt("Option_SkipDiags", Checked ? 1 : 0);

@@ -28,8 +28,8 @@ public class SplashLogo : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// These handlers take no callers here; likely animation events. Logo fades out only after
-	/// music has loaded.
+	/// The logo's animation events call these handlers, bar the MusicFilesLoaded callback. Logo
+	/// fades out only after music has loaded.
 	/// </summary>
 	void LoadMusicFiles() {
 		StaticCoroutine.DoCoroutine(BGM.LoadAudioStreamingAssets(), MusicFilesLoaded);
