@@ -160,15 +160,15 @@ public class NineSlice_Rectangle : MonoBehaviour {
          case "horizontal" : 
             // Scale makes the edge span the panel width minus two top-left corner widths, so the
             // corners are assumed equal in size and the edge sprite must not be zero-width.
-            Part.transform.localScale = new Vector3((float)((width*CamerasInit.UnitsPerPixel)-(TopLeft_Sprite.bounds.size.x*2))/part_sprite.bounds.size.x, Part.transform.localScale.y, Part.transform.localScale.z); 
+            Part.transform.localScale = new Vector3(((width*CamerasInit.UnitsPerPixel)-(TopLeft_Sprite.bounds.size.x*2))/part_sprite.bounds.size.x, Part.transform.localScale.y, Part.transform.localScale.z); 
             break;
          case "vertical" : 
-            Part.transform.localScale = new Vector3(Part.transform.localScale.x, (float)((height*CamerasInit.UnitsPerPixel)-(TopLeft_Sprite.bounds.size.y*2))/part_sprite.bounds.size.y, Part.transform.localScale.z); 
+            Part.transform.localScale = new Vector3(Part.transform.localScale.x, ((height*CamerasInit.UnitsPerPixel)-(TopLeft_Sprite.bounds.size.y*2))/part_sprite.bounds.size.y, Part.transform.localScale.z); 
             break;
          case "both" : 
             // The inside part fills the area between corners, using the top-left corner as the
             // size of every border.
-            Part.transform.localScale = new Vector3((float)((width*CamerasInit.UnitsPerPixel)-(TopLeft_Sprite.bounds.size.x*2))/part_sprite.bounds.size.x, (float)((height*CamerasInit.UnitsPerPixel)-(TopLeft_Sprite.bounds.size.y*2))/part_sprite.bounds.size.y, Part.transform.localScale.z); 
+            Part.transform.localScale = new Vector3(((width*CamerasInit.UnitsPerPixel)-(TopLeft_Sprite.bounds.size.x*2))/part_sprite.bounds.size.x, ((height*CamerasInit.UnitsPerPixel)-(TopLeft_Sprite.bounds.size.y*2))/part_sprite.bounds.size.y, Part.transform.localScale.z); 
             break;
          case "none" : break;
       }
