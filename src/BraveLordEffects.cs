@@ -394,7 +394,7 @@ public class BraveLordEffects : MonoBehaviour {
 		{
 			timer += Time.deltaTime * speed;
 			//update the colors;
-			edge_color = Color.Lerp(base_edge_color, UnityEngine.Color.black, timer);
+			edge_color = Color.Lerp(base_edge_color, Color.black, timer);
 			tint_color = Color.Lerp(base_tint_color, Color.white, timer);
 			//set color for current sprite;
 			bravelord_renderer.material.SetColor("_Color1out", edge_color);
@@ -501,7 +501,7 @@ public class BraveLordEffects : MonoBehaviour {
 		{
 			// With no parent, localPosition is a world position, so the offset is built from the
 			// character's world position plus 0.13 up.
-			effect_position = ((Component)BraveLord).transform.position + new Vector3(0, 0.13f, 0);
+			effect_position = BraveLord.transform.position + new Vector3(0, 0.13f, 0);
 		}
 		
 		// Position Change
@@ -770,7 +770,7 @@ public class BraveLordEffects : MonoBehaviour {
 		{
 			timer += Time.deltaTime * speed;
 			//update the colors
-			edge_color = Color.Lerp(base_edge_color, UnityEngine.Color.black, timer);
+			edge_color = Color.Lerp(base_edge_color, Color.black, timer);
 			tint_color = Color.Lerp(base_tint_color, Color.white, timer);
 			//set color for current sprite
 			bravelord_renderer.material.SetColor("_Color1out", edge_color);
