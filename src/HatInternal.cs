@@ -82,8 +82,8 @@ public class HatInternal : MonoBehaviour {
         }
         else if (name == "Anti Magic Device")
         {
-            GameObject return_object = this.transform.Find("Anti Magic Field").gameObject;
-            return_object.GetComponent<AntiMagic_Field>().ResetRuntimeAnimator = true;
+            GameObject anti_magic_field = transform.Find("Anti Magic Field").gameObject;
+            anti_magic_field.GetComponent<AntiMagic_Field>().ResetRuntimeAnimator = true;
         }
     }
 

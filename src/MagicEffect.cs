@@ -19,7 +19,7 @@ public class MagicEffect : MonoBehaviour {
     /// Needs an animation event at the end of the clip; without it the object is never removed.
     /// </summary>
     void OnAnimationEnd() {
-        Destroy(this.gameObject);
+        Destroy(gameObject);
     }
 
     void Update() {

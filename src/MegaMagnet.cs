@@ -93,7 +93,7 @@ public class MegaMagnet : MonoBehaviour
 						bullet_controller.GetComponent<Rigidbody2D>().AddForce((
 							to_target.normalized * pullForce * Time.fixedDeltaTime));
 
-						Vector3 diff = this.transform.position - bullet_controller.transform.position;
+						Vector3 diff = transform.position - bullet_controller.transform.position;
 
 						Quaternion rot = Quaternion.LookRotation(diff);
 
