@@ -568,26 +568,26 @@ public class ChibiBraveLordController : MonoBehaviour
     /// </summary>
     private bool CloseOverWorld_Menus(bool fadein_boss_overlay)
     {
-        bool menu_stated = false;
-        if (IntroMenu_AnimState.IsName("open")) { intro_menu.GetComponent<Animator>().Play("close"); menu_stated = true; }
-        if (PassageMenu_AnimState.IsName("open")) { passage_menu.GetComponent<Animator>().Play("close"); menu_stated = true; }
-        if (DifficultyMenu_AnimState.IsName("open")) { difficulty_menu.GetComponent<Animator>().Play("close"); menu_stated = true; }
-        if (CurseMenu_AnimState.IsName("open")) { curse_menu.GetComponent<Animator>().Play("close"); menu_stated = true; }
+        bool menu_closed = false;
+        if (IntroMenu_AnimState.IsName("open")) { intro_menu.GetComponent<Animator>().Play("close"); menu_closed = true; }
+        if (PassageMenu_AnimState.IsName("open")) { passage_menu.GetComponent<Animator>().Play("close"); menu_closed = true; }
+        if (DifficultyMenu_AnimState.IsName("open")) { difficulty_menu.GetComponent<Animator>().Play("close"); menu_closed = true; }
+        if (CurseMenu_AnimState.IsName("open")) { curse_menu.GetComponent<Animator>().Play("close"); menu_closed = true; }
         if (UseKeyMenu_AnimState.IsName("open"))
         {
             if (fadein_boss_overlay && !CurrentRoom.TestRoomEnabled) { CurrentRoom.FadeInBossOverlay(); }
             usekey_menu.GetComponent<Animator>().Play("close");
             usekey_menu.GetComponent<UseKeyController>().Target_Door = null;
-            menu_stated = true;
+            menu_closed = true;
         }
         if (BossMenu_AnimState.IsName("open"))
         {
             if (fadein_boss_overlay && !CurrentRoom.TestRoomEnabled) { CurrentRoom.FadeInBossOverlay(); }
             boss_menu.GetComponent<Animator>().Play("close");
-            menu_stated = true;
+            menu_closed = true;
         }
         LevelManager.CurrentRoomSelectedRank = string.Empty;
-        return menu_stated; 
+        return menu_closed; 
     }
 
     /// <summary>
