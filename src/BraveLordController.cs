@@ -1486,7 +1486,7 @@ public class BraveLordController : MonoBehaviour
 
 	public void JugglerHatPower()
 	{
-		// Skipped in repeat mode, where CoStart hands the item back itself.
+		// Skipped in repeat mode, where Start hands the item back itself.
 		if (GetComponent<Renderer>().enabled && !TrapController.RepeatMode) // Precautionary reasons
 		{
 			ItemSlot = GameObject.FindWithTag("item_slot").GetComponent<EquipSlot>();

@@ -10,7 +10,7 @@ public class HaloController : MonoBehaviour {
 	}
 
     /// <summary>
-    /// Called from the end animation, presumably as an animation event, so the halo is removed only
+    /// Called by an animation event at the end of the end animation, so the halo is removed only
     /// after it finishes.
     /// </summary>
     private void OnEndVanish()
