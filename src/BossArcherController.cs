@@ -327,7 +327,7 @@ public class BossArcherController : MonoBehaviour {
     /// until it is shot.
     /// </summary>
     private void SummonWeapon() {
-        CurrentWeapon = (Transform)Instantiate(Weapons[CurrentWeaponIndex], Vector3.zero, Quaternion.identity);
+        CurrentWeapon = Instantiate(Weapons[CurrentWeaponIndex], Vector3.zero, Quaternion.identity);
         CurrentWeapon.parent = this.transform;
         CurrentWeapon.localPosition = new Vector3(-0.02f, -0.155f, 0f);
         LevelManager.PlaySoundAt(summon_sound, transform.position, Random.Range(0.7f, 0.9f));
@@ -467,7 +467,7 @@ public class BossArcherController : MonoBehaviour {
     private void CursePuff() {
         Shake(0.01f, 0.0003f);
         LevelManager.PlaySoundAt(break_sound_01, transform.position, Random.Range(1.3f, 1.8f), 0.3f);
-        GameObject puff = (GameObject)Instantiate(GhostPuff, new Vector3(transform.position.x + Random.Range(-0.15f, 0.15f), transform.position.y + Random.Range(-0.15f, 0.15f)), Quaternion.identity);
+        GameObject puff = Instantiate(GhostPuff, new Vector3(transform.position.x + Random.Range(-0.15f, 0.15f), transform.position.y + Random.Range(-0.15f, 0.15f)), Quaternion.identity);
         float rnd_size = Random.Range(0.4f, 1.0f);
         puff.transform.localScale = new Vector3(rnd_size, rnd_size);
     }
@@ -546,7 +546,7 @@ public class BossArcherController : MonoBehaviour {
     private void RandomReward(int reward_code) {
         // No rewards are given if rank "B" is already recorded for this room.
         if (LevelManager.CurrentRoomCompletedRanks.Contains("B")) { return; }
-        Transform new_false_free_space = (Transform)Instantiate(Reward, new Vector3(transform.position.x + Random.Range(-0.05f, 0.05f), transform.position.y + Random.Range(-0.05f, 0.05f)), Quaternion.identity);
+        Transform new_false_free_space = Instantiate(Reward, new Vector3(transform.position.x + Random.Range(-0.05f, 0.05f), transform.position.y + Random.Range(-0.05f, 0.05f)), Quaternion.identity);
         new_false_free_space.GetComponent<BulletController>().IsBossReward = true;
         new_false_free_space.GetComponent<BulletController>().BulletType = (reward_code == 0 ? BulletTypes.Coin : BulletTypes.Gem);
     }

@@ -207,7 +207,7 @@ public class BossArcher_Weapon_Controller : MonoBehaviour {
 		}
 		else {
 
-			var ghost_trail = (Transform)Instantiate(Ghost_Effect, Vector3.zero, Quaternion.identity);
+			var ghost_trail = Instantiate(Ghost_Effect, Vector3.zero, Quaternion.identity);
 			ghost_trail.transform.parent = transform;
 			float scatter = 0.018f;
 			ghost_trail.transform.localPosition = new Vector3(Random.Range(-scatter, scatter), Random.Range(-scatter, scatter), 0.01f);

@@ -606,7 +606,7 @@ public class BossFireChildController : MonoBehaviour
     {
         if (BraveLord != null)
         {
-            Transform fireballTransform = (Instantiate(FireballPrefab, transform.position, Quaternion.identity));
+            Transform fireballTransform = Instantiate(FireballPrefab, transform.position, Quaternion.identity);
 
             Fireball_Controller fireball = fireballTransform.GetComponent<Fireball_Controller>();
             fireball.BraveLord = BraveLord;

@@ -141,7 +141,7 @@ public class BossSirenController : MonoBehaviour {
                         anim_speed = base_speed;
                         CurrentAction = Action.Die;
                         
-                        bubbles = Instantiate(BubblesEmitter, new Vector3(transform.position.x, transform.position.y + 0.155f), Quaternion.identity) as GameObject;
+                        bubbles = Instantiate(BubblesEmitter, new Vector3(transform.position.x, transform.position.y + 0.155f), Quaternion.identity);
                         bubbles.GetComponent<Particles2D>().Begin();
                         
                         LevelManager.PlaySoundAt(fizz_sound, transform.position, 1f, 0.6f);
@@ -332,7 +332,7 @@ public class BossSirenController : MonoBehaviour {
     IEnumerator BreakEggs() {
         yield return new WaitForSeconds(0.1f);
         
-        GameObject egg_gibs_obj = Instantiate(GibsEmitter, Egg01.transform.position, Quaternion.identity) as GameObject;
+        GameObject egg_gibs_obj = Instantiate(GibsEmitter, Egg01.transform.position, Quaternion.identity);
         Particles2D egg_gibs = egg_gibs_obj.GetComponent<Particles2D>();
         egg_gibs.Begin();
         Egg01.SetActive(false);
@@ -340,7 +340,7 @@ public class BossSirenController : MonoBehaviour {
 
         yield return new WaitForSeconds(0.3f);
 
-        egg_gibs_obj = Instantiate(GibsEmitter, Egg02.transform.position, Quaternion.identity) as GameObject;
+        egg_gibs_obj = Instantiate(GibsEmitter, Egg02.transform.position, Quaternion.identity);
         egg_gibs = egg_gibs_obj.GetComponent<Particles2D>();
         egg_gibs.Begin();
         Egg02.SetActive(false);
@@ -348,7 +348,7 @@ public class BossSirenController : MonoBehaviour {
 
         yield return new WaitForSeconds(0.25f);
 
-        egg_gibs_obj = Instantiate(GibsEmitter, Egg03.transform.position, Quaternion.identity) as GameObject;
+        egg_gibs_obj = Instantiate(GibsEmitter, Egg03.transform.position, Quaternion.identity);
         egg_gibs = egg_gibs_obj.GetComponent<Particles2D>();
         egg_gibs.Begin();
         Egg03.SetActive(false);
@@ -356,7 +356,7 @@ public class BossSirenController : MonoBehaviour {
 
         yield return new WaitForSeconds(0.2f);
         
-        egg_gibs_obj = Instantiate(GibsEmitter, Egg04.transform.position, Quaternion.identity) as GameObject;
+        egg_gibs_obj = Instantiate(GibsEmitter, Egg04.transform.position, Quaternion.identity);
         egg_gibs = egg_gibs_obj.GetComponent<Particles2D>();
         egg_gibs.Begin();
         Egg04.SetActive(false);
@@ -396,7 +396,7 @@ public class BossSirenController : MonoBehaviour {
                 transform.position.z
             ), 
             Quaternion.identity
-        ) as Transform;
+        );
 
         a.GetComponent<BulletController>().IsBossReward = true;
         // An entry of 1 gives a gem and 0 gives a coin.

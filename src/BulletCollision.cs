@@ -85,9 +85,9 @@ public class BulletCollision : MonoBehaviour
 		}
 		if(other.tag == "helper" && other.gameObject.name.Contains("WaterArea") && !Bullet.broken && !trigger_exit)
 		{
-			Particles2D Par = (GameObject.Instantiate(Bullet.WaterSplashEmitter,
+			Particles2D Par = GameObject.Instantiate(Bullet.WaterSplashEmitter,
 				new Vector3(Bullet.transform.position.x, other.transform.position.y + 0.13f, Bullet.transform.position.z),
-				Quaternion.identity) as GameObject).GetComponent<Particles2D>();
+				Quaternion.identity).GetComponent<Particles2D>();
 			Par.maxParticles = 30;
 			Par.spread = 50;
 			Par.radius = 0.03f;

@@ -84,7 +84,7 @@ public class BulletController : MonoBehaviour
         }
         // The prefab is created at the origin and then parented and moved onto this object, so it
         // follows the controller's body.
-        CurrentBullet = (Instantiate(CurrentBulletPrefab, Vector3.zero, Quaternion.identity) as Transform).gameObject.GetComponent<BulletInternal>();
+        CurrentBullet = Instantiate(CurrentBulletPrefab, Vector3.zero, Quaternion.identity).gameObject.GetComponent<BulletInternal>();
         CurrentBullet.gameObject.transform.parent = transform;
         CurrentBullet.gameObject.transform.position = transform.position;
 

@@ -417,7 +417,7 @@ public class Bullet_Trap : EditorUpdater
             	
             	// The new bullet copies direction and type from the trap, and isGround is set for
             	// floor traps.
-            	BulletController bullet = ((Transform)Instantiate(Bullet, transform.position, Quaternion.identity)).gameObject.GetComponent<BulletController>();
+            	BulletController bullet = Instantiate(Bullet, transform.position, Quaternion.identity).gameObject.GetComponent<BulletController>();
 
                 // Setup bullet
     	    	bullet.ParentTrap = gameObject;
