@@ -611,8 +611,8 @@ public class BossArcherController : MonoBehaviour {
                 // Tint fades linearly with health, down to 85 at zero. Body green/blue: Health 8
                 // gives 165, Health 4 gives 125. Frame: Health 8 gives 145, Health 4 gives 115.
                 // Integer division truncates.
-                int temp_red = (int)(Health * (start_red - end_color) / CriticalHealth) + end_color;
-                int new_color = (int)(Health * (start_color - end_color) / CriticalHealth) + end_color;
+                int temp_red = Health * (start_red - end_color) / CriticalHealth + end_color;
+                int new_color = Health * (start_color - end_color) / CriticalHealth + end_color;
                 Body.GetComponent<SpriteRenderer>().color = new Color32(165, (byte)temp_red, (byte)temp_red, 255);
                 Frame.GetComponent<SpriteRenderer>().color = new Color32(145, (byte)new_color, (byte)new_color, 255);
                 foreach (GameObject gear in Gears) {

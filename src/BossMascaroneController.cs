@@ -325,7 +325,7 @@ public class BossMascaroneController : MonoBehaviour
 				RewardInstance.GetComponent<BulletController>().IsBossReward = true;
 
 				// Assign pickup type
-				RewardInstance.GetComponent<BulletController>().BulletType = (BulletTypes)(reward_collection[i] == 0 ? BulletTypes.Coin : BulletTypes.Gem);
+				RewardInstance.GetComponent<BulletController>().BulletType = (reward_collection[i] == 0 ? BulletTypes.Coin : BulletTypes.Gem);
 
 
 				yield return new WaitForSeconds(UnityEngine.Random.Range(0, 2) == 1 ? 0.5f : 0.8f);

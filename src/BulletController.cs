@@ -700,7 +700,7 @@ public class BulletController : MonoBehaviour
                 }
 
                 // LavaS danno
-                GameObject FlameEffect = Instantiate(UnityEngine.Resources.Load("Prefabs/Emitters/Damaging Flames", typeof(GameObject)), FlameEffectPosition, Quaternion.identity) as GameObject;
+                GameObject FlameEffect = Instantiate(Resources.Load("Prefabs/Emitters/Damaging Flames", typeof(GameObject)), FlameEffectPosition, Quaternion.identity) as GameObject;
                 FlameEffect.GetComponent<Particles2D>().rate = 8;
                 FlameEffect.GetComponent<Particles2D>().maxParticles = 10;
                 FlameEffect.GetComponent<Particles2D>().Duration = 0.8f;
@@ -708,7 +708,7 @@ public class BulletController : MonoBehaviour
                 // The damaging area is created only while a player object exists. The particles
                 // are shown either way.
                 if (GameObject.FindGameObjectsWithTag("Player").Length > 0) {
-                    FlameAreaCollision Flame = (Instantiate(Resources.Load("Prefabs/FlameArea", typeof(GameObject)), FlameEffectPosition, Quaternion.identity) as GameObject).gameObject.GetComponent<FlameAreaCollision>();
+                    FlameAreaCollision Flame = (Instantiate(Resources.Load("Prefabs/FlameArea", typeof(GameObject)), FlameEffectPosition, Quaternion.identity) as GameObject).GetComponent<FlameAreaCollision>();
                     Flame.Life = 1.3f;
                 }
             }
@@ -779,7 +779,7 @@ public class BulletController : MonoBehaviour
             flame_area_position = new Vector3(transform.position.x + (facingRight ? 0.08f : -0.08f), transform.position.y);
         }
         yield return new WaitForSeconds(0.6f);
-        FlameAreaCollision flame_area = (Instantiate(Resources.Load("Prefabs/FlameArea", typeof(GameObject)), flame_area_position, Quaternion.identity) as GameObject).gameObject.GetComponent<FlameAreaCollision>();
+        FlameAreaCollision flame_area = (Instantiate(Resources.Load("Prefabs/FlameArea", typeof(GameObject)), flame_area_position, Quaternion.identity) as GameObject).GetComponent<FlameAreaCollision>();
         flame_area.Life = 0.4f;
         flame_area.GetComponent<CircleCollider2D>().radius = 0.02f;
     }

@@ -162,7 +162,7 @@ public class Bullet_Trap : EditorUpdater
         { 
         		// Right click fires the trap at once with the current type, or 0 when no type is
         		// chosen or the trap is a platform.
-        		TrapController.LoadTrapNumber(int.Parse(trap.name.Split("_"[0])[2]), (GUISetup.current_type != 0 && trap.TrapType != TrapTypes.Platform) ? int.Parse(GUISetup.current_type.ToString()) : 0);
+        		TrapController.LoadTrapNumber(int.Parse(trap.name.Split("_"[0])[2]), (GUISetup.current_type != 0 && trap.TrapType != TrapTypes.Platform) ? GUISetup.current_type : 0);
         }
 	}
 	
