@@ -546,9 +546,9 @@ public class BossArcherController : MonoBehaviour {
     private void RandomReward(int reward_code) {
         // No rewards are given if rank "B" is already recorded for this room.
         if (LevelManager.CurrentRoomCompletedRanks.Contains("B")) { return; }
-        Transform new_false_free_space = Instantiate(Reward, new Vector3(transform.position.x + Random.Range(-0.05f, 0.05f), transform.position.y + Random.Range(-0.05f, 0.05f)), Quaternion.identity);
-        new_false_free_space.GetComponent<BulletController>().IsBossReward = true;
-        new_false_free_space.GetComponent<BulletController>().BulletType = (reward_code == 0 ? BulletTypes.Coin : BulletTypes.Gem);
+        Transform reward = Instantiate(Reward, new Vector3(transform.position.x + Random.Range(-0.05f, 0.05f), transform.position.y + Random.Range(-0.05f, 0.05f)), Quaternion.identity);
+        reward.GetComponent<BulletController>().IsBossReward = true;
+        reward.GetComponent<BulletController>().BulletType = (reward_code == 0 ? BulletTypes.Coin : BulletTypes.Gem);
     }
 
     private void RestoreHealth() {
@@ -611,9 +611,9 @@ public class BossArcherController : MonoBehaviour {
                 // Tint fades linearly with health, down to 85 at zero. Body green/blue: Health 8
                 // gives 165, Health 4 gives 125. Frame: Health 8 gives 145, Health 4 gives 115.
                 // Integer division truncates.
-                int temp_red = Health * (start_red - end_color) / CriticalHealth + end_color;
+                int body_color = Health * (start_red - end_color) / CriticalHealth + end_color;
                 int new_color = Health * (start_color - end_color) / CriticalHealth + end_color;
-                Body.GetComponent<SpriteRenderer>().color = new Color32(165, (byte)temp_red, (byte)temp_red, 255);
+                Body.GetComponent<SpriteRenderer>().color = new Color32(165, (byte)body_color, (byte)body_color, 255);
                 Frame.GetComponent<SpriteRenderer>().color = new Color32(145, (byte)new_color, (byte)new_color, 255);
                 foreach (GameObject gear in Gears) {
                     gear.GetComponent<SpriteRenderer>().color = new Color32(145, (byte)new_color, (byte)new_color, 255);

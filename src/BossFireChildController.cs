@@ -484,18 +484,18 @@ public class BossFireChildController : MonoBehaviour
     {
         // Range is 0.04 to 0.57 on either side of x = 0, so a hero near the centre line does not
         // count.
-        float min = 0.1f + 0.47f;
-        float min2 = 0.04f;
-        if (BraveLord.transform.position.x >= -min)
+        float max = 0.1f + 0.47f;
+        float min = 0.04f;
+        if (BraveLord.transform.position.x >= -max)
         {
-            if (BraveLord.transform.position.x <= -min2)
+            if (BraveLord.transform.position.x <= -min)
             {
                 return true;
             }
         }
-        if (BraveLord.transform.position.x >= min2)
+        if (BraveLord.transform.position.x >= min)
         {
-            if (BraveLord.transform.position.x <= min)
+            if (BraveLord.transform.position.x <= max)
             {
                 return true;
             }

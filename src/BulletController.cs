@@ -156,12 +156,12 @@ public class BulletController : MonoBehaviour
                 load_sound_pitch = 0.85f;
                 shot_sound_pitch = 0.75f;
                 prism_target_offset = new Vector3(0, 0.12f, 0);
-                float target_y_offset = 0.12f;
+                float target_x_offset = 0.12f;
                 float target_up_down_offset = 0.12f;
                 if (isGround) {
                     prism_target_offset += new Vector3(0, facingDown ? target_up_down_offset : -target_up_down_offset, 0);
                 } else {
-                    prism_target_offset += new Vector3(facingRight ? -target_y_offset : target_y_offset, 0);
+                    prism_target_offset += new Vector3(facingRight ? -target_x_offset : target_x_offset, 0);
                 }
                 GameObject GrabPlayer = GameObject.FindWithTag("Player");
                 if(GrabPlayer != null) {
