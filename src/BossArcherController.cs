@@ -328,7 +328,7 @@ public class BossArcherController : MonoBehaviour {
     /// </summary>
     private void SummonWeapon() {
         CurrentWeapon = Instantiate(Weapons[CurrentWeaponIndex], Vector3.zero, Quaternion.identity);
-        CurrentWeapon.parent = this.transform;
+        CurrentWeapon.parent = transform;
         CurrentWeapon.localPosition = new Vector3(-0.02f, -0.155f, 0f);
         LevelManager.PlaySoundAt(summon_sound, transform.position, Random.Range(0.7f, 0.9f));
     }

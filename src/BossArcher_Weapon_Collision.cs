@@ -78,7 +78,7 @@ public class BossArcher_Weapon_Collision : MonoBehaviour {
 
 				} else if (BraveLord.ItemEffects.MagicShield_Enabled) {
                         
-                    LevelManager.PlaySoundAt(BraveLord.ItemEffects.magic_shield_hit, this.transform.position, 1.6f);
+                    LevelManager.PlaySoundAt(BraveLord.ItemEffects.magic_shield_hit, transform.position, 1.6f);
 
 				}
 
@@ -102,7 +102,7 @@ public class BossArcher_Weapon_Collision : MonoBehaviour {
                 
             	} else {
 
-                    LevelManager.PlaySoundAt(BraveLord.ItemEffects.magic_shield_hit, this.transform.position, 1.6f);
+                    LevelManager.PlaySoundAt(BraveLord.ItemEffects.magic_shield_hit, transform.position, 1.6f);
 
 				}
 			}

@@ -50,13 +50,6 @@ public class Bullet_Trap : EditorUpdater
 	[HideInInspector]
 	public bool TrapOverlapChecked;
 	
-	
-	
-	
-	
-	
-	
-	
 	// Methods
 	
 	private void Start()
