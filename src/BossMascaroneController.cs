@@ -312,8 +312,8 @@ public class BossMascaroneController : MonoBehaviour
 		{
 			yield return new WaitForSeconds(1.0f);
 
-			// Eighteen pickups, one per entry: 0 spawns a keycard, 1 spawns health, so this gives
-			// ten keycards and eight health. Each waits 0.5 or 0.8 seconds before the next.
+			// Eighteen pickups, one per entry: 0 spawns a coin, 1 spawns a gem, so this gives
+			// ten coins and eight gems. Each waits 0.5 or 0.8 seconds before the next.
 			int[] reward_collection = new int[]{ 0, 1, 0, 1, 0, 0, 1, 0, 1, 0, 0, 1, 1, 0, 0, 1, 0, 1};
 			for (int i = 0; i < reward_collection.Length; i++)
 			{
