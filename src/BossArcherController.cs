@@ -327,8 +327,8 @@ public class BossArcherController : MonoBehaviour {
     /// until it is shot.
     /// </summary>
     private void SummonWeapon() {
-        CurrentWeapon = (Transform)Instantiate(Weapons[CurrentWeaponIndex], Vector3.zero, Quaternion.identity);
-        CurrentWeapon.parent = this.transform;
+        CurrentWeapon = Instantiate(Weapons[CurrentWeaponIndex], Vector3.zero, Quaternion.identity);
+        CurrentWeapon.parent = transform;
         CurrentWeapon.localPosition = new Vector3(-0.02f, -0.155f, 0f);
         LevelManager.PlaySoundAt(summon_sound, transform.position, Random.Range(0.7f, 0.9f));
     }
@@ -467,7 +467,7 @@ public class BossArcherController : MonoBehaviour {
     private void CursePuff() {
         Shake(0.01f, 0.0003f);
         LevelManager.PlaySoundAt(break_sound_01, transform.position, Random.Range(1.3f, 1.8f), 0.3f);
-        GameObject puff = (GameObject)Instantiate(GhostPuff, new Vector3(transform.position.x + Random.Range(-0.15f, 0.15f), transform.position.y + Random.Range(-0.15f, 0.15f)), Quaternion.identity);
+        GameObject puff = Instantiate(GhostPuff, new Vector3(transform.position.x + Random.Range(-0.15f, 0.15f), transform.position.y + Random.Range(-0.15f, 0.15f)), Quaternion.identity);
         float rnd_size = Random.Range(0.4f, 1.0f);
         puff.transform.localScale = new Vector3(rnd_size, rnd_size);
     }
@@ -546,9 +546,9 @@ public class BossArcherController : MonoBehaviour {
     private void RandomReward(int reward_code) {
         // No rewards are given if rank "B" is already recorded for this room.
         if (LevelManager.CurrentRoomCompletedRanks.Contains("B")) { return; }
-        Transform new_false_free_space = (Transform)Instantiate(Reward, new Vector3(transform.position.x + Random.Range(-0.05f, 0.05f), transform.position.y + Random.Range(-0.05f, 0.05f)), Quaternion.identity);
-        new_false_free_space.GetComponent<BulletController>().IsBossReward = true;
-        new_false_free_space.GetComponent<BulletController>().BulletType = (reward_code == 0 ? BulletTypes.Coin : BulletTypes.Gem);
+        Transform reward = Instantiate(Reward, new Vector3(transform.position.x + Random.Range(-0.05f, 0.05f), transform.position.y + Random.Range(-0.05f, 0.05f)), Quaternion.identity);
+        reward.GetComponent<BulletController>().IsBossReward = true;
+        reward.GetComponent<BulletController>().BulletType = (reward_code == 0 ? BulletTypes.Coin : BulletTypes.Gem);
     }
 
     private void RestoreHealth() {
@@ -611,9 +611,9 @@ public class BossArcherController : MonoBehaviour {
                 // Tint fades linearly with health, down to 85 at zero. Body green/blue: Health 8
                 // gives 165, Health 4 gives 125. Frame: Health 8 gives 145, Health 4 gives 115.
                 // Integer division truncates.
-                int temp_red = (int)(Health * (start_red - end_color) / CriticalHealth) + end_color;
-                int new_color = (int)(Health * (start_color - end_color) / CriticalHealth) + end_color;
-                Body.GetComponent<SpriteRenderer>().color = new Color32(165, (byte)temp_red, (byte)temp_red, 255);
+                int body_color = Health * (start_red - end_color) / CriticalHealth + end_color;
+                int new_color = Health * (start_color - end_color) / CriticalHealth + end_color;
+                Body.GetComponent<SpriteRenderer>().color = new Color32(165, (byte)body_color, (byte)body_color, 255);
                 Frame.GetComponent<SpriteRenderer>().color = new Color32(145, (byte)new_color, (byte)new_color, 255);
                 foreach (GameObject gear in Gears) {
                     gear.GetComponent<SpriteRenderer>().color = new Color32(145, (byte)new_color, (byte)new_color, 255);

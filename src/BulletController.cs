@@ -84,7 +84,7 @@ public class BulletController : MonoBehaviour
         }
         // The prefab is created at the origin and then parented and moved onto this object, so it
         // follows the controller's body.
-        CurrentBullet = (Instantiate(CurrentBulletPrefab, Vector3.zero, Quaternion.identity) as Transform).gameObject.GetComponent<BulletInternal>();
+        CurrentBullet = Instantiate(CurrentBulletPrefab, Vector3.zero, Quaternion.identity).gameObject.GetComponent<BulletInternal>();
         CurrentBullet.gameObject.transform.parent = transform;
         CurrentBullet.gameObject.transform.position = transform.position;
 
@@ -156,12 +156,12 @@ public class BulletController : MonoBehaviour
                 load_sound_pitch = 0.85f;
                 shot_sound_pitch = 0.75f;
                 prism_target_offset = new Vector3(0, 0.12f, 0);
-                float target_y_offset = 0.12f;
+                float target_x_offset = 0.12f;
                 float target_up_down_offset = 0.12f;
                 if (isGround) {
                     prism_target_offset += new Vector3(0, facingDown ? target_up_down_offset : -target_up_down_offset, 0);
                 } else {
-                    prism_target_offset += new Vector3(facingRight ? -target_y_offset : target_y_offset, 0);
+                    prism_target_offset += new Vector3(facingRight ? -target_x_offset : target_x_offset, 0);
                 }
                 GameObject GrabPlayer = GameObject.FindWithTag("Player");
                 if(GrabPlayer != null) {
@@ -700,7 +700,7 @@ public class BulletController : MonoBehaviour
                 }
 
                 // LavaS danno
-                GameObject FlameEffect = Instantiate(UnityEngine.Resources.Load("Prefabs/Emitters/Damaging Flames", typeof(GameObject)), FlameEffectPosition, Quaternion.identity) as GameObject;
+                GameObject FlameEffect = Instantiate(Resources.Load("Prefabs/Emitters/Damaging Flames", typeof(GameObject)), FlameEffectPosition, Quaternion.identity) as GameObject;
                 FlameEffect.GetComponent<Particles2D>().rate = 8;
                 FlameEffect.GetComponent<Particles2D>().maxParticles = 10;
                 FlameEffect.GetComponent<Particles2D>().Duration = 0.8f;
@@ -708,7 +708,7 @@ public class BulletController : MonoBehaviour
                 // The damaging area is created only while a player object exists. The particles
                 // are shown either way.
                 if (GameObject.FindGameObjectsWithTag("Player").Length > 0) {
-                    FlameAreaCollision Flame = (Instantiate(Resources.Load("Prefabs/FlameArea", typeof(GameObject)), FlameEffectPosition, Quaternion.identity) as GameObject).gameObject.GetComponent<FlameAreaCollision>();
+                    FlameAreaCollision Flame = (Instantiate(Resources.Load("Prefabs/FlameArea", typeof(GameObject)), FlameEffectPosition, Quaternion.identity) as GameObject).GetComponent<FlameAreaCollision>();
                     Flame.Life = 1.3f;
                 }
             }
@@ -779,7 +779,7 @@ public class BulletController : MonoBehaviour
             flame_area_position = new Vector3(transform.position.x + (facingRight ? 0.08f : -0.08f), transform.position.y);
         }
         yield return new WaitForSeconds(0.6f);
-        FlameAreaCollision flame_area = (Instantiate(Resources.Load("Prefabs/FlameArea", typeof(GameObject)), flame_area_position, Quaternion.identity) as GameObject).gameObject.GetComponent<FlameAreaCollision>();
+        FlameAreaCollision flame_area = (Instantiate(Resources.Load("Prefabs/FlameArea", typeof(GameObject)), flame_area_position, Quaternion.identity) as GameObject).GetComponent<FlameAreaCollision>();
         flame_area.Life = 0.4f;
         flame_area.GetComponent<CircleCollider2D>().radius = 0.02f;
     }

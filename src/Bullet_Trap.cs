@@ -50,13 +50,6 @@ public class Bullet_Trap : EditorUpdater
 	[HideInInspector]
 	public bool TrapOverlapChecked;
 	
-	
-	
-	
-	
-	
-	
-	
 	// Methods
 	
 	private void Start()
@@ -162,7 +155,7 @@ public class Bullet_Trap : EditorUpdater
         { 
         		// Right click fires the trap at once with the current type, or 0 when no type is
         		// chosen or the trap is a platform.
-        		TrapController.LoadTrapNumber(int.Parse(trap.name.Split("_"[0])[2]), (GUISetup.current_type != 0 && trap.TrapType != TrapTypes.Platform) ? int.Parse(GUISetup.current_type.ToString()) : 0);
+        		TrapController.LoadTrapNumber(int.Parse(trap.name.Split("_"[0])[2]), (GUISetup.current_type != 0 && trap.TrapType != TrapTypes.Platform) ? GUISetup.current_type : 0);
         }
 	}
 	
@@ -417,7 +410,7 @@ public class Bullet_Trap : EditorUpdater
             	
             	// The new bullet copies direction and type from the trap, and isGround is set for
             	// floor traps.
-            	BulletController bullet = ((Transform)Instantiate(Bullet, transform.position, Quaternion.identity)).gameObject.GetComponent<BulletController>();
+            	BulletController bullet = Instantiate(Bullet, transform.position, Quaternion.identity).gameObject.GetComponent<BulletController>();
 
                 // Setup bullet
     	    	bullet.ParentTrap = gameObject;
