@@ -165,7 +165,7 @@ public class FreeBullet : MonoBehaviour
     {
         // The aura is spawned unparented, so it is placed in world space with a small random
         // offset around the bullet.
-        Transform Aura = Instantiate(Effect, Vector3.zero, Quaternion.identity) as Transform;
+        Transform Aura = Instantiate(Effect, Vector3.zero, Quaternion.identity);
         Aura.transform.localPosition = new Vector3(transform.position.x + Random.Range(-0.06f, 0.06f), transform.position.y + Random.Range(-0.06f, 0.06f), 0);
     }
 }

@@ -58,7 +58,7 @@ public class SpookyBowController : MonoBehaviour {
 		yield return new WaitForSeconds(0.05f);
 
 		anim.Play("shoot");
-		CurrentArrow = (Transform)Instantiate(Arrow, transform.position, Quaternion.identity);
+		CurrentArrow = Instantiate(Arrow, transform.position, Quaternion.identity);
 		Rigidbody2D CurrentArrowRigidBody = CurrentArrow.gameObject.GetComponent<Rigidbody2D>();
 		CurrentArrowRigidBody.isKinematic = false;
 		// Keeps the arrow's horizontal velocity and sends it straight down at 6.5 units per
@@ -74,9 +74,9 @@ public class SpookyBowController : MonoBehaviour {
 
 	void Update () {
 		
-		if (MainSetup.FrozenTime && (bool)anim.enabled) {
+		if (MainSetup.FrozenTime && anim.enabled) {
 			anim.enabled = false;
-		} else if (!MainSetup.FrozenTime && (bool)anim.enabled == false) {
+		} else if (!MainSetup.FrozenTime && anim.enabled == false) {
 			anim.enabled = true;
 		} 
 		
@@ -106,7 +106,7 @@ public class SpookyBowController : MonoBehaviour {
 			return;
 		}
 
-		Transform new_aura = (Transform) Instantiate (Ghost_Effect, Vector3.zero, Quaternion.identity);
+		Transform new_aura = Instantiate (Ghost_Effect, Vector3.zero, Quaternion.identity);
 		new_aura.transform.parent = transform;
 		float aura_offset = 0.015f;
 		// Jitters each afterimage by up to 0.015 units; z goes in front when rotated, behind
@@ -126,7 +126,7 @@ public class SpookyBowController : MonoBehaviour {
 			return;
 		}
 
-		Transform new_aura = (Transform) Instantiate (Ghost_Effect, Vector3.zero, Quaternion.identity);
+		Transform new_aura = Instantiate (Ghost_Effect, Vector3.zero, Quaternion.identity);
 		new_aura.transform.parent = transform;
 		float aura_offset = 0.018f;
 		new_aura.transform.localPosition = new Vector3(Random.Range(-aura_offset, aura_offset), Random.Range(-aura_offset, aura_offset), transform.eulerAngles != Vector3.zero ? -0.01f : 0.01f);

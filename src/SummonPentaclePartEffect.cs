@@ -20,7 +20,7 @@ public class SummonPentaclePartEffect : MonoBehaviour
     {
         // No copies are spawned while this renderer is hidden or the game is frozen.
         if (!GetComponent<Renderer>().enabled || MainSetup.FrozenTime) return;
-        Transform Anim = (Transform)Instantiate(Ghost_Effect, Vector3.zero, Quaternion.identity);
+        Transform Anim = Instantiate(Ghost_Effect, Vector3.zero, Quaternion.identity);
         Anim.transform.parent = transform;
         float DriftVal = 0.02f;
         Anim.transform.localPosition = new Vector3(Random.Range(-DriftVal, DriftVal), Random.Range(-DriftVal, DriftVal), 0.01f);
@@ -37,7 +37,7 @@ public class SummonPentaclePartEffect : MonoBehaviour
     void Ghost_Aura_Glow()
     {
         if (!GetComponent<Renderer>().enabled || MainSetup.FrozenTime) return;
-        Transform Anim = (Transform)Instantiate(Ghost_Effect, Vector3.zero, Quaternion.identity);
+        Transform Anim = Instantiate(Ghost_Effect, Vector3.zero, Quaternion.identity);
         Anim.transform.parent = transform;
         float DriftVal = 0.005f;
         Anim.transform.localPosition = new Vector3(Random.Range(-DriftVal, DriftVal), Random.Range(-DriftVal, DriftVal), 0.01f);        
