@@ -349,8 +349,8 @@ public class LordGraveController : MonoBehaviour {
 
     bool IsValidSpookyBowPosition(Vector3 CandidatePosition) {
         // Bows are never placed within 0.2 units of x under the boss itself.
-        if(CandidatePosition.x > base.transform.position.x - 0.2f)
-            if(CandidatePosition.x < base.transform.position.x + 0.2f)
+        if(CandidatePosition.x > this.transform.position.x - 0.2f)
+            if(CandidatePosition.x < this.transform.position.x + 0.2f)
                 return false;
 
         foreach(var position in SpookyBow_OccupiedPositions) {
