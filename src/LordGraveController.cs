@@ -150,14 +150,14 @@ public class LordGraveController : MonoBehaviour {
                             // With three or more fish skeletons out, the reroll over 0 to 2 maps a
                             // 2 to 4, which casts nothing; odds become one third each for
                             // mascarino, bow and nothing.
-                            if(SelectedSpell == 2 && GameObject.FindGameObjectsWithTag("piranha").Length >= 3) {
+                            if(SelectedSpell == (int) Spells.SpookyFishbone && GameObject.FindGameObjectsWithTag("piranha").Length >= 3) {
                                 SelectedSpell = UnityEngine.Random.Range(0, 3);
-                                if(SelectedSpell == 2) SelectedSpell = 4;
+                                if(SelectedSpell == (int) Spells.SpookyFishbone) SelectedSpell = (int) Spells.None;
                             }
 
                             // Too many skulls: reroll among 0 to 2, which can still pick fish
                             // skeletons regardless of their count.
-                            if(SelectedSpell == 3 && CountSpookySkulls() >= 3)
+                            if(SelectedSpell == (int) Spells.SpookySkull && CountSpookySkulls() >= 3)
                                 SelectedSpell = UnityEngine.Random.Range(0, 3);
 
                             CastSpell(SelectedSpell);
