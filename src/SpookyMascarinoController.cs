@@ -243,8 +243,7 @@ public class SpookyMascarinoController : MonoBehaviour
                 StartCoroutine(Vanish());
         }
 
-        var ninghio = other.tag == "ninghio";
-        if (ninghio
+        if (other.tag == "ninghio"
             && CurrentAction != Action.Break)
         {
             var ningComp = other.transform.gameObject.GetComponent<NinghioController>();
