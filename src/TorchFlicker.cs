@@ -95,11 +95,11 @@ public class TorchFlicker : MonoBehaviour
 			{
 				this.Torch.GetComponent<Animator>().enabled = false;
 			}
-			foreach (GameObject gameObject in this.MovingElements)
+			foreach (GameObject part in this.MovingElements)
 			{
-				gameObject.GetComponent<Rigidbody2D>().isKinematic = true;
-				gameObject.GetComponent<Rigidbody2D>().velocity = Vector2.zero;
-				gameObject.GetComponent<Rigidbody2D>().angularVelocity = 0f;
+				part.GetComponent<Rigidbody2D>().isKinematic = true;
+				part.GetComponent<Rigidbody2D>().velocity = Vector2.zero;
+				part.GetComponent<Rigidbody2D>().angularVelocity = 0f;
 			}
 			this.Frozen = true;
 		}
@@ -127,11 +127,11 @@ public class TorchFlicker : MonoBehaviour
 		}
 		if (this.TimeFreezeCooldown <= 0f && base.name == "lantern" && base.transform.parent.GetComponent<Rigidbody2D>() != null && !base.transform.parent.GetComponent<Rigidbody2D>().isKinematic && !this.Shaking)
 		{
-			Rigidbody2D component = base.transform.parent.GetComponent<Rigidbody2D>();
-			float num = Mathf.Abs(component.velocity.magnitude);
+			Rigidbody2D lamp_rigidbody = base.transform.parent.GetComponent<Rigidbody2D>();
+			float lamp_speed = Mathf.Abs(lamp_rigidbody.velocity.magnitude);
 			// A lantern whose body has all but stopped is snapped back to its stored pose and made
 			// kinematic again.
-			if (num <= 0.0002f)
+			if (lamp_speed <= 0.0002f)
 			{
 				this.ResetMovingPartsPosition();
 			}
@@ -253,15 +253,15 @@ public class TorchFlicker : MonoBehaviour
 			}
 			// Flicker offset ping-pongs between 0 and FlickerFrequency × FlickerStrenght, rounded
 			// to hundredths; with the defaults that is 0 to 0.072 subtracted from each base alpha.
-			float num2 = Mathf.Round(Mathf.PingPong(Time.time - this.FlickerTimeOffset, this.FlickerFrequency) * this.FlickerStrenght * 100f) / 100f;
-			this.SetLightOpacity(this.CoreLight, this.BaseCoreIntensity - num2);
-			this.SetLightOpacity(this.SpotLight01, this.BaseSpot01Intensity - num2);
+			float flicker = Mathf.Round(Mathf.PingPong(Time.time - this.FlickerTimeOffset, this.FlickerFrequency) * this.FlickerStrenght * 100f) / 100f;
+			this.SetLightOpacity(this.CoreLight, this.BaseCoreIntensity - flicker);
+			this.SetLightOpacity(this.SpotLight01, this.BaseSpot01Intensity - flicker);
 			if (this.SpotLight02 != null)
 			{
-				this.SetLightOpacity(this.SpotLight02, this.BaseSpot02Intensity - num2);
+				this.SetLightOpacity(this.SpotLight02, this.BaseSpot02Intensity - flicker);
 				if (this.DarkSpot != null)
 				{
-					this.SetLightOpacity(this.DarkSpot, this.DarkSpotIntensity - num2);
+					this.SetLightOpacity(this.DarkSpot, this.DarkSpotIntensity - flicker);
 				}
 			}
 		}
@@ -288,39 +288,39 @@ public class TorchFlicker : MonoBehaviour
 		// about 0.006, so one step adds roughly 166 times the base alpha and the light reaches
 		// full alpha on the first step.
 		interval /= 3.33f;
-		float num = base_opacity / interval;
-		SpriteRenderer component = light.GetComponent<SpriteRenderer>();
+		float step = base_opacity / interval;
+		SpriteRenderer sprite_renderer = light.GetComponent<SpriteRenderer>();
 		// Clamps at the base opacity so a fade-in never overshoots it.
-		if (component.color.a + num >= base_opacity)
+		if (sprite_renderer.color.a + step >= base_opacity)
 		{
 			this.SetLightOpacity(light, base_opacity);
 			return;
 		}
-		this.AddLightOpacity(light, num);
+		this.AddLightOpacity(light, step);
 	}
 
 	private void AddLightOpacity(GameObject light, float opacity)
 	{
-		SpriteRenderer component = light.GetComponent<SpriteRenderer>();
-		component.color = new Color(component.color.r, component.color.g, component.color.b, component.color.a + opacity);
+		SpriteRenderer sprite_renderer = light.GetComponent<SpriteRenderer>();
+		sprite_renderer.color = new Color(sprite_renderer.color.r, sprite_renderer.color.g, sprite_renderer.color.b, sprite_renderer.color.a + opacity);
 	}
 
 	private void SetLightOpacity(GameObject light, float opacity)
 	{
-		SpriteRenderer component = light.GetComponent<SpriteRenderer>();
-		component.color = new Color(component.color.r, component.color.g, component.color.b, opacity);
+		SpriteRenderer sprite_renderer = light.GetComponent<SpriteRenderer>();
+		sprite_renderer.color = new Color(sprite_renderer.color.r, sprite_renderer.color.g, sprite_renderer.color.b, opacity);
 	}
 
 	private void ResetMovingPartsPosition()
 	{
 		for (int i = 0; i < this.MovingElements.Length; i++)
 		{
-			Rigidbody2D component = this.MovingElements[i].GetComponent<Rigidbody2D>();
-			if (component != null)
+			Rigidbody2D part_rigidbody = this.MovingElements[i].GetComponent<Rigidbody2D>();
+			if (part_rigidbody != null)
 			{
-				component.isKinematic = true;
-				component.velocity = Vector2.zero;
-				component.angularVelocity = 0f;
+				part_rigidbody.isKinematic = true;
+				part_rigidbody.velocity = Vector2.zero;
+				part_rigidbody.angularVelocity = 0f;
 			}
 			// Rotation is zeroed and world positions restored from values stored in Awake, so
 			// indices in MovingElements and init_positions must stay matched.
@@ -335,12 +335,12 @@ public class TorchFlicker : MonoBehaviour
 		for (int i = 0; i < this.MovingElements.Length; i++)
 		{
 			this.init_positions[i] = this.MovingElements[i].transform.position;
-			Rigidbody2D component = this.MovingElements[i].GetComponent<Rigidbody2D>();
-			if (component != null)
+			Rigidbody2D part_rigidbody = this.MovingElements[i].GetComponent<Rigidbody2D>();
+			if (part_rigidbody != null)
 			{
-				component.isKinematic = true;
-				component.velocity = Vector2.zero;
-				component.angularVelocity = 0f;
+				part_rigidbody.isKinematic = true;
+				part_rigidbody.velocity = Vector2.zero;
+				part_rigidbody.angularVelocity = 0f;
 			}
 		}
 	}
@@ -349,10 +349,10 @@ public class TorchFlicker : MonoBehaviour
 	{
 		for (int i = 0; i < this.MovingElements.Length; i++)
 		{
-			Rigidbody2D component = this.MovingElements[i].GetComponent<Rigidbody2D>();
-			if (component != null)
+			Rigidbody2D part_rigidbody = this.MovingElements[i].GetComponent<Rigidbody2D>();
+			if (part_rigidbody != null)
 			{
-				component.isKinematic = false;
+				part_rigidbody.isKinematic = false;
 			}
 		}
 		this.PhysicsHalted = false;
