@@ -82,7 +82,6 @@ public class TorchFlicker : MonoBehaviour
 				this.cover_collider.enabled = true;
 			}
 		}
-		yield break;
 	}
 
 	private void FixedUpdate()
@@ -397,7 +396,6 @@ public class TorchFlicker : MonoBehaviour
 			yield return new WaitForSeconds(0.3f);
 			this.Shaking = false;
 		}
-		yield break;
 	}
 
 	private void OnTriggerEnter2D(Collider2D other)
