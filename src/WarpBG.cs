@@ -1,5 +1,3 @@
-using System;
-using System.Linq;
 using UnityEngine;
 
 public class WarpBG : MonoBehaviour
@@ -43,8 +41,8 @@ public class WarpBG : MonoBehaviour
 		{
 			// Fade progress from camera x: with min 1 and max 2, x = 1.5 gives 0.5. Lerp clamps,
 			// so x outside the range holds the end colour.
-			float num = (Camera.main.transform.position.x - this.fade_min) / (this.fade_max - this.fade_min);
-			base.GetComponent<SpriteRenderer>().color = Color.Lerp(this.Base_BG_Color, this.Fade_BG_Color, num);
+			float progress = (Camera.main.transform.position.x - this.fade_min) / (this.fade_max - this.fade_min);
+			base.GetComponent<SpriteRenderer>().color = Color.Lerp(this.Base_BG_Color, this.Fade_BG_Color, progress);
 		}
 	}
 
