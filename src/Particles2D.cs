@@ -123,7 +123,7 @@ public class Particles2D : MonoBehaviour {
 		if (particles_z!=0f){
 			position=new Vector3(position.x,position.y,particles_z);
 		}
-		GameObject shot = (GameObject)Instantiate(Particles[sprite_index],position,Quaternion.identity);
+		GameObject shot = Instantiate(Particles[sprite_index],position,Quaternion.identity);
 		shot.GetComponent<Particle2D>().CollidersToIgnore=CollidersToIgnore;
 		if (EffectType!=EffectTypes.None){
 			

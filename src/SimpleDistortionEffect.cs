@@ -36,7 +36,7 @@ public class SimpleDistortionEffect : MonoBehaviour
 
 		// Tracks the camera only while a follow target exists; z is kept so draw depth stays
 		// fixed.
-		if ((bool)SmoothCameraFollow.Target) {
+		if (SmoothCameraFollow.Target) {
 			transform.position = new Vector3(Camera.main.transform.position.x, Camera.main.transform.position.y, transform.position.z);
 		}
 		

@@ -24,15 +24,15 @@ public class SmokePuff : MonoBehaviour {
 	/// Not called here; the name suggests an animation event at the end of the puff clip.
 	/// </summary>
 	void Die() {
-		Destroy(this.gameObject);
+		Destroy(gameObject);
 	}
 	
 	void Update () {
 		
 		// Disables the animator during frozen time so the puff pauses mid-frame and resumes after.
-		if (MainSetup.FrozenTime && (bool)CurrentAnimator.enabled) {
+		if (MainSetup.FrozenTime && CurrentAnimator.enabled) {
 			CurrentAnimator.enabled = false;
-		} else if (!MainSetup.FrozenTime && (bool)CurrentAnimator.enabled == false) {
+		} else if (!MainSetup.FrozenTime && CurrentAnimator.enabled == false) {
 			CurrentAnimator.enabled = true;
 		} 
 
