@@ -18,9 +18,9 @@ public class Static_LevelKey : MonoBehaviour
     {
         if (other.tag == "player_hitbox")
         {
-            var fc = other.transform.root.gameObject.GetComponent<BraveLordController>();
+            var braveLord = other.transform.root.gameObject.GetComponent<BraveLordController>();
             // The hero must be visible to interact.
-            if (fc.GetComponent<Renderer>().enabled)
+            if (braveLord.GetComponent<Renderer>().enabled)
             {
                 if (!gameObject.GetComponent<Renderer>().enabled)
                 {
@@ -28,12 +28,12 @@ public class Static_LevelKey : MonoBehaviour
                     // invulnerable.
                     Destroy(transform.root.gameObject);
                     MainSetup.DoExitRoomDelayed = 0.25f;
-                    fc.Temp_Invulnerability = true;
+                    braveLord.Temp_Invulnerability = true;
                 }
-                else if (!fc.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("got key"))
+                else if (!braveLord.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("got key"))
                 {
                     LevelManager.PlaySoundAt(pickup_sound, transform.position);
-                    fc.GetComponent<Animator>().Play("got key");
+                    braveLord.GetComponent<Animator>().Play("got key");
                     LootMenu.PickupKey();
                     MainSetup.GotKey = true;
 
