@@ -294,7 +294,7 @@ public class Furnace : MonoBehaviour
         RewardBullet.IsBossReward = true;
 
         // pick reward code
-        RewardBullet.BulletType = (BulletTypes)(reward_code == 0 ? BulletTypes.Coin : BulletTypes.Gem);
+        RewardBullet.BulletType = reward_code == 0 ? BulletTypes.Coin : BulletTypes.Gem;
     }
 
     void Start()
