@@ -72,8 +72,7 @@ public class EyeFollowMouse : MonoBehaviour
 		Vector3 mousePos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
 		Vector3 clampedVector = mousePos - transform.position;
 		clampedVector = Vector3.ClampMagnitude(clampedVector, eyeRadius);
-		Vector3 finalPos = transform.position + clampedVector;
-		return finalPos;
+		return transform.position + clampedVector;
 	}
 	
 	void Update ()
