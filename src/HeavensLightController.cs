@@ -54,7 +54,7 @@ public class HeavensLightController : MonoBehaviour {
             transform.localScale += new Vector3(Time.deltaTime / 0.04f, 0, 0);
             yield return new WaitForSeconds(0.00015f);
         }
-        transform.localScale = new Vector3(4, transform.localScale.y, transform.localScale.z);
+        transform.localScale = new Vector3(MaxWidth, transform.localScale.y, transform.localScale.z);
     }
 
     public void LightOff(float delay = 0)
