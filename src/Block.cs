@@ -102,7 +102,7 @@ public class Block : EditorUpdater {
 		BorderBottom = transform.Find("Borders/Border_Bottom").gameObject;
 		BorderLeft = transform.Find("Borders/Border_Left").gameObject;
 
-		var sprite_renderer = this.GetComponent<SpriteRenderer>();
+		var sprite_renderer = GetComponent<SpriteRenderer>();
 		// Tint applied to every tileset; only Palace overrides it with a lighter grey.
 		Color compile_color = new Color32 (120, 120, 120, 255);
 

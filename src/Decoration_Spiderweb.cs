@@ -21,7 +21,7 @@ public class Decoration_Spiderweb : MonoBehaviour {
 		switch(UnityEngine.Random.Range(0, 4)){
 			case 0:
 			case 1:
-				Destroy(this.gameObject);
+				Destroy(gameObject);
 				break;
 			case 2:
 				spriteren.sprite = Sprites[0];
