@@ -118,9 +118,7 @@ public class LevelManager : MonoBehaviour
 
     void Awake()
 	{
-		// Variant Z
-		int Z = GetWorld();
-        CurrentWorldNumber = Z;
+        CurrentWorldNumber = GetWorld();
 
 		if(!Initialized)
 		{
@@ -323,7 +321,6 @@ public class LevelManager : MonoBehaviour
 	/// </summary>
 	public static int GetWorld()
 	{
-		// Variant Z
 		if(SceneName() == "Title" || SceneName() == "Ending_Intro" || SceneName() == "Start_Intro" || SceneNameContains("Credits"))
 			return 0;
 
@@ -469,8 +466,6 @@ public class LevelManager : MonoBehaviour
 
     public static ItemInfos FindItemInfoByID(int item_id, bool is_hat)
     {
-        ItemInfos ReturnInfo;
-
         // -1 is the no-item value, so it never matches.
         if(item_id == -1)
             return null;
@@ -480,8 +475,7 @@ public class LevelManager : MonoBehaviour
         {
             if(Info.ItemID == item_id)
             {
-                ReturnInfo = Info;
-                return ReturnInfo;
+                return Info;
             }
         }
 
