@@ -432,14 +432,14 @@ public class LevelManager : MonoBehaviour
                 {
                     string[] split = source.name.Split("_"[0]);
                     // The name ends in "_sound-timestamp_" followed by the start time, so the last
-                    // two split parts are "timestamp" and the time.
+                    // two split parts are "sound-timestamp" and the time.
                     float last_timestamp = float.Parse(split[split.Length - 1]);
 
                     List<string> tmp = split.ToList();
                     tmp.RemoveAt(tmp.Count - 1);
-                    // Also removes "timestamp"; "sound-" stays as the last part, so the joined
-                    // name never equals "TempAudio_" plus the clip name and this check never
-                    // skips.
+                    // Also removes "sound-timestamp", so the joined name is "TempAudio_" plus the
+                    // clip name again and a copy of this clip started within three frame lengths
+                    // is skipped.
                     tmp.RemoveAt(tmp.Count - 1);
 
                     string sound_name = string.Join("_", tmp.ToArray());
