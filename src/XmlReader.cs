@@ -32,17 +32,14 @@ public class XmlReader
 			return false;
 		}
 		this.index++;
-		int num = this.xmlString.IndexOf(">", this.index);
-		if (num == -1)
+		int tagEnd = this.xmlString.IndexOf(">", this.index);
+		if (tagEnd == -1)
 		{
 			return false;
 		}
 		// Text between '<' and '>'; the name is the part before the first space.
-		this.tagFull = this.xmlString.Substring(this.index, num - this.index);
-		this.tagName = this.tagFull.Split(new char[]
-		{
-			' '
-		})[0];
+		this.tagFull = this.xmlString.Substring(this.index, tagEnd - this.index);
+		this.tagName = this.tagFull.Split(' ')[0];
 		// Each tag has only its own attributes.
 		this.attributes.Clear();
 		if (this.tagFull.Contains(" "))
@@ -50,21 +47,17 @@ public class XmlReader
 			// Each quoted value ends at its own closing quote, and only the first '=' of a match
 			// splits the name from the value.
 			MatchCollection matchCollection = Regex.Matches(this.tagFull, "(\\S+)=\"([^\"]*)\"");
-			foreach (object obj in matchCollection)
+			foreach (Match match in matchCollection)
 			{
-				Match match = (Match)obj;
-				string[] array = match.ToString().Split(new char[]
-				{
-					'='
-				}, 2);
+				string[] pair = match.ToString().Split(new char[] { '=' }, 2);
 				this.attributes.Add(new string[]
 				{
-					array[0],
-					array[1].Replace("\"", string.Empty)
+					pair[0],
+					pair[1].Replace("\"", string.Empty)
 				});
 			}
 		}
-		this.index = num;
+		this.index = tagEnd;
 		if (this.tagName.StartsWith("/"))
 		{
 			this.isOpeningTag = false;
