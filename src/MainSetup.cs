@@ -240,7 +240,7 @@ public class MainSetup : MonoBehaviour
 		var HelpMenus = GameObject.FindGameObjectsWithTag("help_menu");
 
 		// Reset menus are included here but not in CloseSystemMenus.
-		var Menus = System.Linq.Enumerable.ToArray(SystemMenus.Concat(OptionsMenus).Concat(ResetMenus).Concat(HelpMenus));
+		var Menus = SystemMenus.Concat(OptionsMenus).Concat(ResetMenus).Concat(HelpMenus).ToArray();
 
 		foreach(GameObject MenuGO in Menus)
 		{
