@@ -61,7 +61,7 @@ public class SmoothCameraFollow : MonoBehaviour
 
 	void Update () {
 
-		if ((bool)Target) {
+		if (Target) {
 
 			if (BraveLord == null) {
 				BraveLord = Target.gameObject.GetComponent<BraveLordController>();
@@ -101,7 +101,7 @@ public class SmoothCameraFollow : MonoBehaviour
 				if (LevelManager.SceneNameContains("Palace_Lab")) {
 					// Background blends from palace to curse colour as camera x goes from 1.0 to
 					// 2.15; Color.Lerp clamps t outside that range.
-					float t = ((float)Camera.main.transform.position.x - 1.0f) / (2.15f - 1.0f);
+					float t = (Camera.main.transform.position.x - 1.0f) / (2.15f - 1.0f);
 					Camera.main.backgroundColor = Color.Lerp(Palace_BG_Color, Curse_BG_Color, t);
 				}
 
