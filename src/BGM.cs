@@ -309,7 +309,7 @@ public class BGM : MonoBehaviour {
 
         else
         {
-            string ost_filepath = ost_file.FullName.ToString();
+            string ost_filepath = ost_file.FullName;
             WWW www = new WWW(string.Format("file://{0}", ost_filepath));
             yield return www;
 
