@@ -143,18 +143,18 @@ public class SteamAchievements : MonoBehaviour
     {
         // This local shadows the static TotalAchievements field, which is left untouched.
         uint TotalAchievements = SteamUserStats.GetNumAchievements();
-        uint iTemp = 0;
+        uint iUnlocked = 0;
         for (uint iStat = 0; iStat < TotalAchievements; iStat++)
         {
             string sAchIndexName = SteamUserStats.GetAchievementName(iStat);
             bool Stat;
             SteamUserStats.GetAchievement(sAchIndexName, out Stat);
-            if (Stat) iTemp++;
+            if (Stat) iUnlocked++;
         }
         
         // If GetNumAchievements returns 0, TotalAchievements - 1 wraps to uint.MaxValue, so the
         // condition cannot match.
-        if (iTemp == TotalAchievements - 1) UnlockSteamAchievement("ACH_KILLER_CHAMBER", 0.85f);
+        if (iUnlocked == TotalAchievements - 1) UnlockSteamAchievement("ACH_KILLER_CHAMBER", 0.85f);
     }
 
     public static void CheckCurseCompletion()
